@@ -1,0 +1,199 @@
+using Android.OS;
+using System;
+using Android.Net;
+using Android.App;
+using Android.Media;
+using Android.Widget;
+using BraleTec;
+using System.IO;
+using Android.Content.Res;
+using Microsoft.Maui.ApplicationModel;
+using Microsoft.Maui.Controls;
+
+namespace BraleTec.Droid
+{
+    /// <summary>
+    /// Android implementation of INotificator. It shows alerts, plays sounds and vibrates, using
+    /// the context given at construction.
+    /// </summary>
+    class NotificatorController : INotificator
+    {
+        private Vibrator vibrator;
+        private readonly Android.Content.Context context;
+
+        public NotificatorController(Android.Content.Context _Context)
+        {
+            context = _Context;
+        }
+        /// <summary>
+        /// MessageType 1 and 2 vibrate and play error.wav with different icons, 3 sets an icon
+        /// only, and any other value adds no icon or sound.
+        /// </summary>
+        public void Notify(string MessageCaption, string Message, int MessageType, bool ShowMessage = true, bool NewVersionRequired = false)
+        {
+            var pm = context.PackageManager;
+            var builder = new Android.App.AlertDialog.Builder(context);
+            builder.SetMessage(Message);
+            builder.SetCancelable(true);
+
+            // The Play Store option is offered only when the app was installed from the Play Store
+            // and an update is required. The single '&' evaluates both sides, with no
+            // short-circuit.
+            if (pm.GetInstallerPackageName("com.ralvatia_ag_informatik.braletec") == "com.android.vending" & NewVersionRequired == true)
+            {
+                // Der Installer ist der Play Store, so dass die den Store öffnen's wenn OK gedrückt wurde.
+                builder.SetNegativeButton(App.GetString("Field_Cancel"), (a, b) => { });
+                // The market: scheme opens the store app directly; with no store installed,
+                // StartActivity throws, and nothing here catches it.
+                builder.SetPositiveButton("OK", (a, b) =>
+                {
+                    Android.Content.Intent intent = new Android.Content.Intent(Android.Content.Intent.ActionView);
+                    intent.SetData(Android.Net.Uri.Parse("market://details?id=com.ralvatia_ag_informatik.braletec"));
+                    App.UserSettings.WriteProtocol("Android: Opening Play Store for update to new version.");
+                    context.StartActivity(intent);
+                });
+            }
+            else if (Message == App.GetString("Error_GooglePlayServiceNotInstalled"))
+            {
+                // This branch is chosen by comparing the localized message text, so the caller
+                // must pass exactly that resource string.
+                builder.SetPositiveButton("OK", (a, b) =>
+                {
+                    try
+                    {
+                        Android.Content.Intent intent = new Android.Content.Intent(Android.Content.Intent.ActionView);
+                        intent.SetData(Android.Net.Uri.Parse("market://details?id=com.google.android.gms"));
+                        App.UserSettings.WriteProtocol("Android: Opening Play Store for Install Google Play Services.");
+                        context.StartActivity(intent);
+                    }
+                    catch (Exception ex)
+                    {
+                        // This runs after the dialog was built, so changing the message and
+                        // MessageType here has no visible effect.
+                        builder.SetMessage(ex.Message);
+                        MessageType = 2;
+                    }
+                });
+            }
+            else
+            {
+                builder.SetPositiveButton("OK", (a, b) => { });
+            }
+
+            // Vibrate(long) is deprecated from API 26 but still works there.
+            vibrator = (Vibrator)context.GetSystemService(Android.Content.Context.VibratorService);
+            switch (MessageType)
+            {
+                case 1:
+                    builder.SetIcon(Android.Resource.Drawable.StatSysWarning);
+                    vibrator.Vibrate(1200);
+                    PlaySound(context, "error.wav");
+                    break;
+                case 2:
+                    builder.SetIcon(Android.Resource.Drawable.StatNotifyError);
+                    vibrator.Vibrate(1200);
+                    PlaySound(context, "error.wav");
+                    break;
+                case 3:
+                    builder.SetIcon(17301659);
+                    break;
+            }
+            // Only the native builder's dialog is created here; the alert the user sees is the
+            // MAUI DisplayAlert below, which has none of the buttons set above.
+            builder.Create();
+
+            App.UserSettings.WriteProtocol("Android: Notificating User: " + MessageCaption + ": " + Message + ", Type: " + MessageType + ", ShowMessage: " + ShowMessage);
+            if (ShowMessage)
+            {
+                // DisplayAlert must run on the UI thread. Notify returns before the alert closes.
+                MainThread.BeginInvokeOnMainThread(async () =>
+                {
+                    if (Microsoft.Maui.Controls.Application.Current?.MainPage != null)
+                    {
+                        await Microsoft.Maui.Controls.Application.Current.MainPage.DisplayAlert(MessageCaption, Message, "OK");
+                    }
+                });
+            }
+        }
+        /// <summary>
+        /// The file is read from the APK assets; a missing asset throws IOException, which is
+        /// logged, and no sound plays.
+        /// </summary>
+        public void PlaySound(Android.Content.Context context, string file = "error.wav")
+        {
+            // A new player is created on every call and never released.
+            MediaPlayer player = new MediaPlayer();
+            AssetManager assets = context.Assets;
+
+            try
+            {
+                AssetFileDescriptor fd = assets.OpenFd(file);
+                player.SetDataSource(fd.FileDescriptor, fd.StartOffset, fd.Length);
+                player.Prepare();
+                player.Start();
+            }
+            catch (IOException ex)
+            {
+                App.UserSettings.WriteProtocol("Error playing sound: " + ex.Message);
+            }
+        }
+        /// <summary>
+        /// Always returns false.
+        /// </summary>
+        public bool Remind()
+        {
+            App.UserSettings.WriteProtocol("Android: Reminding.");
+            vibrator = (Vibrator)context.GetSystemService(Android.Content.Context.VibratorService);
+            vibrator.Vibrate(1200);
+            PlaySound(context, "reminder.mp3");
+            return false;
+        }
+
+        public void Vibrate()
+        {
+            vibrator = (Vibrator)context.GetSystemService(Android.Content.Context.VibratorService);
+            vibrator.Vibrate(500);
+        }
+
+        public void ShowToastMessage(string text)
+        {
+            Toast.MakeText(Android.App.Application.Context, text, ToastLength.Short).Show();
+        }
+
+        public void ShowNotification(string text)
+        {
+            
+        }
+
+        public void CancelNotification()
+        {
+            try
+            {
+                // Only clears the notification with fixed id 1337, and only while MissionObject
+                // reports a pending alarm.
+                if (MissionObject.Instance.MinutesUntilAlarm > 0)
+                {
+                    NotificationManager manager = NotificationManager.FromContext(context);
+                    manager.Cancel(1337);
+                }
+            }
+            catch (System.Exception ex)
+            {
+                App.UserSettings.WriteProtocol("Android: CancelNotification Exception: " + ex.Message);
+            }
+        }
+
+        public void SetRingtone()
+        {
+            var intent = new Android.Content.Intent(Android.Media.RingtoneManager.ActionRingtonePicker);
+            intent.PutExtra(Android.Media.RingtoneManager.ExtraRingtoneTitle, "Select ringtone for notifications:");
+            intent.PutExtra(Android.Media.RingtoneManager.ExtraRingtoneShowSilent, false);
+            intent.PutExtra(Android.Media.RingtoneManager.ExtraRingtoneShowDefault, false);
+            intent.PutExtra(Android.Media.RingtoneManager.ExtraRingtoneExistingUri, Android.Media.RingtoneManager.GetDefaultUri(Android.Media.RingtoneType.Alarm));
+            var current = Microsoft.Maui.ApplicationModel.Platform.CurrentActivity;
+            // Result code 0 must be handled by the current activity's result callback to get the
+            // chosen ringtone.
+            current.StartActivityForResult(intent, 0);
+        }
+    }
+}

@@ -1,0 +1,88 @@
+using AutoMapper;
+using BraleTec.Interface;
+using BraleTec.Services.CommissionsService;
+using GartaRio.DTO.Expense;
+using GartaRio.Helpers;
+using GartaRio.Model;
+using ExpenseMinimal = GartaRio.Model.Expense;
+
+namespace BraleTec.Services
+{
+    /// <summary>
+    /// Adapts the static core expense service to IExpenseService, turning failed results into
+    /// exceptions.
+    /// </summary>
+    public class ExpenseService : IExpenseService
+    {
+        private readonly IMapper _mapper;
+
+        public ExpenseService(IMapper mapper)
+        {
+            _mapper = mapper;
+        }
+
+        /// <summary>
+        /// Returns the Id of the expense the core service created, not the one passed in.
+        /// </summary>
+        public async Task<int> CreateExpenseAsync(ExpenseMinimal expense, string login, string token, CancellationToken cancellationToken)
+        {
+            var result = await GartaRio.Services.ExpenseService.CreateExpenseAsync(
+                expense, login, token, cancellationToken
+            );
+
+            // A failed result becomes an exception carrying the service's message, so callers
+            // never get an Id from a failure.
+            if (!result.IsSuccess) throw new InvalidOperationException(result.ErrorMessage);
+
+            return result.Value.Id;
+        }
+
+        public async Task<ExpenseMinimal> GetExpenseAsync(int id, string login, string token, CancellationToken cancellationToken)
+        {
+            // The core service takes the id as a string.
+            var result = await GartaRio.Services.ExpenseService.GetExpenseAsync(
+                id.ToString(), login, token, cancellationToken
+            );
+
+            if (!result.IsSuccess) throw new InvalidOperationException(result.ErrorMessage);
+
+            return result.Value;
+
+        }
+
+        public async Task<ObservableRangeCollection<ExpenseMinimal>> GetExpensesAsync(
+            string? login,
+            string token,
+            CancellationToken cancellationToken,
+            int offset = 0,        // nombre d'éléments à ignorer
+            int limit = int.MaxValue // nombre maximum d'éléments à retourner
+        )
+        {
+            // The whole list is fetched every time; offset and limit only trim it here in memory.
+            var result = await GartaRio.Services.ExpenseService.GetListExpensesAsync(
+                login, token, cancellationToken
+            );
+
+            if (!result.IsSuccess) throw new InvalidOperationException(result.ErrorMessage);
+
+            var query = result.Value.AsQueryable();
+
+            // A zero or negative offset skips nothing. For example, offset 20 with limit 10 yields
+            // items 21 to 30 of the list as returned.
+            if (offset > 0)
+                query = query.Skip(offset);
+
+            // int.MaxValue means no limit, so Take is left out and every remaining item comes
+            // back.
+            if (limit < int.MaxValue)
+                query = query.Take(limit);
+
+            // The sort runs after Skip/Take, so it orders only the page just cut, not the full
+            // list. Ascending by date, ties broken by description descending.
+            var expensesPaginated = query.OrderBy(e => e.Date).ThenByDescending(e => e.Description).ToList();
+
+            return new ObservableRangeCollection<ExpenseMinimal>(expensesPaginated);
+        }
+
+    }
+}

@@ -1,0 +1,8 @@
+namespace GartaRio.Requests;
+
+/// <summary>
+/// Adds no fields: the inherited user credentials alone select the cars.
+/// </summary>
+public class GetUserCarsRequest : RequestBase
+{
+}
