@@ -10,7 +10,6 @@ using Android.Views;
 using AndroidX.Core.App;
 using AndroidX.Core.Content;
 using CommunityToolkit.Maui.Storage;
-using BraleTec.Droid.Platform.Helpers;
 using Application = Android.App.Application;
 using Environment = System.Environment;
 using Permission = Android.Content.PM.Permission;
@@ -218,7 +217,7 @@ class DeviceSystem : IDeviceSystem
         {
             try
             {
-                var cure = Microsoft.Maui.ApplicationModel.Platform.CurrentActivity;
+                var cure = Application.CurrentActivity;
                 if (ContextCompat.CheckSelfPermission(context, _permission) != Permission.Granted)
                 {
                     string[] permissions1 = {_permission};

@@ -190,7 +190,7 @@ namespace BraleTec.Droid
             intent.PutExtra(Android.Media.RingtoneManager.ExtraRingtoneShowSilent, false);
             intent.PutExtra(Android.Media.RingtoneManager.ExtraRingtoneShowDefault, false);
             intent.PutExtra(Android.Media.RingtoneManager.ExtraRingtoneExistingUri, Android.Media.RingtoneManager.GetDefaultUri(Android.Media.RingtoneType.Alarm));
-            var current = Microsoft.Maui.ApplicationModel.Platform.CurrentActivity;
+            var current = Android.App.Application.CurrentActivity;
             // Result code 0 must be handled by the current activity's result callback to get the
             // chosen ringtone.
             current.StartActivityForResult(intent, 0);

@@ -1,0 +1,137 @@
+// Stand-in for Mono.Android's Android.App: the app's context and current activity, alarms that fire broadcast
+// receivers through timers, notifications kept in a list and printed to the console, alert dialog builder.
+using System.Reflection;
+using Android.Content;
+
+namespace Android.App
+{
+    public static class Application
+    {
+        /// <summary>Root of the phone's storage for this app; the host sets it.</summary>
+        public static string StorageFolder { get; set; } = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile), ".android-standin");
+        /// <summary>The installed app; when unset, the first assembly that asks for its package.</summary>
+        public static Assembly AppAssembly { get; set; }
+        public static Context Context { get; } = new();
+        public static Activity CurrentActivity { get; set; } = new();
+    }
+
+    public class Activity : Context
+    {
+        public void StartActivityForResult(Intent intent, int requestCode) => Console.WriteLine($"[Android screen] opens {intent} (request {requestCode})");
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class BroadcastReceiverAttribute : Attribute
+    {
+        public bool Enabled { get; set; }
+        public bool Exported { get; set; }
+    }
+
+    [Flags]
+    public enum PendingIntentFlags { UpdateCurrent = 0x08000000, Immutable = 0x04000000 }
+
+    public class PendingIntent
+    {
+        static readonly Dictionary<string, PendingIntent> pending = new();
+        readonly Context context;
+        Intent intent;
+
+        PendingIntent(Context context, Intent intent) { this.context = context; this.intent = intent; }
+
+        public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
+        {
+            var key = $"{requestCode}|{intent.Component}|{intent.Action}|{intent.Data}";
+            lock (pending)
+            {
+                if (!pending.TryGetValue(key, out var p)) return pending[key] = new(context, intent);
+                if (flags.HasFlag(PendingIntentFlags.UpdateCurrent)) p.intent = intent;
+                return p;
+            }
+        }
+
+        internal void Send() => ((BroadcastReceiver)Activator.CreateInstance(intent.Component)).OnReceive(context, intent);
+    }
+
+    public enum AlarmType { RtcWakeup = 0 }
+
+    public class AlarmManager
+    {
+        static readonly Dictionary<PendingIntent, Timer> alarms = new();
+
+        public void SetExact(AlarmType type, long triggerAtMillis, PendingIntent operation)
+        {
+            lock (alarms)
+            {
+                Cancel(operation);
+                alarms[operation] = new Timer(_ =>
+                {
+                    lock (alarms) if (!alarms.Remove(operation)) return;
+                    operation.Send();
+                }, null, Math.Clamp(triggerAtMillis - Java.Lang.JavaSystem.CurrentTimeMillis(), 0, uint.MaxValue - 1L), Timeout.Infinite);
+            }
+        }
+
+        public void SetExactAndAllowWhileIdle(AlarmType type, long triggerAtMillis, PendingIntent operation) => SetExact(type, triggerAtMillis, operation);
+
+        public void Cancel(PendingIntent operation)
+        {
+            lock (alarms) if (alarms.Remove(operation, out var timer)) timer.Dispose();
+        }
+    }
+
+    public enum NotificationImportance { Default = 3 }
+    public enum NotificationPriority { High = 1 }
+
+    public record NotificationChannel(string Id, string Name, NotificationImportance Importance);
+    public record Notification(string ChannelId, string Title, string Text);
+
+    public class NotificationManager
+    {
+        static readonly SortedDictionary<int, Notification> shown = new();
+        static readonly HashSet<string> channels = new();
+
+        /// <summary>The notifications in the status bar, until cancelled.</summary>
+        public static IReadOnlyDictionary<int, Notification> Shown { get { lock (shown) return new SortedDictionary<int, Notification>(shown); } }
+
+        public static NotificationManager FromContext(Context context) => new();
+
+        public void CreateNotificationChannel(NotificationChannel channel) { lock (shown) channels.Add(channel.Id); }
+
+        public void Notify(int id, Notification notification)
+        {
+            lock (shown)
+            {
+                if (!channels.Contains(notification.ChannelId)) return;
+                shown[id] = notification;
+            }
+            Console.WriteLine($"[Android notification] #{id} {notification.Title}: {notification.Text}");
+        }
+
+        public void Cancel(int id)
+        {
+            lock (shown) if (!shown.Remove(id)) return;
+            Console.WriteLine($"[Android notification] #{id} cancelled");
+        }
+
+        public void CancelAll()
+        {
+            lock (shown) shown.Clear();
+            Console.WriteLine("[Android notification] all cancelled");
+        }
+    }
+
+    public class AlertDialog
+    {
+        /// <summary>Builds a dialog; nothing shows until it is shown.</summary>
+        public class Builder
+        {
+            public Builder(Context context) { }
+            public Builder SetMessage(string message) => this;
+            public Builder SetCancelable(bool cancelable) => this;
+            public Builder SetIcon(int iconId) => this;
+            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => this;
+            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => this;
+            public AlertDialog Create() => new();
+        }
+    }
+}

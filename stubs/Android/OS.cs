@@ -1,0 +1,125 @@
+// Stand-in for Mono.Android's Android.OS, Android.Provider, Android.Telephony, Android.Util, Android.Views and
+// the Android.Manifest / Android.Resource constants: device values stable per storage folder, public folders
+// under the storage folder, wake locks and vibrator on the console, log to the console.
+using System.Security.Cryptography;
+using System.Text;
+using Android.App;
+using Android.Content;
+
+namespace Android
+{
+    public static class Manifest
+    {
+        public static class Permission
+        {
+            public const string Camera = "android.permission.CAMERA";
+            public const string ReadExternalStorage = "android.permission.READ_EXTERNAL_STORAGE";
+            public const string WriteExternalStorage = "android.permission.WRITE_EXTERNAL_STORAGE";
+        }
+    }
+
+    public static class Resource
+    {
+        public static class Drawable
+        {
+            public const int StatSysWarning = 17301543;
+            public const int StatNotifyError = 17301624;
+        }
+    }
+}
+
+namespace Android.OS
+{
+    public enum BuildVersionCodes { M = 23, O = 26 }
+
+    public static class Build
+    {
+        public static string Manufacturer => "Stand-in";
+        public static string Model => "Phone";
+        public static string Serial => Id("serial")[..12];
+
+        public static class VERSION
+        {
+            public static BuildVersionCodes SdkInt => (BuildVersionCodes)34;
+        }
+
+        internal static string Id(string kind) =>
+            Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(kind + Path.GetFullPath(Application.StorageFolder))));
+    }
+
+    public static class Environment
+    {
+        public const string DirectoryDocuments = "Documents", DirectoryDcim = "DCIM";
+
+        public static Java.IO.File GetExternalStoragePublicDirectory(string type) =>
+            new(Directory.CreateDirectory(Path.Combine(Application.StorageFolder, type)).FullName);
+    }
+
+    public enum WakeLockFlags { Partial = 1 }
+
+    public class PowerManager
+    {
+        public WakeLock NewWakeLock(WakeLockFlags levelAndFlags, string tag) => new(tag);
+
+        public class WakeLock(string tag)
+        {
+            DateTime heldUntil;
+
+            public bool IsHeld => DateTime.UtcNow < heldUntil;
+
+            public void Acquire(long timeout)
+            {
+                heldUntil = DateTime.UtcNow.AddMilliseconds(timeout);
+                Console.WriteLine($"[Android power] wake lock '{tag}' held for {timeout} ms");
+            }
+
+            public void Release()
+            {
+                heldUntil = default;
+                Console.WriteLine($"[Android power] wake lock '{tag}' released");
+            }
+        }
+    }
+
+    public class Vibrator
+    {
+        public void Vibrate(long milliseconds) => Console.WriteLine($"[Android vibrator] vibrates {milliseconds} ms");
+    }
+}
+
+namespace Android.Provider
+{
+    public static class Settings
+    {
+        public static class Secure
+        {
+            public const string AndroidId = "android_id";
+
+            public static string GetString(ContentResolver resolver, string name) =>
+                name == AndroidId ? OS.Build.Id(name)[..16].ToLowerInvariant() : null;
+        }
+    }
+}
+
+namespace Android.Telephony
+{
+    public class TelephonyManager
+    {
+        public string DeviceId => (Convert.ToUInt64(OS.Build.Id("imei")[..15], 16) % 1_000_000_000_000_000).ToString("D15");
+    }
+}
+
+namespace Android.Util
+{
+    public static class Log
+    {
+        public static void Info(string tag, string msg) => Console.WriteLine($"[Android log] I/{tag}: {msg}");
+        public static void Error(string tag, string msg) => Console.WriteLine($"[Android log] E/{tag}: {msg}");
+    }
+}
+
+namespace Android.Views
+{
+    // The app names this namespace but uses none of its types.
+    static class Unused { }
+}
