@@ -1,6 +1,7 @@
 // Stands in for the phone and MAUI's platform part: starts the app, runs its UI thread, shows the current page
 // as text and carries out typed commands (touches, typing, device settings).
 using System.Globalization;
+using Acr.UserDialogs;
 using System.Net;
 using System.Reflection;
 using System.Text;
@@ -25,9 +26,13 @@ sealed class Device
         _ui.Crashed += e => Event("app error: " + e);
         _essentials.Install(_ui);
         DispatcherProvider.SetCurrent(_ui);
+        Android.App.Application.StorageFolder = _essentials.Folder;
+        Android.App.Application.AppAssembly = typeof(BraleTec.App).Assembly;
+        UserDialogs.Toasted += text => Event("toast: " + text);
         _ui.Invoke(() =>
         {
-            var app = Host.CreateApp(_essentials.Folder, serverUri);
+            var app = BraleTec.MauiProgram.CreateMauiApp();
+            if (serverUri != null) BraleTec.Parameters.Instance.WebServiceUri = serverUri;
             var context = new MauiContext(new PhoneServices(app.Services, _dialogs));
             var application = (Application)app.Services.GetRequiredService<IApplication>();
             _window = (Window)((IApplication)application).CreateWindow(new ActivationState(context));
@@ -73,10 +78,8 @@ sealed class Device
         _ui.Invoke(() =>
         {
             try { Execute(words[0], rest); }
-            catch (Exception e) when (e is FormatException or ArgumentException or IndexOutOfRangeException or InvalidOperationException)
-            {
-                Event($"cannot do '{line}': {e.Message}");
-            }
+            catch (Exception e) when (e is Refused or FormatException) { Event($"cannot do '{line}': {e.Message}"); }
+            catch (Exception e) { Event("app error: " + e); }
             return 0;
         });
         _ui.Settle();
@@ -84,15 +87,15 @@ sealed class Device
     }
 
     T Element<T>(string number) where T : class =>
-        _elements.ElementAtOrDefault(int.Parse(number) - 1) as T ?? throw new ArgumentException($"element {number} is no {typeof(T).Name}");
+        _elements.ElementAtOrDefault(int.Parse(number) - 1) as T ?? throw new Refused($"element {number} is no {typeof(T).Name}");
 
     static T Enabled<T>(T element) where T : VisualElement =>
-        element.IsEnabled ? element : throw new InvalidOperationException("it is disabled");
+        element.IsEnabled ? element : throw new Refused("it is disabled");
 
     void Execute(string command, string rest)
     {
         var args = rest.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
-        string Arg(int i) => i < args.Length ? args[i] : throw new ArgumentException("missing argument");
+        string Arg(int i) => i < args.Length ? args[i] : throw new Refused("missing argument");
         switch (command)
         {
             case "show": break;
@@ -105,24 +108,24 @@ sealed class Device
             case "pick":
                 var picker = Enabled(Element<Picker>(Arg(0)));
                 var index = picker.Items.IndexOf(picker.Items.FirstOrDefault(i => string.Equals(i, Arg(1), StringComparison.OrdinalIgnoreCase)));
-                picker.SelectedIndex = index >= 0 ? index : throw new ArgumentException($"no item '{Arg(1)}'");
+                picker.SelectedIndex = index >= 0 ? index : throw new Refused($"no item '{Arg(1)}'");
                 break;
             case "toggle":
                 var element = Element<VisualElement>(Arg(0));
                 if (Enabled(element) is Switch sw) sw.IsToggled = !sw.IsToggled;
                 else if (element is CheckBox box) box.IsChecked = !box.IsChecked;
-                else throw new ArgumentException("no switch");
+                else throw new Refused("no switch");
                 break;
             case "date": Enabled(Element<DatePicker>(Arg(0))).Date = DateTime.ParseExact(Arg(1), "yyyy-MM-dd", CultureInfo.InvariantCulture); break;
             case "time": Enabled(Element<TimePicker>(Arg(0))).Time = TimeSpan.ParseExact(Arg(1), @"hh\:mm", CultureInfo.InvariantCulture); break;
             case "menu":
-                var item = _menu.ElementAtOrDefault(int.Parse(Arg(0)) - 1) ?? throw new ArgumentException("no such menu item");
-                if (!item.IsEnabled) throw new InvalidOperationException("it is disabled");
+                var item = _menu.ElementAtOrDefault(int.Parse(Arg(0)) - 1) ?? throw new Refused("no such menu item");
+                if (!item.IsEnabled) throw new Refused("it is disabled");
                 ((IMenuItemController)item).Activate();
                 break;
             case "answer":
-                var dialog = _dialogs.LastOrDefault() ?? throw new InvalidOperationException("no dialog is open");
-                if (!dialog.Answer(rest)) throw new ArgumentException("not one of its choices");
+                var dialog = _dialogs.LastOrDefault() ?? throw new Refused("no dialog is open");
+                if (!dialog.Answer(rest)) throw new Refused("not one of its choices");
                 break;
             case "back":
                 if (_dialogs.LastOrDefault() is { } open) open.Back();
@@ -137,7 +140,7 @@ sealed class Device
             case "net": _essentials.SetNetwork(rest == "on"); break;
             case "deny": Essentials.Denied.Add(rest); break;
             case "allow": Essentials.Denied.Remove(rest); break;
-            default: throw new ArgumentException("unknown command");
+            default: throw new Refused("unknown command");
         }
     }
 
@@ -150,12 +153,14 @@ sealed class Device
             if (item.List.SelectionMode != SelectionMode.None) item.List.SelectedItem = item.Data;
             target = item.View;
         }
-        if (target is not View view) throw new ArgumentException("nothing to tap");
+        if (target is not View view) throw new Refused("nothing to tap");
         Enabled(view);
         if (view is Button button) for (var i = 0; i < taps; i++) button.SendClicked();
         foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().Where(g => g.NumberOfTapsRequired == taps))
             SendTapped.Invoke(tap, [view, null]);
     }
+
+    sealed class Refused(string message) : Exception(message);
 
     /// <summary>A row of a collection view: its item and the view made from the item template.</summary>
     sealed record Item(SelectableItemsView List, object Data, View View);
@@ -183,7 +188,7 @@ sealed class Device
             Walk(page, 0, text);
         }
         foreach (var dialog in _dialogs) text.AppendLine("-- " + dialog.Text.Replace("\n", "\n   "));
-        foreach (var line in Host.Overlay()) text.AppendLine(line);
+        if (UserDialogs.CurrentLoading != null) text.AppendLine("-- loading: " + UserDialogs.CurrentLoading);
         return text.ToString();
     }
 

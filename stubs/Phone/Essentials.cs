@@ -100,7 +100,7 @@ sealed class Essentials : IFileSystem, IConnectivity, IGeolocation, IMediaPicker
     public string PackageName => "com.ralvatia_ag_informatik.braletec";
     public string Name => "BraleTec";
     public string VersionString => Version.ToString(3);
-    public Version Version => Assembly.GetEntryAssembly()?.GetName().Version ?? new Version(1, 0, 0);
+    public Version Version => typeof(BraleTec.App).Assembly.GetName().Version;
     public string BuildString => Version.Build.ToString();
     public void ShowSettingsUI() => Print("settings app opened");
     public AppTheme RequestedTheme => AppTheme.Dark;

@@ -1,0 +1,21 @@
+namespace BraleTec
+{
+    public static class MauiProgram
+    {
+        /// <summary>
+        /// Called by the platform at start: sets the platform services the app reads from App, then builds the MAUI app.
+        /// </summary>
+        public static MauiApp CreateMauiApp()
+        {
+            var context = Android.App.Application.Context;
+            App.UserSettings = new Droid.UserSettingsController(context);
+            App.Notifier = new Droid.NotificatorController(context);
+            App.DeviceSystem = new Droid.DeviceSystem(context);
+            App.ImageResizer = new ImageResizer();
+
+            var builder = MauiApp.CreateBuilder();
+            builder.UseMauiApp<App>();
+            return builder.Build();
+        }
+    }
+}
