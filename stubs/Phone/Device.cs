@@ -7,7 +7,7 @@ using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 
-namespace StandIn;
+namespace StandInPhone;
 
 sealed class Device
 {

@@ -3,7 +3,7 @@
 using System.Reflection;
 using HarmonyLib;
 
-namespace StandIn;
+namespace StandInPhone;
 
 sealed class Essentials : IFileSystem, IConnectivity, IGeolocation, IMediaPicker, IShare, IClipboard, ILauncher, IAppInfo
 {

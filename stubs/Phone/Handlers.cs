@@ -2,7 +2,7 @@
 // prompt dialogs, which MAUI looks up as keyed services of the window's MauiContext.
 using Microsoft.Extensions.DependencyInjection;
 
-namespace StandIn;
+namespace StandInPhone;
 
 sealed class WindowHandler() : ElementHandler<IWindow, object>(new PropertyMapper<IWindow, WindowHandler>())
 {

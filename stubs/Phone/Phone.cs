@@ -3,7 +3,7 @@
 using System.Reflection;
 using System.Runtime.Loader;
 
-namespace StandIn;
+namespace StandInPhone;
 
 public sealed class Phone
 {

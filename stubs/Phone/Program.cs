@@ -1,5 +1,5 @@
 // Stands in for the phone itself: `dotnet run --project stubs/Phone -- <storage folder>`, then commands on stdin.
-namespace StandIn;
+namespace StandInPhone;
 
 static class Program
 {

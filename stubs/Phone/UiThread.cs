@@ -2,7 +2,7 @@
 using System.Collections.Concurrent;
 using System.Diagnostics;
 
-namespace StandIn;
+namespace StandInPhone;
 
 sealed class UiThread : SynchronizationContext, IDispatcherProvider, IDispatcher
 {
