@@ -378,15 +378,15 @@ public class AbsencesEditPage : DefaultView
             {
                 // All day is stored as 00:00:00 on the first day to 23:59:59 on the last, e.g. 3rd
                 // to 5th becomes 3rd 00:00:00 to 5th 23:59:59; the time pickers are ignored.
-                editAbsence.DateFrom = new DateTime(fldDateFrom.Date.Year, fldDateFrom.Date.Month, fldDateFrom.Date.Day, 0, 0, 0);
-                editAbsence.DateTo = new DateTime(fldDateTo.Date.Year, fldDateTo.Date.Month, fldDateTo.Date.Day, 23, 59, 59);
+                editAbsence.DateFrom = new DateTime(fldDateFrom.Date.Value.Year, fldDateFrom.Date.Value.Month, fldDateFrom.Date.Value.Day, 0, 0, 0);
+                editAbsence.DateTo = new DateTime(fldDateTo.Date.Value.Year, fldDateTo.Date.Value.Month, fldDateTo.Date.Value.Day, 23, 59, 59);
             }
             else
             {
                 // Milliseconds of the picked time are dropped; only hours, minutes and seconds are
                 // kept.
-                editAbsence.DateFrom = new DateTime(fldDateFrom.Date.Year, fldDateFrom.Date.Month, fldDateFrom.Date.Day, fldTimeFrom.Time.Hours, fldTimeFrom.Time.Minutes, fldTimeFrom.Time.Seconds);
-                editAbsence.DateTo = new DateTime(fldDateTo.Date.Year, fldDateTo.Date.Month, fldDateTo.Date.Day, fldTimeTo.Time.Hours, fldTimeTo.Time.Minutes, fldTimeTo.Time.Seconds);
+                editAbsence.DateFrom = new DateTime(fldDateFrom.Date.Value.Year, fldDateFrom.Date.Value.Month, fldDateFrom.Date.Value.Day, fldTimeFrom.Time.Value.Hours, fldTimeFrom.Time.Value.Minutes, fldTimeFrom.Time.Value.Seconds);
+                editAbsence.DateTo = new DateTime(fldDateTo.Date.Value.Year, fldDateTo.Date.Value.Month, fldDateTo.Date.Value.Day, fldTimeTo.Time.Value.Hours, fldTimeTo.Time.Value.Minutes, fldTimeTo.Time.Value.Seconds);
             }
             editAbsence.ReasonID = GetAbsenceReasonID();
             editAbsence.Notice = fldComment.Text;

@@ -456,7 +456,7 @@ namespace BraleTec
 					else
 					{
 						Params.Offline = true;
-						Mission.ClearAdditionalInfo(false);
+						Mission.ClearAdditionalInfo(true);
 					}
 				}
 			}

@@ -1,7 +1,6 @@
 using Microsoft.Maui.Controls;
 using BraleTec.Resources;
 using BraleTec;
-using BraleTec.Models;
 using BraleTec.Services;
 
 

@@ -450,7 +450,7 @@ namespace BraleTec
 
                         _params.LoggedIn = false;
 
-                        App.Notifier.Notify(AppResource.Field_Warning, AppResource.Text_ModeChange, (int)NotificationType.WARN, true, false);
+                        App.Notifier.Notify(AppResource.Field_Warning, AppResource.Text_ModeChange, (int)NotificationType.Warning, true, false);
                     }
                 }
                 else

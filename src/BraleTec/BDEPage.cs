@@ -37,8 +37,8 @@ namespace BraleTec
         ToolbarItem  WarningGPS;
         Image btnAnalyses, btnAdditionBDE;
         Image btnPendingJobs;
-        Timer ReloadBDEActiveTimer;
-        Timer RetryGPSTimer;
+        Model.Timer ReloadBDEActiveTimer;
+        Model.Timer RetryGPSTimer;
         #endregion
 
         #region Fields
@@ -78,16 +78,16 @@ namespace BraleTec
                 Mission.OnBDECommentChanged += Mission_OnBDECommentChanged;
                 Mission.OnBDEPictureListChanged += Mission_OnBDEPictureListChanged;
 
-                RetryGPSTimer = new Timer();
+                RetryGPSTimer = new Model.Timer();
                 RetryGPSTimer.OnTick += RetryGPSTimer_OnTick;
-                ReloadBDEActiveTimer = new Timer();
+                ReloadBDEActiveTimer = new Model.Timer();
                 ReloadBDEActiveTimer.OnTick += ReloadBDEActiveTimer_OnTick;
 
                 #endregion
 
                 BDEController = new BDEPageController(this);
                 AuthController = new AuthenticationController(this);
-                AddController = new AdditionsController();
+                AddController = new AdditionsController(null, true);
 
                 Title = AppResource.Field_BDE;
 

@@ -11,8 +11,6 @@ using BraleTec.Services;
 using BraleTec.Control;
 using BraleTec.Model;
 using BraleTec.Services;
-using BraleTec.Views.Activities.Base;
-using BraleTec.Views.Activities.BDE;
 using AppResource = BraleTec.Resources.AppResource;
 
 namespace BraleTec;
@@ -172,7 +170,7 @@ internal class BDEPageController : ConnectionController
             return;
         }
 
-        if (gpsResult.Result == GPSResult.ResultCode.Okay || gpsResult.Result == GPSResult.ResultCode.AccuracyOutOfTolerance)
+        if (gpsResult.Result == GPSResult.ResultCode.Success || gpsResult.Result == GPSResult.ResultCode.AccuracyOutOfTolerance)
         {
             act.GPSLatitude = (float)gpsResult.LAT;
             act.GPSLongitude = (float)gpsResult.LONG;
@@ -307,7 +305,7 @@ internal class BDEPageController : ConnectionController
 
                     // The queued action is deleted here and again after both branches.
                     // CurrentActionId is reset only in finally.
-                    OfflineDataController.DeleteComeWsActions(Params.CurrentActionId);
+                    OfflineDataController.DeleteComeBdewsActions(Params.CurrentActionId);
 
                     if (e.ComeBDEResult != 0)
                     {
@@ -353,7 +351,7 @@ internal class BDEPageController : ConnectionController
                     }
                 }
                 
-                OfflineDataController.DeleteComeWsActions(Params.CurrentActionId);
+                OfflineDataController.DeleteComeBdewsActions(Params.CurrentActionId);
 
                 Params.IsLoading = string.Empty;
             }
@@ -443,7 +441,7 @@ internal class BDEPageController : ConnectionController
                 return;
             }
 
-            if (gpsResult.Result == GPSResult.ResultCode.Okay || gpsResult.Result == GPSResult.ResultCode.AccuracyOutOfTolerance)
+            if (gpsResult.Result == GPSResult.ResultCode.Success || gpsResult.Result == GPSResult.ResultCode.AccuracyOutOfTolerance)
             {
                 act.GPSLatitude = (float)gpsResult.LAT;
                 act.GPSLongitude = (float)gpsResult.LONG;

@@ -17,7 +17,7 @@ using BraleTec.Helpers;
 using BraleTec.Services;
 using BraleTec.ViewModels;
 using GartaRio;
-using static BraleTec.Control.MissionController;
+using static BraleTec.MissionController;
 using Microsoft.Maui;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
@@ -1455,12 +1455,12 @@ namespace BraleTec
                     {
                         case GPSResult.ResultCode.LocationDisabled:
 
-                            App.Notifier.Notify(BraleTec.Resources.AppResource.Field_Warning, BraleTec.Resources.AppResource.Error_EnableLocationServices);
+                            App.Notifier.Notify(BraleTec.Resources.AppResource.Field_Warning, BraleTec.Resources.AppResource.Error_EnableLocationServices, 3);
                             break;
 
                         case GPSResult.ResultCode.LocationWhenInUseNotGranted:
 
-                            App.Notifier.Notify(BraleTec.Resources.AppResource.Field_Warning, BraleTec.Resources.AppResource.Error_LocationPermissions);
+                            App.Notifier.Notify(BraleTec.Resources.AppResource.Field_Warning, BraleTec.Resources.AppResource.Error_LocationPermissions, 3);
                             break;
 
                         case GPSResult.ResultCode.Unknown:
@@ -1468,7 +1468,7 @@ namespace BraleTec
                         case GPSResult.ResultCode.PositionNotReceived:
                         case GPSResult.ResultCode.Error:
 
-                            App.Notifier.Notify(BraleTec.Resources.AppResource.Field_Warning, BraleTec.Resources.AppResource.Error_GPSService);
+                            App.Notifier.Notify(BraleTec.Resources.AppResource.Field_Warning, BraleTec.Resources.AppResource.Error_GPSService, 3);
                             break;
                     }
                 }
@@ -1481,7 +1481,7 @@ namespace BraleTec
 
         private void InternetWarning()
         {
-            App.Notifier.Notify(BraleTec.Resources.AppResource.Field_Warning, BraleTec.Resources.AppResource.Error_Internet);
+            App.Notifier.Notify(BraleTec.Resources.AppResource.Field_Warning, BraleTec.Resources.AppResource.Error_Internet, 3);
         }
     }
 }

@@ -602,7 +602,7 @@ namespace BraleTec
 
                 // A fix outside the tolerance is still sent, with its real accuracy. The server,
                 // not the app, decides whether it is acceptable.
-                if (result.Result == GPSResult.ResultCode.Ok
+                if (result.Result == GPSResult.ResultCode.Success
                     || result.Result == GPSResult.ResultCode.AccuracyOutOfTolerance)
                 {
                     activity.GPSLatitude = (float)result.LAT;
@@ -1009,7 +1009,7 @@ namespace BraleTec
                         return;
                     }
 
-                    if (result.Result == GPSResult.ResultCode.Ok
+                    if (result.Result == GPSResult.ResultCode.Success
                         || result.Result == GPSResult.ResultCode.AccuracyOutOfTolerance)
                     {
                         act.GPSLatitude = (float)result.LAT;
