@@ -1,5 +1,4 @@
 using GartaRio.Helpers;
-using GartaRio.Interface;
 using GartaRio.Model;
 using GartaRio.Services;
 

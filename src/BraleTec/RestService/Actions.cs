@@ -131,7 +131,7 @@ namespace BraleTec.RestService
             request.Identifier = Guid.NewGuid();
             expense.ExpenseGuid = request.Identifier.ToString();
             // The status records whether the expense was created while offline.
-            expense.Status = isOnline ? ExpenseStatus.Created : ExpenseStatus.OfflineCreated;
+            expense.Status = isOnline ? ExpenseStatus.Waiting : ExpenseStatus.Offline;
 
             var retId = OfflineDataController.SaveExpenseRequest("InsertExpense", request, expense);
             if (isOnline)
@@ -273,7 +273,7 @@ namespace BraleTec.RestService
             bool isOnline = _connectivityService.HasInternet();
             request.Identifier = Guid.NewGuid();
             car.CarGuid = request.Identifier.ToString();
-            car.Status = isOnline ? ExpenseStatus.Created : ExpenseStatus.OfflineCreated;
+            car.Status = isOnline ? ExpenseStatus.Waiting : ExpenseStatus.Offline;
 
             var retId = OfflineDataController.SaveCarRequest("InsertCar", request, car);
             if (isOnline)

@@ -1,7 +1,5 @@
 using AutoMapper;
 using BraleTec.Interface;
-using BraleTec.Services.CommissionsService;
-using GartaRio.DTO.Expense;
 using GartaRio.Helpers;
 using GartaRio.Model;
 using ExpenseMinimal = GartaRio.Model.Expense;

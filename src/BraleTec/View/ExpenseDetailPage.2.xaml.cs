@@ -5,11 +5,8 @@ using static Microsoft.Maui.ApplicationModel.Permissions;
 using GartaRio.Model;
 using GartaRio.Helpers;
 using BraleTec.View.Controls;
-using ZXing.Net.Maui;
 using BraleTec.Ressources;
-using BraleTec.ViewModels.Abstract;
 using Colors = Microsoft.Maui.Graphics.Colors;
-using Prism.Ioc;
 using Prism.Commands;
 
 namespace BraleTec.View;
@@ -22,6 +19,7 @@ public partial class ExpenseDetailPage : ContentPageExtended
     {
         // Builds the XAML controls before the binding context is set.
         InitializeComponent();
+        ReceiptsView.ItemTemplate = CreateReceiptTemplate();
         // The view model is injected, so bindings resolve against that instance from the start.
         BindingContext = expenseDetailViewModel;
     }

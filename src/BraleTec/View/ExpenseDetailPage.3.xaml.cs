@@ -7,11 +7,6 @@ using Microsoft.Maui.Controls;
 
 public partial class ExpenseDetailPage : ContentPageExtended
 {
-    public ExpenseDetailPage()
-    {
-        InitializeComponent();
-    }
-
     // Item template for a receipt: a small top spacer and the receipt picture, tappable
     private DataTemplate CreateReceiptTemplate()
     {

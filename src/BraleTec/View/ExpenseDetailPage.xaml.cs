@@ -10,11 +10,13 @@ public partial class ExpenseDetailPage : ContentPageExtended
 	public ExpenseDetailPage()
 	{
 		InitializeComponent();
+		ReceiptsView.ItemTemplate = CreateReceiptTemplate();
 	}
 
     public ExpenseDetailPage(ExpenseViewModel selectedExpense, int defaultCurrencyId)
     {
         InitializeComponent();
+        ReceiptsView.ItemTemplate = CreateReceiptTemplate();
 
         BindingContext = new ExpenseDetailViewModel(selectedExpense, defaultCurrencyId);
 

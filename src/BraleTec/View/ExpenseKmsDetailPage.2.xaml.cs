@@ -6,10 +6,8 @@ using Microsoft.Maui.Devices;
 using Microsoft.Maui.Graphics;
 using BraleTec.Resources;
 using GartaRio.Model;
-using GartaRio.Services.ModelAPIService;
 using BraleTec.Converters;
 using BraleTec.Custom;
-using BraleTec.Utils;
 using BraleTec.ViewModels;
 
 namespace BraleTec.View;

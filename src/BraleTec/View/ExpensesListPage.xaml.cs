@@ -165,7 +165,7 @@ public partial class ExpensesListPage : ContentPage
         }
     }
 
-    private async void TapGestureRecognizer_OnTapped(object sender, EventArgs e)
+    internal async void TapGestureRecognizer_OnTapped(object sender, EventArgs e)
     {
         Image image = (Image)sender;
 

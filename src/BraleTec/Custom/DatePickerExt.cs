@@ -1,0 +1,9 @@
+namespace BraleTec.Custom
+{
+    /// <summary>
+    /// The month picker of the expenses list.
+    /// </summary>
+    public class DatePickerExt : DatePicker
+    {
+    }
+}
