@@ -13,6 +13,8 @@ namespace Prism.Commands
 
         public bool CanExecute(object parameter) => true;
 
+        public void Execute() => _execute();
+
         public void Execute(object parameter) => _execute();
     }
 }
