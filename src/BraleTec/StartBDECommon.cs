@@ -1,3 +1,5 @@
+using BraleTec.Resources;
+
 namespace BraleTec
 {
     /// <summary>
@@ -26,8 +28,8 @@ namespace BraleTec
         /// </summary>
         public async Task ShowEvaluationMenu()
         {
-            var evaluations = Parameters.Instance.EvaluationList ?? new List<ServiceReference1.Evaluation>();
-            string action = await DisplayActionSheet(Resources.AppResource.Field_Analyses, Resources.AppResource.Field_Cancel, null, evaluations.Select(e => e.Name).ToArray());
+            var evaluations = Parameters.Instance.EvaluationList;
+            string action = await DisplayActionSheet(AppResource.Field_Analyses, AppResource.Field_Cancel, null, evaluations.Select(e => e.Name).ToArray());
 
             var evaluation = evaluations.FirstOrDefault(e => e.Name == action);
             if (evaluation != null)

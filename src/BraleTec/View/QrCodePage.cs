@@ -22,7 +22,7 @@ namespace BraleTec.View
             BackgroundColor = Colors.Black;
             reader = new CameraBarcodeReaderView
             {
-                Options = new BarcodeReaderOptions { Formats = BarcodeFormats.TwoDimensional, AutoRotate = true, Multiple = false },
+                Options = new BarcodeReaderOptions { Formats = BarcodeFormat.QrCode, AutoRotate = true },
                 IsDetecting = true
             };
             reader.BarcodesDetected += Reader_BarcodesDetected;
