@@ -8,8 +8,8 @@ namespace BraleTec.Services
     public static class HtmlMessageService
     {
         /// <summary>
-        /// Puts the server's fragment where the template has {0}; Replace, not Format, because the
-        /// template's CSS has braces of its own.
+        /// Puts the server's fragment where the template has {0}; Replace leaves any braces of
+        /// style rules in the template alone.
         /// </summary>
         public static string CreateNextMissionHtml(string fragment)
         {
