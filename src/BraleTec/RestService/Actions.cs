@@ -177,7 +177,7 @@ namespace BraleTec.RestService
         {
             // The GUID string must be in a valid format, or the Guid constructor throws before
             // anything is saved.
-            var request = new DeleteExpenseRequest { ExpenseId = expenseId, Identifier = new Guid(expenseGuid) };
+            var request = new DeleteExpenseRequest { ExpenseId = expenseId, Identifier = new Guid(expenseGuid), UserInitials = SessionObject.Instance.WSLogin.Initials, UserPasswordHash = SessionObject.Instance.WSLogin.PasswordHash };
             // The delete is queued under a name that UploadOfflineRecords does not handle, so a
             // queued delete makes that upload stop with false.
             var ret = OfflineDataController.SaveDeleteExpenseRequest("DeleteExpenseRequest", request);
