@@ -131,7 +131,7 @@ namespace BraleTec.RestService
             request.Identifier = Guid.NewGuid();
             expense.ExpenseGuid = request.Identifier.ToString();
             // The status records whether the expense was created while offline.
-            expense.Status = isOnline ? ExpenseStatus.Created : ExpenseStatus.OfflineCreated;
+            expense.Status = isOnline ? ExpenseStatus.Waiting : ExpenseStatus.Offline;
 
             var retId = OfflineDataController.SaveExpenseRequest("InsertExpense", request, expense);
             if (isOnline)
@@ -177,7 +177,7 @@ namespace BraleTec.RestService
         {
             // The GUID string must be in a valid format, or the Guid constructor throws before
             // anything is saved.
-            var request = new DeleteExpenseRequest { ExpenseId = expenseId, Identifier = new Guid(expenseGuid) };
+            var request = new DeleteExpenseRequest { ExpenseId = expenseId, Identifier = new Guid(expenseGuid), UserInitials = SessionObject.Instance.WSLogin.Initials, UserPasswordHash = SessionObject.Instance.WSLogin.PasswordHash };
             // The delete is queued under a name that UploadOfflineRecords does not handle, so a
             // queued delete makes that upload stop with false.
             var ret = OfflineDataController.SaveDeleteExpenseRequest("DeleteExpenseRequest", request);
@@ -273,7 +273,7 @@ namespace BraleTec.RestService
             bool isOnline = _connectivityService.HasInternet();
             request.Identifier = Guid.NewGuid();
             car.CarGuid = request.Identifier.ToString();
-            car.Status = isOnline ? ExpenseStatus.Created : ExpenseStatus.OfflineCreated;
+            car.Status = isOnline ? ExpenseStatus.Waiting : ExpenseStatus.Offline;
 
             var retId = OfflineDataController.SaveCarRequest("InsertCar", request, car);
             if (isOnline)
