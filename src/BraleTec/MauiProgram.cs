@@ -12,6 +12,11 @@ namespace BraleTec
             App.Notifier = new Droid.NotificatorController(context);
             App.DeviceSystem = new Droid.DeviceSystem(context);
             App.ImageResizer = new ImageResizer();
+            App.ConnectivityChecker = new ConnectivityChecker();
+            App.GPSLocator = new GPSLocator();
+            App.GPSServiceLocator = new GpsServiceLocator();
+            App.Encryptor = new Encryptor();
+            RestService.Actions.Init(new Services.ConnectivityService());
 
             var builder = MauiApp.CreateBuilder();
             builder.UseMauiApp<App>();
