@@ -63,6 +63,8 @@ sealed class Device
         lock (_events) _events.Add(text);
     }
 
+    public void Stop() => _ui.Stop();
+
     /// <summary>Carries out one command line and returns what the screen shows afterwards.</summary>
     public string Run(string line)
     {
@@ -184,7 +186,7 @@ sealed class Device
         {
             _menu.AddRange(page.ToolbarItems);
             if (_menu.Count > 0)
-                text.AppendLine("menu: " + string.Join("  ", _menu.Select((m, i) => $"{i + 1}.{m.Text}{(m.IsEnabled ? "" : " (disabled)")}")));
+                text.AppendLine("menu: " + string.Join("  ", _menu.Select((m, i) => $"{i + 1}.{(string.IsNullOrEmpty(m.Text) ? Picture(m.IconImageSource) : m.Text)}{(m.IsEnabled ? "" : " (disabled)")}")));
             Walk(page, 0, text);
         }
         foreach (var dialog in _dialogs) text.AppendLine("-- " + dialog.Text.Replace("\n", "\n   "));

@@ -68,8 +68,8 @@ sealed class Essentials : IFileSystem, IConnectivity, IGeolocation, IMediaPicker
     public bool IsEnabled => Position != null;
     public Task<bool> StartListeningForegroundAsync(GeolocationListeningRequest request) { Fix(); IsListeningForeground = true; return Task.FromResult(true); }
     public void StopListeningForeground() => IsListeningForeground = false;
-    public event EventHandler<GeolocationLocationChangedEventArgs> LocationChanged;
-    public event EventHandler<GeolocationListeningFailedEventArgs> ListeningFailed;
+    public event EventHandler<GeolocationLocationChangedEventArgs> LocationChanged { add { } remove { } }
+    public event EventHandler<GeolocationListeningFailedEventArgs> ListeningFailed { add { } remove { } }
 
     // Camera and gallery: the picture file given by the `camera` command; none means the user cancelled.
     public bool IsCaptureSupported => true;

@@ -46,9 +46,18 @@ sealed class UiThread : SynchronizationContext, IDispatcherProvider, IDispatcher
 
     public void Post(Action action)
     {
+        if (_queue.IsAddingCompleted) return;
         Interlocked.Increment(ref _pending);
         Touch();
-        _queue.Add(action);
+        try { _queue.Add(action); }
+        catch (InvalidOperationException) { }
+    }
+
+    /// <summary>Ends the thread, as when the app's process is killed: later work is dropped.</summary>
+    public void Stop()
+    {
+        _httpListener.Dispose();
+        _queue.CompleteAdding();
     }
 
     public T Invoke<T>(Func<T> func)
