@@ -100,7 +100,7 @@ public class ExpensesTests : IAsyncLifetime
         Assert.True(id > 0);
         Assert.Equal(ExpenseStatus.Waiting, expense.Expense.Status);
 
-        var saved = (await ExpensesService.LoadUserExpenses(DateTime.Today, DateTime.Today)).Expenses.Single();
+        var saved = (await ExpensesService.LoadUserExpenses(DateTime.Today, DateTime.Today.AddDays(1))).Expenses.Single();
         saved.Description = "taxi to the airport";
         _network.Online = false;
         await new ExpenseViewModel(saved).Save();
@@ -122,7 +122,7 @@ public class ExpensesTests : IAsyncLifetime
         await taxi.Save(new[] { Picture(1) });
         var hotel = NewExpense("hotel");
         await hotel.Save(new[] { Picture(2), Picture(3) });
-        var expenses = (await ExpensesService.LoadUserExpenses(DateTime.Today, DateTime.Today)).Expenses;
+        var expenses = (await ExpensesService.LoadUserExpenses(DateTime.Today, DateTime.Today.AddDays(1))).Expenses;
         var details = expenses.ToDictionary(e => e.Description, e => new ExpenseDetailViewModel(new ExpenseViewModel(e), 1));
         foreach (var d in details.Values) await d.GetReceipts();
 

@@ -67,7 +67,7 @@ public class ServerTests : IAsyncLifetime
         var info = await Read<EmployeeInfo>("GetUserExpenses", new GetUserExpensesRequest
         {
             UserInitials = "ab", UserPasswordHash = login.PasswordHash, AppCode = "demo", CompanyNumber = "100",
-            StartDate = DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd"), EndDate = DateTime.Today.ToString("yyyy-MM-dd")
+            StartDate = DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd"), EndDate = DateTime.Today.AddDays(1).ToString("yyyy-MM-dd")
         });
         Assert.Equal((id, "Head office"), (Assert.Single(info.Expenses).Id, info.Expenses[0].Client.Name));
         Assert.Equal(12.5m, Assert.Single(info.WaitingApproval).Sum);
