@@ -75,9 +75,14 @@ public class TimeService(Store store)
         };
     }
 
-    public ComeResponse Come(ComeRequest r, User u) => store.Client(r._activity.Clientnumber) == null
-        ? Reply<ComeResponse>(Refused, "Come", $"Unknown client code '{r._activity.Clientnumber}'.", Err)
-        : Begin(u, "PZE", r._activity, r._rolleID, b => new ComeResponse { _oAccepted = true, _oPZEID = b.Id, _oCustomerInfo = Customer(b) });
+    /// <summary>A come without a client code (the app clears it at each go) is at the user's own client.</summary>
+    public ComeResponse Come(ComeRequest r, User u)
+    {
+        if (string.IsNullOrEmpty(r._activity.Clientnumber)) r._activity.Clientnumber = u.ClientNumber;
+        return store.Client(r._activity.Clientnumber) == null
+            ? Reply<ComeResponse>(Refused, "Come", $"Unknown client code '{r._activity.Clientnumber}'.", Err)
+            : Begin(u, "PZE", r._activity, r._rolleID, b => new ComeResponse { _oAccepted = true, _oPZEID = b.Id, _oCustomerInfo = Customer(b) });
+    }
 
     public GoResponse Go(GoRequest r, User u) => End(u, "PZE", r._activity, r._eventInfoRemark, (b, id) =>
     {
