@@ -133,7 +133,10 @@ sealed class Device
                 if (_dialogs.LastOrDefault() is { } open) open.Back();
                 else if (!(_window.Navigation.ModalStack.LastOrDefault() ?? _window.Page).SendBackButtonPressed()) Event("app closed by back");
                 break;
-            case "camera": _essentials.PictureFile = Path.GetFullPath(rest); break;
+            case "camera":
+                _essentials.PictureFile = Path.GetFullPath(rest);
+                ZXing.Net.Maui.Controls.CameraBarcodeReaderView.ShowPicture(_essentials.PictureFile);
+                break;
             case "gps":
                 _essentials.Position = rest == "off" ? null : new Location(double.Parse(Arg(0), CultureInfo.InvariantCulture),
                     double.Parse(Arg(1).Split(' ')[0], CultureInfo.InvariantCulture))
