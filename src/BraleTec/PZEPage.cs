@@ -1379,7 +1379,7 @@ namespace BraleTec
 
             // The current role is left out of the list. Choosing it again is therefore not
             // possible.
-            RoleItems = Params.Roles.Where(p => p.ID != Session.CurrentRole).Select(p => p.Name).ToArray();
+            RoleItems = Params.Roles.Where(p => p.ID != Params.CurrentRoleId).Select(p => p.Name).ToArray();
 
             try
             {
