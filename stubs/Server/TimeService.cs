@@ -31,15 +31,16 @@ public class TimeService(Store store)
             : op.Invoke(this, [request, user]);
     }
 
-    /// <summary>A reply with only the result code and message set; accepted when the code is 0.</summary>
-    static object Reply(Type t, int code, string caption, string message, int type)
+    /// <summary>A reply (new, or the given one) with the result code and message set; accepted when the code is 0
+    /// or the given reply was accepted already.</summary>
+    static object Reply(Type t, int code, string caption, string message, int type, object r = null)
     {
-        var r = Activator.CreateInstance(t);
+        r ??= Activator.CreateInstance(t);
         foreach (var f in t.GetFields())
             f.SetValue(r, f.Name switch
             {
                 _ when f.Name.EndsWith("Result") => code,
-                "_oMessageCaption" => caption, "_oMessage" => message, "_oMessagetype" => type, "_oAccepted" => code == Ok,
+                "_oMessageCaption" => caption, "_oMessage" => message, "_oMessagetype" => type, "_oAccepted" => code == Ok || f.GetValue(r) is true,
                 _ => f.GetValue(r)
             });
         return r;
@@ -100,36 +101,34 @@ public class TimeService(Store store)
         ? Reply<ReconfimationResponse>(Logged, "Confirmation", held(r._text), Note)
         : Reply<ReconfimationResponse>(Refused, "Confirmation", "There is nothing to confirm.", Err);
 
-    /// <summary>Opens a record; while one of the kind is open, holds it back with code 4 until confirmed,
-    /// then closes the open one and opens the new one.</summary>
+    /// <summary>Opens a record; while one of the kind is open, closes it, opens the new one and accepts it with
+    /// code 4, asking for a reason that Reconfimation stores on the new record.</summary>
     T Begin<T>(User u, string kind, ActivityV2 a, int roleId, Func<Booking, T> done)
     {
         a.ActivityDateTime ??= DateTime.Now;
         var open = store.Open(u, kind);
         if (open == null) return done(Start(u, kind, a, roleId));
-        store.Pending[u.Id] = text =>
-        {
-            Stop(open, a, null);
-            Start(u, kind, a, roleId).Confirmation = text;
-            return $"Closed the {Noun(kind)} open since {open.Come:HH:mm} and started a new one at {a.ActivityDateTime:HH:mm}.";
-        };
-        return Reply<T>(Reconfirm, "Still open", $"Your {Noun(kind)} is open since {open.Come:HH:mm}. Give a reason to close it and start a new one.", Warn);
+        Stop(open, a, null);
+        var b = Start(u, kind, a, roleId);
+        return Ask(u, b, done(b), "Still open", $"Your {Noun(kind)} was open since {open.Come:HH:mm}: it is closed and a new one started. Give a reason.");
     }
 
-    /// <summary>Closes the open record; with none open, holds it back with code 4 until confirmed, then records the end alone.</summary>
+    /// <summary>Closes the open record; with none open, records the end alone and accepts it with code 4,
+    /// asking for a reason that Reconfimation stores on it.</summary>
     T End<T>(User u, string kind, ActivityV2 a, string remark, Func<Booking, int, T> done)
     {
         a.ActivityDateTime ??= DateTime.Now;
         var open = store.Open(u, kind);
         if (open != null) return done(open, Stop(open, a, remark));
-        store.Pending[u.Id] = text =>
-        {
-            var b = new Booking { Id = store.NextId(), Kind = kind, UserId = u.Id, Client = a.Clientnumber, WorkCode = a.WorkCode, Commission = a.CommissionNumber, Confirmation = text };
-            store.Bookings.Add(b);
-            Stop(b, a, remark);
-            return $"Recorded the end of a {Noun(kind)} at {a.ActivityDateTime:HH:mm}.";
-        };
-        return Reply<T>(Reconfirm, "Nothing open", $"No {Noun(kind)} is open. Give a reason to record an end at {a.ActivityDateTime:HH:mm}.", Warn);
+        var b = new Booking { Id = store.NextId(), Kind = kind, UserId = u.Id, Client = a.Clientnumber, WorkCode = a.WorkCode, Commission = a.CommissionNumber };
+        store.Bookings.Add(b);
+        return Ask(u, b, done(b, Stop(b, a, remark)), "Nothing open", $"No {Noun(kind)} was open: the end at {a.ActivityDateTime:HH:mm} is recorded alone. Give a reason.");
+    }
+
+    T Ask<T>(User u, Booking b, T reply, string caption, string message)
+    {
+        store.Pending[u.Id] = text => { b.Confirmation = text; return $"Reason stored: {text}"; };
+        return (T)Reply(typeof(T), Reconfirm, caption, message, Warn, reply);
     }
 
     static string Noun(string kind) => kind == "PZE" ? "attendance" : "job";

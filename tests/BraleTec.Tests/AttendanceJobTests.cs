@@ -101,7 +101,7 @@ public class AttendanceJobTests : IAsyncLifetime
         LogIn();
         _server.Store.Bookings.Add(new Booking { Id = 1, Kind = "PZE", UserId = Usr("ab").Id, Client = "K1000", Come = DateTime.Now.AddHours(-1) });
         Assert.Contains("prompt: Still open", Tap("image start.png"));
-        Run("answer Forgot to go yesterday");
+        Assert.Contains("image end.png", Run("answer Forgot to go yesterday"));
         var visits = Visits("ab");
         Assert.Equal(2, visits.Count);
         Assert.NotNull(visits[0].Go);

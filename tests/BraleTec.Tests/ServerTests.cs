@@ -95,13 +95,13 @@ public class ServerTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task ComeWhileOpenWaitsForReconfirmation()
+    public async Task ComeWhileOpenIsRecordedAndAsksForAReason()
     {
         var login = As("cd", "secret2");
         await _soap.ComeAsync(new ComeRequest(login, At("K2000"), 2, V));
         var again = await _soap.ComeAsync(new ComeRequest(login, At("K3000"), 2, V));
-        Assert.Equal((4, false), (again.ComeResult, again._oAccepted));
-        Assert.Single(_server.Store.Bookings);
+        Assert.Equal((4, true, again._oPZEID), (again.ComeResult, again._oAccepted, _server.Store.Bookings[1].Id));
+        Assert.NotNull(_server.Store.Bookings[0].Go);
 
         Assert.Equal(21, (await _soap.ReconfimationAsync(new ReconfimationRequest(login, "forgot to check out", V))).ReconfimationResult);
         Assert.Collection(_server.Store.Bookings,
