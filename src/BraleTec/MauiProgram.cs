@@ -1,3 +1,5 @@
+using Microsoft.Maui.Controls.Compatibility.Hosting;
+
 namespace BraleTec
 {
     public static class MauiProgram
@@ -20,6 +22,7 @@ namespace BraleTec
 
             var builder = MauiApp.CreateBuilder();
             builder.UseMauiApp<App>();
+            builder.UseMauiCompatibility();
             return builder.Build();
         }
     }
