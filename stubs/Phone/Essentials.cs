@@ -31,6 +31,9 @@ sealed class Essentials : IFileSystem, IConnectivity, IGeolocation, IMediaPicker
         var type = typeof(Permissions.BasePlatformPermission);
         foreach (var name in new[] { "CheckStatusAsync", "RequestAsync" })
             harmony.Patch(type.GetMethod(name), prefix: new HarmonyMethod(typeof(Essentials).GetMethod(nameof(PermissionStatusPrefix), BindingFlags.NonPublic | BindingFlags.Static)));
+        // Nor has reading a picked or captured file: it reads the file at its path.
+        harmony.Patch(typeof(FileBase).GetMethod("PlatformOpenReadAsync", BindingFlags.NonPublic | BindingFlags.Instance),
+            prefix: new HarmonyMethod(typeof(Essentials).GetMethod(nameof(OpenReadPrefix), BindingFlags.NonPublic | BindingFlags.Static)));
     }
 
     static void Hook(Type type, string method, params object[] args) =>
@@ -39,6 +42,12 @@ sealed class Essentials : IFileSystem, IConnectivity, IGeolocation, IMediaPicker
     static bool PermissionStatusPrefix(object __instance, ref Task<PermissionStatus> __result)
     {
         __result = Task.FromResult(Denied.Contains(__instance.GetType().Name) ? PermissionStatus.Denied : PermissionStatus.Granted);
+        return false;
+    }
+
+    static bool OpenReadPrefix(FileBase __instance, ref Task<Stream> __result)
+    {
+        __result = Task.FromResult<Stream>(File.OpenRead(__instance.FullPath));
         return false;
     }
 
