@@ -66,8 +66,6 @@ namespace BraleTec
                 await SendEventInfoPictureSync(Session.WSLogin, pJob.eventInfoID,
                                                                 img, App.UserSettings.GetVersion());
 
-                // The callback sets the result on the main thread without being awaited, so the
-                // value read here can still be the reset false.
                 if (SendEventInfoPictureResult)
                 {
                     pJob.State = PendingJob.JobState.SentOK;
@@ -146,6 +144,9 @@ namespace BraleTec
                 var client = GetServiceClient(300);
                 var argu = new ServiceReference1.SendEventInfoPictureRequest(_login, _EventInfoID, _eventInfoPicture, _version);
                 Client_SendEventInfoPictureCompleted(await client.SendEventInfoPictureAsync(argu));
+                // The callback runs on the main thread; like ComeBDESync, this waits up to about
+                // 90 seconds for it, so the result is set when this returns.
+                for (int wait = 0; !SendEventInfoPictureResponded && wait <= 900; wait++) await Task.Delay(100);
 
                 return true;
             }
