@@ -60,6 +60,11 @@ public class StandInServer
             ctx.Response.StatusCode = 404;
             return;
         }
+        if (ctx.Request.ContentLength > store.MaxReceivedMessageSize)
+        {
+            ctx.Response.StatusCode = 413;
+            return;
+        }
         var body = new MemoryStream();
         await ctx.Request.Body.CopyToAsync(body);
         body.Position = 0;

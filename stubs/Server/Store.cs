@@ -41,6 +41,8 @@ public class Store
     public Dictionary<int, List<string>> Logs = new();
     /// <summary>Per user: the action held back with code 4, run with the user's answer by Reconfimation.</summary>
     public Dictionary<int, Func<string, string>> Pending = new();
+    /// <summary>The largest request the service takes, as a WCF binding's maxReceivedMessageSize; larger ones get 413.</summary>
+    public long MaxReceivedMessageSize = long.MaxValue;
     int _lastId = 1000;
 
     public static Store Load(string path) => JsonConvert.DeserializeObject<Store>(File.ReadAllText(path));
