@@ -158,6 +158,8 @@ sealed class Device
         if (target is not View view) throw new Refused("nothing to tap");
         Enabled(view);
         if (view is Button button) for (var i = 0; i < taps; i++) button.SendClicked();
+        // A touch nothing on the view takes goes on to the layout around it.
+        while (view is not Button && view.Parent is View parent && !view.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) view = parent;
         foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().Where(g => g.NumberOfTapsRequired == taps))
             SendTapped.Invoke(tap, [view, null]);
     }
