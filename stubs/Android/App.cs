@@ -1,5 +1,5 @@
 // Stand-in for Mono.Android's Android.App: the app's context and current activity, alarms that fire broadcast
-// receivers through timers, notifications kept in a list and printed to the console, alert dialog builder.
+// receivers on the phone's clock, notifications kept in a list and printed to the console, alert dialog builder.
 using System.Reflection;
 using Android.Content;
 
@@ -56,18 +56,18 @@ namespace Android.App
 
     public class AlarmManager
     {
-        static readonly Dictionary<PendingIntent, Timer> alarms = new();
+        static readonly Dictionary<PendingIntent, IDisposable> alarms = new();
 
         public void SetExact(AlarmType type, long triggerAtMillis, PendingIntent operation)
         {
             lock (alarms)
             {
                 Cancel(operation);
-                alarms[operation] = new Timer(_ =>
+                alarms[operation] = Android.OS.SystemClock.At(triggerAtMillis, () =>
                 {
                     lock (alarms) if (!alarms.Remove(operation)) return;
                     operation.Send();
-                }, null, Math.Clamp(triggerAtMillis - Java.Lang.JavaSystem.CurrentTimeMillis(), 0, uint.MaxValue - 1L), Timeout.Infinite);
+                });
             }
         }
 

@@ -5,7 +5,7 @@ namespace Java.Lang
 
     public static class JavaSystem
     {
-        public static long CurrentTimeMillis() => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+        public static long CurrentTimeMillis() => Android.OS.SystemClock.Now;
     }
 }
 

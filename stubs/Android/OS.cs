@@ -1,6 +1,6 @@
 // Stand-in for Mono.Android's Android.OS, Android.Provider, Android.Telephony, Android.Util, Android.Views and
 // the Android.Manifest / Android.Resource constants: device values stable per storage folder, public folders
-// under the storage folder, wake locks and vibrator on the console, log to the console.
+// under the storage folder, the phone's clock, wake locks and vibrator on the console, log to the console.
 using System.Security.Cryptography;
 using System.Text;
 using Android.App;
@@ -53,6 +53,68 @@ namespace Android.OS
 
         public static Java.IO.File GetExternalStoragePublicDirectory(string type) =>
             new(Directory.CreateDirectory(Path.Combine(Application.StorageFolder, type)).FullName);
+    }
+
+    /// <summary>The phone's clock: runs with this machine's, ahead by the time the host lets pass at once (Pass);
+    /// alarms and the host's timers wait on it.</summary>
+    public static class SystemClock
+    {
+        sealed class Entry(long due, Action fire) : IDisposable
+        {
+            public readonly long Due = due;
+            public readonly Action Fire = fire;
+            public void Dispose() { lock (timers) timers.Remove(this); }
+        }
+
+        static readonly List<Entry> timers = new();
+        static readonly Timer wake = new(_ => FireDue());
+        static long ahead;
+
+        public static long Now => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + Interlocked.Read(ref ahead);
+
+        /// <summary>Runs fire once the clock reaches due (milliseconds since 1970); disposing the result cancels it.</summary>
+        public static IDisposable At(long due, Action fire)
+        {
+            var entry = new Entry(due, fire);
+            lock (timers) timers.Add(entry);
+            Arm();
+            return entry;
+        }
+
+        /// <summary>Lets span pass at once: the clock jumps to each timer due within it in turn, fires it and lets the host settle.</summary>
+        public static void Pass(TimeSpan span, Action settle)
+        {
+            var end = Now + (long)span.TotalMilliseconds;
+            for (long next; (next = Next()) <= end; settle())
+            {
+                Interlocked.Add(ref ahead, Math.Max(0, next - Now));
+                FireDue();
+            }
+            Interlocked.Add(ref ahead, Math.Max(0, end - Now));
+        }
+
+        static long Next() { lock (timers) return timers.Count == 0 ? long.MaxValue : timers.Min(e => e.Due); }
+
+        static void FireDue()
+        {
+            List<Entry> due;
+            lock (timers)
+            {
+                due = timers.Where(e => e.Due <= Now).OrderBy(e => e.Due).ToList();
+                timers.RemoveAll(due.Contains);
+            }
+            foreach (var e in due) e.Fire();
+            Arm();
+        }
+
+        static void Arm()
+        {
+            lock (timers)
+            {
+                var next = Next();
+                wake.Change(next == long.MaxValue ? Timeout.Infinite : Math.Clamp(next - Now, 0, uint.MaxValue - 1L), Timeout.Infinite);
+            }
+        }
     }
 
     public enum WakeLockFlags { Partial = 1 }

@@ -73,7 +73,11 @@ sealed class Device
         var rest = words.Length > 1 ? words[1] : "";
         if (words[0] == "wait")
         {
-            Thread.Sleep(TimeSpan.FromSeconds(double.Parse(rest, CultureInfo.InvariantCulture)));
+            // The time passes on the phone: up to a second as on this machine, the rest at once on the phone's clock.
+            var span = TimeSpan.FromSeconds(double.Parse(rest, CultureInfo.InvariantCulture));
+            var now = TimeSpan.FromSeconds(Math.Min(span.TotalSeconds, 1));
+            Thread.Sleep(now);
+            Android.OS.SystemClock.Pass(span - now, () => _ui.Settle(30));
             _ui.Settle();
             return Show();
         }
@@ -192,6 +196,7 @@ sealed class Device
             Walk(page, 0, text);
         }
         foreach (var dialog in _dialogs) text.AppendLine("-- " + dialog.Text.Replace("\n", "\n   "));
+        foreach (var n in Android.App.NotificationManager.Shown.Values) text.AppendLine($"-- notification: {n.Title}: {n.Text.ReplaceLineEndings("\n   ")}");
         if (UserDialogs.CurrentLoading != null) text.AppendLine("-- loading: " + UserDialogs.CurrentLoading);
         return text.ToString();
     }

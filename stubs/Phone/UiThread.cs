@@ -1,4 +1,5 @@
-// Stands in for the phone's UI thread (Android's main looper) and MAUI's platform dispatcher with its timers.
+// Stands in for the phone's UI thread (Android's main looper) and MAUI's platform dispatcher with its timers,
+// which run on the phone's clock.
 using System.Collections.Concurrent;
 using System.Diagnostics;
 
@@ -96,10 +97,11 @@ sealed class UiThread : SynchronizationContext, IDispatcherProvider, IDispatcher
     }
     IDispatcherTimer IDispatcher.CreateTimer() => new Timer { Ui = this };
 
+    /// <summary>A dispatcher timer on the phone's clock.</summary>
     sealed class Timer : IDispatcherTimer
     {
         public UiThread Ui;
-        System.Threading.Timer _timer;
+        IDisposable _timer;
         public TimeSpan Interval { get; set; }
         public bool IsRepeating { get; set; } = true;
         public bool IsRunning => _timer != null;
@@ -108,13 +110,13 @@ sealed class UiThread : SynchronizationContext, IDispatcherProvider, IDispatcher
         public void Start()
         {
             Stop();
-            var period = IsRepeating ? Interval : Timeout.InfiniteTimeSpan;
-            _timer = new System.Threading.Timer(_ => Ui.Post(() =>
+            IDisposable self = null;
+            self = _timer = Android.OS.SystemClock.At(Android.OS.SystemClock.Now + (long)Interval.TotalMilliseconds, () => Ui.Post(() =>
             {
-                if (_timer == null) return;
-                if (!IsRepeating) Stop();
+                if (_timer != self) return;
+                if (IsRepeating) Start(); else Stop();
                 Tick?.Invoke(this, EventArgs.Empty);
-            }), null, Interval, period);
+            }));
         }
 
         public void Stop()
