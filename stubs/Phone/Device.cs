@@ -159,6 +159,12 @@ sealed class Device
             if (item.List.SelectionMode != SelectionMode.None) item.List.SelectedItem = item.Data;
             target = item.View;
         }
+        if (target is Link link)
+        {
+            // The web view asks the app first; unless the app cancels, it opens the page itself.
+            if (!((IWebView)link.Web).Navigating(WebNavigationEvent.NewPage, link.Url)) link.Web.Source = link.Url;
+            return;
+        }
         if (target is not View view) throw new Refused("nothing to tap");
         Enabled(view);
         if (view is Button button) for (var i = 0; i < taps; i++) button.SendClicked();
@@ -172,6 +178,9 @@ sealed class Device
 
     /// <summary>A row of a collection view: its item and the view made from the item template.</summary>
     sealed record Item(SelectableItemsView List, object Data, View View);
+
+    /// <summary>A link in a web view's page.</summary>
+    sealed record Link(WebView Web, string Url);
 
     string Show() => _ui.Invoke(Render);
 
@@ -226,7 +235,15 @@ sealed class Device
             }
             return;
         }
-        if (element is WebView) return;
+        if (element is WebView web)
+        {
+            foreach (Match link in Regex.Matches((web.Source as HtmlWebViewSource)?.Html ?? "", @"<a\s[^>]*href=""([^""]*)""[^>]*>(.*?)</a>", RegexOptions.Singleline | RegexOptions.IgnoreCase))
+            {
+                _elements.Add(new Link(web, WebUtility.HtmlDecode(link.Groups[1].Value)));
+                text.AppendLine($"{_elements.Count,3}. {new string(' ', depth * 2)}  link {WebText(new HtmlWebViewSource { Html = link.Groups[2].Value })}");
+            }
+            return;
+        }
         foreach (var child in ((IVisualTreeElement)element).GetVisualChildren().OfType<Element>()) Walk(child, depth, text);
     }
 

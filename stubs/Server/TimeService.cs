@@ -196,7 +196,8 @@ public class TimeService(Store store)
         if (m == null) return "";
         var c = store.Client(m.Client);
         return $"<h3>{title}</h3><p><b>{WebUtility.HtmlEncode(c.Name)}</b> ({m.Client})<br/>{WebUtility.HtmlEncode(c.Address)}<br/>" +
-               $"{m.Start:dd.MM.yyyy HH:mm} - {m.Start.AddHours(m.Hours):HH:mm}, quantity {m.Menge}</p>";
+               $"{m.Start:dd.MM.yyyy HH:mm} - {m.Start.AddHours(m.Hours):HH:mm}, quantity {m.Menge}<br/>" +
+               $"<a href=\"https://www.google.com/maps/search/?api=1&amp;query={Uri.EscapeDataString(c.Address)}\">Map</a></p>";
     }
 
     public getMissionsResponse getMissions(getMissionsRequest r, User u) =>
