@@ -1,36 +1,35 @@
 namespace BraleTec
 {
     /// <summary>
-    /// Runs the tracking action every interval minutes until stopped.
+    /// Runs the tracking action every interval minutes on the app's dispatcher timer until stopped.
     /// </summary>
     public class GpsServiceLocator : IGpsServiceLocator
     {
-        private CancellationTokenSource _cts;
+        private IDispatcherTimer _timer;
 
         public bool StartGpsTracking(int interval, Func<Task> action)
         {
             StopGpsTracking();
-            var cts = _cts = new CancellationTokenSource();
-            _ = Task.Run(async () =>
+            _timer = Application.Current.Dispatcher.CreateTimer();
+            _timer.Interval = TimeSpan.FromMinutes(interval);
+            _timer.Tick += async (_, _) =>
             {
-                using var timer = new PeriodicTimer(TimeSpan.FromMinutes(interval));
                 try
                 {
-                    while (await timer.WaitForNextTickAsync(cts.Token))
-                        await action();
+                    await action();
                 }
-                catch (OperationCanceledException) { }
                 catch (Exception ex) { App.Log($"GPS tracking failed: {ex.Message}"); }
-            });
+            };
+            _timer.Start();
             return true;
         }
 
         public bool StopGpsTracking()
         {
-            if (_cts == null)
+            if (_timer == null)
                 return false;
-            _cts.Cancel();
-            _cts = null;
+            _timer.Stop();
+            _timer = null;
             return true;
         }
     }
