@@ -866,6 +866,7 @@ namespace BraleTec
             if (Params.UseStartCodeForEndCode)
             {
                 Params.GPSDebug = $"AutoEnd - Params.UseStartCodeForEndCode is true";
+                Params.UseStartCodeForEndCode = false;
                 Mission.EndCode = Mission.StartCode;
 
                 ActivityV2 activity = new ActivityV2
