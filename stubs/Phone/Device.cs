@@ -73,7 +73,11 @@ sealed class Device
         var rest = words.Length > 1 ? words[1] : "";
         if (words[0] == "wait")
         {
-            Thread.Sleep(TimeSpan.FromSeconds(double.Parse(rest, CultureInfo.InvariantCulture)));
+            // The time passes on the phone: up to a second as on this machine, the rest at once on the phone's clock.
+            var span = TimeSpan.FromSeconds(double.Parse(rest, CultureInfo.InvariantCulture));
+            var now = TimeSpan.FromSeconds(Math.Min(span.TotalSeconds, 1));
+            Thread.Sleep(now);
+            Android.OS.SystemClock.Pass(span - now, () => _ui.Settle(30));
             _ui.Settle();
             return Show();
         }
@@ -158,9 +162,17 @@ sealed class Device
             if (item.List.SelectionMode != SelectionMode.None) item.List.SelectedItem = item.Data;
             target = item.View;
         }
+        if (target is Link link)
+        {
+            // The web view asks the app first; unless the app cancels, it opens the page itself.
+            if (!((IWebView)link.Web).Navigating(WebNavigationEvent.NewPage, link.Url)) link.Web.Source = link.Url;
+            return;
+        }
         if (target is not View view) throw new Refused("nothing to tap");
         Enabled(view);
         if (view is Button button) for (var i = 0; i < taps; i++) button.SendClicked();
+        // A touch nothing on the view takes goes on to the layout around it.
+        while (view is not Button && view.Parent is View parent && !view.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) view = parent;
         foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().Where(g => g.NumberOfTapsRequired == taps))
             SendTapped.Invoke(tap, [view, null]);
     }
@@ -169,6 +181,9 @@ sealed class Device
 
     /// <summary>A row of a collection view: its item and the view made from the item template.</summary>
     sealed record Item(SelectableItemsView List, object Data, View View);
+
+    /// <summary>A link in a web view's page.</summary>
+    sealed record Link(WebView Web, string Url);
 
     string Show() => _ui.Invoke(Render);
 
@@ -193,6 +208,7 @@ sealed class Device
             Walk(page, 0, text);
         }
         foreach (var dialog in _dialogs) text.AppendLine("-- " + dialog.Text.Replace("\n", "\n   "));
+        foreach (var n in Android.App.NotificationManager.Shown.Values) text.AppendLine($"-- notification: {n.Title}: {n.Text.ReplaceLineEndings("\n   ")}");
         if (UserDialogs.CurrentLoading != null) text.AppendLine("-- loading: " + UserDialogs.CurrentLoading);
         return text.ToString();
     }
@@ -222,7 +238,15 @@ sealed class Device
             }
             return;
         }
-        if (element is WebView) return;
+        if (element is WebView web)
+        {
+            foreach (Match link in Regex.Matches((web.Source as HtmlWebViewSource)?.Html ?? "", @"<a\s[^>]*href=""([^""]*)""[^>]*>(.*?)</a>", RegexOptions.Singleline | RegexOptions.IgnoreCase))
+            {
+                _elements.Add(new Link(web, WebUtility.HtmlDecode(link.Groups[1].Value)));
+                text.AppendLine($"{_elements.Count,3}. {new string(' ', depth * 2)}  link {WebText(new HtmlWebViewSource { Html = link.Groups[2].Value })}");
+            }
+            return;
+        }
         foreach (var child in ((IVisualTreeElement)element).GetVisualChildren().OfType<Element>()) Walk(child, depth, text);
     }
 
