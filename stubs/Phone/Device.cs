@@ -158,6 +158,7 @@ sealed class Device
         if (target is not View view) throw new Refused("nothing to tap");
         Enabled(view);
         if (view is Button button) for (var i = 0; i < taps; i++) button.SendClicked();
+        if (view is ImageButton imageButton) for (var i = 0; i < taps; i++) imageButton.SendClicked();
         foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().Where(g => g.NumberOfTapsRequired == taps))
             SendTapped.Invoke(tap, [view, null]);
     }
@@ -206,6 +207,12 @@ sealed class Device
         }
         if (element is SelectableItemsView list)
         {
+            // As the platform's adapter does, a header view joins the list's logical children (and its binding context).
+            if (list.Header is Element header)
+            {
+                if (header.Parent == null) list.AddLogicalChild(header);
+                Walk(header, depth, text);
+            }
             foreach (var data in list.ItemsSource ?? Array.Empty<object>())
             {
                 var template = list.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(data, list) : list.ItemTemplate;
@@ -231,6 +238,7 @@ sealed class Device
         SearchBar s => $"search [{s.Text}] ({s.Placeholder})",
         Button b => $"button {(string.IsNullOrEmpty(b.Text) ? Picture(b.ImageSource) : b.Text)}",
         Image i => "image " + Picture(i.Source),
+        ImageButton i => "image button " + Picture(i.Source),
         Picker p => $"picker {p.Title}: {(p.SelectedIndex >= 0 && p.SelectedIndex < p.Items.Count ? p.Items[p.SelectedIndex] : "-")} {{{string.Join(" | ", p.Items)}}}",
         Switch s => $"switch {(s.IsToggled ? "on" : "off")}",
         CheckBox c => $"checkbox {(c.IsChecked ? "on" : "off")}",

@@ -31,6 +31,14 @@ sealed class Essentials : IFileSystem, IConnectivity, IGeolocation, IMediaPicker
         var type = typeof(Permissions.BasePlatformPermission);
         foreach (var name in new[] { "CheckStatusAsync", "RequestAsync" })
             harmony.Patch(type.GetMethod(name), prefix: new HarmonyMethod(typeof(Essentials).GetMethod(nameof(PermissionStatusPrefix), BindingFlags.NonPublic | BindingFlags.Static)));
+        // Nor has reading a picked file: it reads the file from this machine's disk.
+        harmony.Patch(typeof(FileBase).GetMethod(nameof(FileBase.OpenReadAsync)), prefix: new HarmonyMethod(typeof(Essentials).GetMethod(nameof(OpenReadPrefix), BindingFlags.NonPublic | BindingFlags.Static)));
+    }
+
+    static bool OpenReadPrefix(FileBase __instance, ref Task<Stream> __result)
+    {
+        __result = Task.FromResult<Stream>(File.OpenRead(__instance.FullPath));
+        return false;
     }
 
     static void Hook(Type type, string method, params object[] args) =>
