@@ -21,12 +21,12 @@ public class ExpenseService(Store store)
 
     static DateTime? Day(string s) => DateTime.TryParse(s, CultureInfo.InvariantCulture, out var d) ? d.Date : null;
 
-    /// <summary>The user's expenses from StartDate up to (not including) EndDate, as the app asks for a month, with their totals per state and currency.</summary>
+    /// <summary>The user's expenses from StartDate up to (not including) EndDate, as the app asks for a month, with their totals per state and currency (car trips have none).</summary>
     public EmployeeInfo GetUserExpenses(GetUserExpensesRequest r, User u)
     {
         var all = Store.Of(store.Expenses, u.Id);
         var list = all.Where(e => Day(e.Date) >= (Day(r.StartDate) ?? DateTime.MinValue) && Day(e.Date) < (Day(r.EndDate) ?? DateTime.MaxValue)).ToList();
-        List<CurrencyTotals> Totals(ExpenseStatus s) => list.Where(e => e.Status == s).GroupBy(e => e.CurrencyIsoCode)
+        List<CurrencyTotals> Totals(ExpenseStatus s) => list.Where(e => e.Status == s && e.CurrencyIsoCode != null).GroupBy(e => e.CurrencyIsoCode)
             .Select(g => new CurrencyTotals { IsoCode = g.Key, Sum = g.Sum(e => e.Amount) }).ToList();
         return new EmployeeInfo
         {
