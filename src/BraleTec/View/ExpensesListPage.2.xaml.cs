@@ -58,7 +58,7 @@ public partial class ExpensesListPage : ContentPage
         collectionView.SetBinding(ItemsView.ItemsSourceProperty, "Expenses");
         collectionView.SetBinding(SelectableItemsView.SelectedItemProperty, "SelectedExpense");
         collectionView.SetBinding(SelectableItemsView.SelectionChangedCommandProperty, "SelectionChangedCommand");
-        collectionView.SetBinding(SelectableItemsView.SelectionChangedCommandParameterProperty, "SelectedExpense");
+        collectionView.SetBinding(SelectableItemsView.SelectionChangedCommandParameterProperty, new Binding("SelectedItem", source: RelativeBindingSource.Self));
         collectionView.SelectionMode = SelectionMode.Single;
         collectionView.VerticalOptions = LayoutOptions.Fill;
 
