@@ -177,10 +177,17 @@ namespace BraleTec.Control
         }
 
         /// <summary>
-        /// Queues the request under the expense's GUID and returns the new row's id.
+        /// Queues the request under the expense's GUID and returns the new row's id; the expense
+        /// replaces its copy in the saved list, which the list shows while offline.
         /// </summary>
-        public static int SaveExpenseRequest(string name, RequestBase request, Expense expense) =>
-            SaveRequest(new ExpensesOfflineRequest { Identifier = expense.ExpenseGuid, Name = name, Data = JsonConvert.SerializeObject(request) });
+        public static int SaveExpenseRequest(string name, RequestBase request, Expense expense)
+        {
+            var info = GetUserExpenses() ?? new EmployeeInfo();
+            info.Expenses.RemoveAll(e => e.ExpenseGuid == expense.ExpenseGuid);
+            info.Expenses.Add(expense);
+            SaveUserExpenses(info);
+            return SaveRequest(new ExpensesOfflineRequest { Identifier = expense.ExpenseGuid, Name = name, Data = JsonConvert.SerializeObject(request) });
+        }
 
         public static int SaveDeleteExpenseRequest(string name, DeleteExpenseRequest request) =>
             SaveRequest(new ExpensesOfflineRequest { Identifier = request.Identifier.ToString(), Name = name, Data = JsonConvert.SerializeObject(request) });
