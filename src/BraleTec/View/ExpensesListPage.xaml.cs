@@ -103,8 +103,10 @@ public partial class ExpensesListPage : ContentPage
         }
 
         // Subscribed here and removed in OnDisappearing, so the page reacts to network changes
-        // only while shown and the static event does not keep a hidden page alive.
+        // only while shown and the static event does not keep a hidden page alive; changes while
+        // hidden show when it appears.
         Connectivity.ConnectivityChanged += this.Connectivity_ConnectivityChanged;
+        this.BuildToolbar();
 
         base.OnAppearing();
     }
