@@ -1,43 +1,20 @@
 extern alias StandIn;
-using System.Text.RegularExpressions;
 using SkiaSharp;
 using StandIn::Server;
-using StandInPhone;
 using Xunit;
 
 namespace BraleTec.Tests;
 
-/// <summary>Job recording, remarks with pictures and pending uploads by use: the stand-in phone and the in-process server.</summary>
-public class BdeJobTests : IAsyncLifetime
+/// <summary>Job recording, remarks with pictures and pending uploads by use.</summary>
+public class BdeJobTests : PhoneJobTest
 {
-    StandInServer _server;
-    Phone _phone;
-    readonly string _folder = Directory.CreateTempSubdirectory("phone").FullName;
-
-    public async Task InitializeAsync() => _server = await StandInServer.Start("http://127.0.0.1:0");
-
-    public Task DisposeAsync()
-    {
-        _phone?.Stop();
-        return _server.App.StopAsync();
-    }
-
     /// <summary>Logs user ab in and comes: the job page opens by itself.</summary>
-    Phone ComeToTheJobPage()
+    void ComeToTheJobPage()
     {
-        var p = _phone = Phone.Start(_folder, _server.Url + "/");
-        var entries = Regex.Matches(p.Screen, @"(\d+)\. entry ").Select(m => m.Groups[1].Value).ToList();
-        foreach (var (entry, text) in entries.Zip(new[] { "demo", "100", "ab", "secret1" })) p.Run($"type {entry} {text}");
-        p.Run("menu 1");
-        p.Run($"tap {No(p, "image start.png")}");
-        Assert.Contains("== Job ==", p.Screen + p.Run("wait 1"));
-        return p;
+        LogIn();
+        Tap("image start.png");
+        Sees("== Job ==");
     }
-
-    /// <summary>The number of the first element on screen whose line holds the text.</summary>
-    static int No(Phone p, string text) => int.Parse(Regex.Match(p.Screen, @"(\d+)\. [^\n]*" + Regex.Escape(text)).Groups[1].Value);
-
-    static string Tap(Phone p, string text) => p.Run($"tap {No(p, text)}");
 
     /// <summary>A picture of one colour for the phone's camera and gallery.</summary>
     string Picture(SKColor color)
@@ -50,20 +27,9 @@ public class BdeJobTests : IAsyncLifetime
     }
 
     /// <summary>Gives the open picture source choice a picture, a second after the last: the app names them by the second.</summary>
-    void Pick(Phone p, SKColor color, string source)
-    {
-        p.Run("wait 1");
-        p.Run("camera " + Picture(color));
-        p.Run("answer " + source);
-    }
+    void Pick(SKColor color, string source) => Run("wait 1", "camera " + Picture(color), "answer " + source);
 
-    static void OpenAddition(Phone p, string choice, string comment)
-    {
-        p.Run("menu 1");
-        p.Run("answer " + choice);
-        p.Run("wait 1");
-        p.Run($"type {No(p, "editor")} {comment}");
-    }
+    void OpenAddition(string choice, string comment) => Run("menu 1", "answer " + choice, $"type {{editor}} {comment}");
 
     static SKColor[] Colors(EventInfo e) => e.Pictures.Select(b => SKBitmap.Decode(b).GetPixel(0, 0)).ToArray();
 
@@ -72,23 +38,25 @@ public class BdeJobTests : IAsyncLifetime
     [Fact]
     public void StartAndEndAJobWithWorkCodeAndCommission()
     {
-        var p = ComeToTheJobPage();
-        p.Run($"pick {No(p, "picker Work")} W20 Window cleaning");
-        p.Run($"pick {No(p, "picker Commission")} C-2002 Service contract Clinic North");
-        Assert.Contains("picker Work: W20 Window cleaning {W10 Cleaning | W20 Window cleaning | W30 Maintenance} (disabled)", Tap(p, "image start.png"));
+        ComeToTheJobPage();
+        Run("pick {picker Work} W20 Window cleaning");
+        Run("pick {picker Commission} C-2002 Service contract Clinic North");
+        Tap("image start.png");
+        Sees("picker Work: W20 Window cleaning {W10 Cleaning | W20 Window cleaning | W30 Maintenance} (disabled)");
         var job = Assert.Single(Jobs);
         Assert.Equal(("W20", "C-2002", null), (job.WorkCode, job.Commission, job.Go));
-        Assert.Contains("image start.png", Tap(p, "image end.png"));
+        Tap("image end.png");
+        Sees("image start.png");
         Assert.NotNull(job.Go);
     }
 
     [Fact]
     public void BookAJobAfterwardsWithATime()
     {
-        var p = ComeToTheJobPage();
-        Assert.Contains("image save.png", p.Run($"time {No(p, "time 00:00")} 08:30"));
-        Assert.Contains("image start.png", Tap(p, "image save.png"));
-        Assert.Contains("time 00:00", p.Screen);
+        ComeToTheJobPage();
+        Assert.Contains("image save.png", Run("time {time 00:00} 08:30"));
+        Tap("image save.png");
+        Assert.Contains("time 00:00", Sees("image start.png"));
         var job = Assert.Single(Jobs);
         Assert.Equal((DateTime.Today, DateTime.Today.AddHours(8.5)), (job.Come, job.Go));
         Assert.Equal(("W10", "C-2001"), (job.WorkCode, job.Commission));
@@ -97,12 +65,15 @@ public class BdeJobTests : IAsyncLifetime
     [Fact]
     public void OfflineStartAndEndAreQueuedAndSentWhenTheNetworkReturns()
     {
-        var p = ComeToTheJobPage();
-        Assert.Contains("label Offline mode", p.Run("net off"));
-        Tap(p, "image start.png");
-        Assert.Contains("image start.png", Tap(p, "image end.png"));
+        ComeToTheJobPage();
+        Run("net off");
+        Sees("label Offline mode");
+        Tap("image start.png");
+        Tap("image end.png");
+        Sees("image start.png");
         Assert.Empty(Jobs);
-        Assert.DoesNotContain("Offline mode", p.Run("net on"));
+        Run("net on");
+        Sees("Offline mode", shown: false);
         var job = Assert.Single(Jobs);
         Assert.True(job.Come < job.Go);
         Assert.Equal(("W10", "C-2001"), (job.WorkCode, job.Commission));
@@ -112,25 +83,26 @@ public class BdeJobTests : IAsyncLifetime
     public void RemarksWithPicturesForTheOpenVisitAndTheOpenJob()
     {
         _server.Store.Users[0].Settings.MaxPictureCount = 2;
-        var p = ComeToTheJobPage();
-        OpenAddition(p, "Attendance Addition", "Door was locked");
-        Tap(p, "button camera.png");
-        Pick(p, SKColors.Red, "Take picture");
-        Tap(p, "button camera.png");
-        Pick(p, SKColors.Blue, "Choose from gallery");
-        Assert.DoesNotContain("camera.png", p.Screen);
-        Tap(p, "image");
-        p.Run("answer Replace");
-        Pick(p, SKColors.Green, "Take picture");
-        p.Run($"tap {No(p, "image") + 1}");
-        p.Run("answer Delete");
-        Assert.Contains("button camera.png", p.Run("answer Yes"));
-        p.Run("menu 1");
-        Tap(p, "image start.png");
-        OpenAddition(p, "Job Addition", "Ladder needed");
-        Tap(p, "button camera.png");
-        Pick(p, SKColors.Red, "Choose from gallery");
-        Assert.Contains("== Job ==", p.Run("menu 1"));
+        ComeToTheJobPage();
+        OpenAddition("Attendance Addition", "Door was locked");
+        Tap("button camera.png");
+        Pick(SKColors.Red, "Take picture");
+        Tap("button camera.png");
+        Pick(SKColors.Blue, "Choose from gallery");
+        Sees("camera.png", shown: false);
+        Tap("image");
+        Run("answer Replace");
+        Pick(SKColors.Green, "Take picture");
+        Run("tap {image+1}", "answer Delete", "answer Yes");
+        Sees("button camera.png");
+        Run("menu 1");
+        Tap("image start.png");
+        Sees("image end.png");
+        OpenAddition("Job Addition", "Ladder needed");
+        Tap("button camera.png");
+        Pick(SKColors.Red, "Choose from gallery");
+        Run("menu 1");
+        Sees("== Job ==");
         var visit = _server.Store.EventInfos.Single(e => e.Text == "Door was locked");
         Assert.Equal("PZE", _server.Store.Bookings.Single(b => b.Id == visit.BookingId).Kind);
         Assert.Equal(new[] { SKColors.Green }, Colors(visit));
@@ -142,20 +114,26 @@ public class BdeJobTests : IAsyncLifetime
     [Fact]
     public void APictureTheServerRefusesIsPendingUntilARetrySendsIt()
     {
-        var p = ComeToTheJobPage();
-        Tap(p, "image start.png");
-        OpenAddition(p, "Job Addition", "Broken window");
-        Tap(p, "button camera.png");
-        Pick(p, SKColors.Red, "Take picture");
+        ComeToTheJobPage();
+        Tap("image start.png");
+        Sees("image end.png");
+        OpenAddition("Job Addition", "Broken window");
+        Tap("button camera.png");
+        Pick(SKColors.Red, "Take picture");
         _server.Store.MaxReceivedMessageSize = 4000;
-        p.Run("menu 1");
+        Run("menu 1");
+        Sees("image server_warning.png");
         var remark = _server.Store.EventInfos.Single(e => e.Text == "Broken window");
-        Assert.Contains($"ID {remark.Id} Role BDE", Tap(p, "image server_warning.png"));
-        Assert.Contains("button warning.png", p.Run("menu 1"));
+        Tap("image server_warning.png");
+        Sees($"ID {remark.Id} Role BDE");
+        Run("menu 1");
+        Sees("button warning.png");
         Assert.Empty(remark.Pictures);
-        p.Run("back");
+        Run("back");
         _server.Store.MaxReceivedMessageSize = long.MaxValue;
-        Assert.DoesNotContain("server_warning.png", p.Run("wait 16"));
+        Run("wait 16");
+        Sees("server_warning.png", shown: false);
+        Until(_ => remark.Pictures.Count > 0);
         Assert.Equal(new[] { SKColors.Red }, Colors(remark));
     }
 }
