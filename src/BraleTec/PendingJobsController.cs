@@ -264,11 +264,13 @@ namespace BraleTec
         /// <summary>
         /// Resend the first failed pending job
         /// </summary>
+        private static readonly SemaphoreSlim Checking = new(1, 1);
+
         private async Task CheckPendingJobs()
         {
             // Each timer tick resends at most the first failed job, so a backlog is handled one
-            // job per tick.
-            if (!Params.SendingPicturesRunning)
+            // job per tick. The timers of both pages may tick at once: only one of them sends.
+            if (!Params.SendingPicturesRunning && Checking.Wait(0))
             {
 
                 try
@@ -286,6 +288,7 @@ namespace BraleTec
                 finally
                 {
                     Params.CheckPendingJobsRunning = false;
+                    Checking.Release();
                 }
             }
             // is there any ERROR left?
