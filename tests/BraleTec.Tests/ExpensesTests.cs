@@ -93,7 +93,7 @@ public class ExpensesTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task AnOfflineUpdateIsUploadedAndADeleteRemovesTheExpense()
+    public async Task AnOfflineUpdateAndDeleteAreUploaded()
     {
         var expense = NewExpense("taxi");
         var id = await expense.Save();
@@ -110,7 +110,11 @@ public class ExpensesTests : IAsyncLifetime
         Assert.True(await Actions.UploadOfflineRecords());
         Assert.Equal("taxi to the airport", OnServer.Single().Description);
 
+        _network.Online = false;
         await Actions.DeleteExpense(saved.Id, saved.ExpenseGuid);
+        await Actions.DeleteExpense(4711, Guid.NewGuid().ToString()); // not on the server: answered false
+        _network.Online = true;
+        Assert.True(await Actions.UploadOfflineRecords());
         Assert.Empty(OnServer);
         Assert.False(OfflineDataController.HasOfflineExpenseRequests());
     }

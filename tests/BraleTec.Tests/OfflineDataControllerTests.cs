@@ -185,12 +185,12 @@ public class OfflineDataControllerTests : IDisposable
         OfflineDataController.SaveExpenseRequest("UpdateExpense", new UpdateExpenseRequest { ExpenseId = 3 }, new Expense { ExpenseGuid = "other" });
         OfflineDataController.SaveExpenseRequest("UpdateExpense", new UpdateExpenseRequest { Identifier = first }, new Expense { ExpenseGuid = first.ToString() });
         var del = Guid.NewGuid();
-        Assert.True(OfflineDataController.SaveDeleteExpenseRequest("DeleteExpenseRequest", new DeleteExpenseRequest { Identifier = del }) > 0);
+        Assert.True(OfflineDataController.SaveDeleteExpenseRequest("DeleteExpense", new DeleteExpenseRequest { Identifier = del }) > 0);
         Assert.True(OfflineDataController.SaveCarRequest("InsertCar", new InsertCarRequest(), new ExpenseCar { CarGuid = "car" }) > 0);
 
         var queued = OfflineDataController.GetExpenseRequests();
         Assert.Equal(new[] { first.ToString(), "other", first.ToString(), del.ToString() }, queued.Select(r => r.Identifier));
-        Assert.Equal(new[] { "InsertExpense", "UpdateExpense", "UpdateExpense", "DeleteExpenseRequest" }, queued.Select(r => r.Name));
+        Assert.Equal(new[] { "InsertExpense", "UpdateExpense", "UpdateExpense", "DeleteExpense" }, queued.Select(r => r.Name));
         Assert.Equal(12.5m, JsonConvert.DeserializeObject<InsertExpenseRequest>(queued[0].Data).Amount);
         Assert.Equal(3, JsonConvert.DeserializeObject<UpdateExpenseRequest>(queued[1].Data).ExpenseId);
 

@@ -178,9 +178,7 @@ namespace BraleTec.RestService
             // The GUID string must be in a valid format, or the Guid constructor throws before
             // anything is saved.
             var request = new DeleteExpenseRequest { ExpenseId = expenseId, Identifier = new Guid(expenseGuid), UserInitials = SessionObject.Instance.WSLogin.Initials, UserPasswordHash = SessionObject.Instance.WSLogin.PasswordHash };
-            // The delete is queued under a name that UploadOfflineRecords does not handle, so a
-            // queued delete makes that upload stop with false.
-            var ret = OfflineDataController.SaveDeleteExpenseRequest("DeleteExpenseRequest", request);
+            var ret = OfflineDataController.SaveDeleteExpenseRequest(nameof(DeleteExpense), request);
             if (_connectivityService.HasInternet())
             {
                 await RestServiceHelper.PostAsync<bool>("DeleteExpense",
@@ -229,14 +227,18 @@ namespace BraleTec.RestService
                     else if (request.Name == nameof(InsertExpense))
                         data = JsonConvert.SerializeObject(
                             JsonConvert.DeserializeObject<InsertExpenseRequest>(request.Data));
+                    else if (request.Name == nameof(DeleteExpense))
+                        data = JsonConvert.SerializeObject(
+                            JsonConvert.DeserializeObject<DeleteExpenseRequest>(request.Data));
                     else
                         throw new NotSupportedException($"{request.Name} not supported (UploadOfflineRecords).");
 
-                    var retId = await RestServiceHelper.PostAsync<int>(request.Name, data);
+                    var retId = await RestServiceHelper.PostAsync<object>(request.Name, data);
 
                     // A request the server answers with zero or less stays queued and is sent
-                    // again next time, yet the loop goes on.
-                    if (retId > 0) OfflineDataController.DeleteOfflineExpenseData(request.Identifier);
+                    // again next time, yet the loop goes on. A delete answers true or false and,
+                    // as online, is done whatever the answer.
+                    if (retId is bool || Convert.ToInt32(retId) > 0) OfflineDataController.DeleteOfflineExpenseData(request.Identifier);
                 }
                 catch
                 {
