@@ -123,12 +123,15 @@ namespace BraleTec.RestService
         /// <summary>
         /// The request is saved locally before it is sent, so a failure during the post still
         /// leaves it queued for UploadOfflineRecords. The new GUID ties the queued request to the
-        /// expense for the later delete.
+        /// expense for the later delete; an expense still queued keeps its GUID, and its queued
+        /// request is replaced.
         /// </summary>
         public static async Task<int> InsertExpense(InsertExpenseRequest request, Expense expense)
         {
             bool isOnline = _connectivityService.HasInternet();
-            request.Identifier = Guid.NewGuid();
+            var queued = GetExpenseRequestSavedOffline(expense.ExpenseGuid);
+            if (queued != null) OfflineDataController.DeleteOfflineExpenseData(queued.Identifier);
+            request.Identifier = queued == null ? Guid.NewGuid() : new Guid(queued.Identifier);
             expense.ExpenseGuid = request.Identifier.ToString();
             // The status records whether the expense was created while offline.
             expense.Status = isOnline ? ExpenseStatus.Waiting : ExpenseStatus.Offline;

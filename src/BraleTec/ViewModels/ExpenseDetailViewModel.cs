@@ -46,6 +46,10 @@ namespace BraleTec.ViewModels
             _description = expense.Description;
             _date = ExpensesService.ParseDate(expense.Date);
             _reimbursementToEmployee = expense.ReimbursementToEmployee;
+            // An expense still queued shows the receipts of its queued request.
+            if (expense.Id == 0 && Actions.GetExpenseRequestSavedOffline(expense.ExpenseGuid) is { } queued)
+                Receipts.AddRange(JsonConvert.DeserializeObject<InsertExpenseRequest>(queued.Data).Receipts?
+                    .Select(r => new ReceiptViewModel(new Receipt { Data = Convert.FromBase64String(r.Data), Date = r.Date })) ?? []);
             Title = expense.Id == 0 ? AppResource.Text_ExpensesDetailNew : AppResource.Text_ExpensesDetailEdit;
             StatusText = AppResource.Text_ExpensesDetailStatus + ": " + StatusName(expense.Status);
 
