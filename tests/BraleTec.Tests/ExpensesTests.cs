@@ -139,6 +139,9 @@ public class ExpensesTests : IAsyncLifetime
     [Fact]
     public async Task KmsGiveTheTotalAndOnlyValidTripsAreSaved()
     {
+        _network.Online = false;
+        Assert.True(await ExpensesService.LoadHelperLists());
+        _network.Online = true;
         Assert.True(await ExpensesService.LoadHelperLists());
         var trip = new ExpenseViewModel(new Expense { ExpenseType = ExpenseTypes.ExpenseKm, Date = ExpensesService.FormatDate(DateTime.Today) });
         var vm = new ExpenseKmsDetailViewModel(trip, 1);

@@ -32,6 +32,8 @@ namespace BraleTec.RestService
             _connectivityService = connectivityService;
         }
 
+        public static bool HasInternet() => _connectivityService.HasInternet();
+
         /// <summary>
         /// Online, pending offline requests are uploaded before the server is read, so the reply
         /// already holds the locally recorded changes. Offline, the last saved copy is returned, or

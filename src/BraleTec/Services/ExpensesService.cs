@@ -7,8 +7,8 @@ using GartaRio.Requests;
 namespace BraleTec.Services
 {
     /// <summary>
-    /// Expense data of the logged-in user. The helper lists and cars are loaded once and kept
-    /// until ClearExpensesLists (at login).
+    /// Expense data of the logged-in user. The helper lists and cars are loaded once online and
+    /// kept until ClearExpensesLists (at login); lists read offline are read again at the next load.
     /// </summary>
     public static class ExpensesService
     {
@@ -16,6 +16,7 @@ namespace BraleTec.Services
 
         public static ExpensesHelperLists HelperLists { get; private set; }
         public static List<ExpenseCar> Cars { get; private set; }
+        private static bool _listsReadOffline;
 
         /// <summary>
         /// A request carrying the credentials of SessionObject.WSLogin.
@@ -81,18 +82,21 @@ namespace BraleTec.Services
         }
 
         /// <summary>
-        /// Loads the clients, commissions, currencies and the user's cars unless already loaded.
+        /// Loads the clients, commissions, currencies and the user's cars unless already loaded online.
         /// </summary>
         public static async Task<bool> LoadHelperLists()
         {
             try
             {
-                if (HelperLists == null)
+                if (HelperLists == null || _listsReadOffline)
                 {
+                    var online = Actions.HasInternet();
                     var request = NewRequest<GetExpensesHelperListsRequest>();
                     request.AppCode = SessionObject.Instance.WSLogin?.AppCode;
                     request.CompanyNumber = SessionObject.Instance.WSLogin?.CompanyNumber;
                     HelperLists = await Actions.GetExpensesHelperLists(request);
+                    _listsReadOffline = !online;
+                    Cars = null;
                 }
                 Cars ??= await Actions.GetUserCars(NewRequest<GetUserCarsRequest>());
                 return true;
