@@ -132,23 +132,34 @@ public class ExpenseJobTests : PhoneJobTest
         Assert.Equal((car.Id, 1000, 1080, 80), (e.CarId, e.CarStartKm, e.CarEndKm, e.CarKms));
     }
 
+    /// <summary>Lists read offline are read again online; an offline delete and a new expense saved twice upload as one each.</summary>
     [Fact]
     public void OfflineExpenseIsKeptAndUploadedWhenTheNetworkReturns()
     {
+        Seed("Hotel");
         LogIn();
-        Run("menu 1", "answer Expenses", $"tap {{{NewExpense}}}", "net off", "pick {picker Client} Mall West", "pick {picker Commission} Spring cleaning Mall West",
-            "type {label Currency+1} 7.20", "type {label Description+1} Parking", $"camera {_picture}", "tap {image button}", "answer Take picture");
+        Run("menu 1", "answer Expenses", "net off", $"tap {{{NewExpense}}}");
+        Sees("picker Client: - {}");
+        Run($"tap {{{Cancel}}}", "net on", $"tap {{{NewExpense}}}");
+        Sees("picker Client: - {Head office | Mall West}");
+        Run($"tap {{{Cancel}}}", "net off", "tap {image (picture)}", "answer Yes", $"tap {{{NewExpense}}}", "pick {picker Client} Mall West",
+            "pick {picker Commission} Spring cleaning Mall West", "type {label Currency+1} 7.20", "type {label Description+1} Parking", $"camera {_picture}",
+            "tap {image button}", "answer Take picture");
         Sees("image (picture)");
         Run($"tap {{{Save}}}");
         Assert.Contains("menu: 1.warning_internet", Sees("label Parking"));
-        Run("tap {item}");
+        Run($"tap {No("item", 1)}");
         Sees("label Status: Offline");
-        Assert.Empty(Stored());
-        Run("back", "net on");
+        Sees("image (picture)");
+        Run("type {label Currency+1} 7.80", $"tap {{{Save}}}");
+        Sees("label 7.80 EUR");
+        Assert.Equal("Hotel", Assert.Single(Stored()).Description);
+        Run("net on");
         var online = Sees("label Provisional");
-        Assert.Matches(@"label Provisional\s+\d+\. label 7.20 EUR", online);
-        Assert.Contains("label Parking", online);
-        Assert.Equal("Parking", Assert.Single(Stored()).Description);
+        Assert.Matches(@"label Provisional\s+\d+\. label 7.80 EUR", online);
+        Assert.DoesNotContain("label Hotel", online);
+        var e = Assert.Single(Stored());
+        Assert.Equal(("Parking", 7.80m, 1), (e.Description, e.Amount, e.Receipts.Count));
     }
 
     [Fact]
