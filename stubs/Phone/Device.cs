@@ -53,7 +53,7 @@ sealed class Device
     static void Attach(Page page, IMauiContext context)
     {
         if (page == null || page.Handler != null) return;
-        var handler = new PageHandler();
+        var handler = new PageHandler(page is NavigationPage ? PageHandler.Navigation : null);
         handler.SetMauiContext(context);
         page.Handler = handler;
     }
@@ -63,7 +63,11 @@ sealed class Device
         lock (_events) _events.Add(text);
     }
 
-    public void Stop() => _ui.Stop();
+    public void Stop()
+    {
+        _ui.Stop();
+        Essentials.Offline = false;
+    }
 
     /// <summary>Carries out one command line and returns what the screen shows afterwards.</summary>
     public string Run(string line)

@@ -34,6 +34,9 @@ sealed class Essentials : IFileSystem, IConnectivity, IGeolocation, IMediaPicker
         // Nor has reading a picked or captured file: it reads the file at its path.
         harmony.Patch(typeof(FileBase).GetMethod("PlatformOpenReadAsync", BindingFlags.NonPublic | BindingFlags.Instance),
             prefix: new HarmonyMethod(typeof(Essentials).GetMethod(nameof(OpenReadPrefix), BindingFlags.NonPublic | BindingFlags.Static)));
+        // Nor has the network itself: while it is off, each request of the app fails as it does on a phone without one.
+        harmony.Patch(typeof(SocketsHttpHandler).GetMethod("SendAsync", BindingFlags.NonPublic | BindingFlags.Instance),
+            prefix: new HarmonyMethod(typeof(Essentials).GetMethod(nameof(SendPrefix), BindingFlags.NonPublic | BindingFlags.Static)));
     }
 
     static void Hook(Type type, string method, params object[] args) =>
@@ -51,8 +54,20 @@ sealed class Essentials : IFileSystem, IConnectivity, IGeolocation, IMediaPicker
         return false;
     }
 
+    static bool SendPrefix(ref Task<HttpResponseMessage> __result)
+    {
+        if (!Offline) return true;
+        __result = Task.FromException<HttpResponseMessage>(new HttpRequestException(HttpRequestError.ConnectionError, "Network is unreachable",
+            new System.Net.Sockets.SocketException((int)System.Net.Sockets.SocketError.NetworkUnreachable)));
+        return false;
+    }
+
+    /// <summary>Whether the network is off. All phones of a process share the patched handler, so a stopped phone turns it on.</summary>
+    public static bool Offline;
+
     public void SetNetwork(bool on)
     {
+        Offline = !on;
         Network = on ? NetworkAccess.Internet : NetworkAccess.None;
         ConnectivityChanged?.Invoke(this, new ConnectivityChangedEventArgs(Network, ConnectionProfiles));
     }

@@ -9,8 +9,15 @@ sealed class WindowHandler() : ElementHandler<IWindow, object>(new PropertyMappe
     protected override object CreatePlatformElement() => new();
 }
 
-sealed class PageHandler() : ElementHandler<IView, object>(new PropertyMapper<IView, PageHandler>()), IViewHandler
+sealed class PageHandler(CommandMapper commands = null) : ElementHandler<IView, object>(new PropertyMapper<IView, PageHandler>(), commands), IViewHandler
 {
+    /// <summary>A navigation page's handler carries out each push or pop at once and reports it finished with the new stack.</summary>
+    public static readonly CommandMapper<IView, PageHandler> Navigation = new()
+    {
+        [nameof(IStackNavigation.RequestNavigation)] = (handler, view, request) =>
+            ((BindableObject)view).Dispatcher.Dispatch(() => ((IStackNavigation)view).NavigationFinished(((NavigationRequest)request).NavigationStack)),
+    };
+
     protected override object CreatePlatformElement() => new();
     public bool HasContainer { get; set; }
     public object ContainerView => null;

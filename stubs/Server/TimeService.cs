@@ -79,13 +79,20 @@ public class TimeService(Store store)
     /// <summary>A come without a client code (the app clears it at each go) is at the user's own client.</summary>
     public ComeResponse Come(ComeRequest r, User u)
     {
-        if (string.IsNullOrEmpty(r._activity.Clientnumber)) r._activity.Clientnumber = u.ClientNumber;
+        OwnClient(r._activity, u);
         return store.Client(r._activity.Clientnumber) == null
             ? Reply<ComeResponse>(Refused, "Come", $"Unknown client code '{r._activity.Clientnumber}'.", Err)
             : Begin(u, "PZE", r._activity, r._rolleID, b => new ComeResponse { _oAccepted = true, _oPZEID = b.Id, _oCustomerInfo = Customer(b) });
     }
 
-    public GoResponse Go(GoRequest r, User u) => End(u, "PZE", r._activity, r._eventInfoRemark, (b, id) =>
+    static ActivityV2 OwnClient(ActivityV2 a, User u)
+    {
+        if (string.IsNullOrEmpty(a.Clientnumber)) a.Clientnumber = u.ClientNumber;
+        return a;
+    }
+
+    /// <summary>A go recorded alone follows the come's rule for its client.</summary>
+    public GoResponse Go(GoRequest r, User u) => End(u, "PZE", OwnClient(r._activity, u), r._eventInfoRemark, (b, id) =>
     {
         b.Tracking = r._tracking;
         return new GoResponse { _oAccepted = true, _oEventInfoID = id, _oNextMission = Html(store.NextMission(u), "Next mission") };

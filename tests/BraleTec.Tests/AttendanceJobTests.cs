@@ -122,7 +122,13 @@ public class AttendanceJobTests : PhoneJobTest
     public void SendLogToSupportPutsTheProtocolIntoTheServersLog()
     {
         LogIn();
+        Run("net off");
         Menu("Send log to support");
+        Until(_ => File.ReadAllText(Path.Combine(_folder, "Documents", "Protocol.txt")).Contains("SaveToLog failed"));
+        Assert.False(_server.Store.Logs.ContainsKey(User("ab").Id));
+        Run("net on");
+        Menu("Send log to support");
+        Until(_ => _server.Store.Logs.ContainsKey(User("ab").Id));
         Assert.Contains(_server.Store.Logs[User("ab").Id], l => l.Contains("Login Completed"));
     }
 }

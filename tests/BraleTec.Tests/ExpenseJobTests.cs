@@ -141,6 +141,9 @@ public class ExpenseJobTests : PhoneJobTest
         Sees("image (picture)");
         Run($"tap {{{Save}}}");
         Assert.Contains("menu: 1.warning_internet", Sees("label Parking"));
+        Menu("Upload offline expenses");
+        Sees("The expenses could not be uploaded.");
+        Run("answer OK");
         Run("tap {item}");
         Sees("label Status: Offline");
         Assert.Empty(Stored());

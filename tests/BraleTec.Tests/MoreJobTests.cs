@@ -83,6 +83,9 @@ public class MoreJobTests : PhoneJobTest
         Run("answer Visits");
         Sees("label Berger Anna +0.50 h");
         Sees("Head office | 08:00 | 12:00 | 4.00");
+        Run("back");
+        Tap("image analyses.png");
+        Sees("[Visits] [Hours per day]");
     }
 
     [Fact]
@@ -117,5 +120,8 @@ public class MoreJobTests : PhoneJobTest
         Sees("menu: 1.Add");
         Sees("21.12.", shown: false);
         Assert.Empty(_server.Store.Absences[1]);
+        Run("back");
+        Menu("Settings");
+        Sees("== Settings ==");
     }
 }

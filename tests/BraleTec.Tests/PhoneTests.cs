@@ -87,6 +87,8 @@ public class PhoneTests : PhoneJobTest
     {
         LogIn();
         Menu("Settings");
+        Run("back");
+        Menu("Settings");
         Tap("button Reset App");
         Start();
         Assert.Contains("entry [] (App code)", Sees("== Settings =="));

@@ -71,9 +71,11 @@ public partial class ExpenseKmsDetailPage : ContentPageExtended
 
         if (vm.Cars.None())
         {
-            // Set before pushing, so the branch above runs when this page reappears.
+            // Set before pushing, so the branch above runs when this page reappears. The push waits
+            // until this appearing is over: pushed from within it, the page would appear again under
+            // the new page and not when it returns.
             NavigationService.AddFirstCar = true;
-            await Navigation.PushAsync(new ExpensesKmsNewCar());
+            await Dispatcher.DispatchAsync(() => Navigation.PushAsync(new ExpensesKmsNewCar()));
         }
 
         if (NavigationService.GoingBack && NavigationService.AddedNewCar)
