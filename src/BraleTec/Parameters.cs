@@ -18,7 +18,7 @@ namespace BraleTec
         public event Action<int> OnModeChanged;
         public event Action<ActiveState> OnBDEActiveChanged;
 
-        private bool _active, _loggedIn, _analysesAllowed, _pendingJobs, _offline, _internetWorking, _gpsWorking, _isOpenBDE, _absenceUpdated;
+        private bool _active, _loggedIn, _analysesAllowed, _pendingJobs, _offline, _internetWorking, _gpsWorking, _isOpenBDE, _absenceUpdated, _refreshRingtone;
         private string _isLoading = string.Empty, _gpsDebug, _trackingDebug;
         private int _mode;
         private ActiveState _bdeActive;
@@ -33,6 +33,7 @@ namespace BraleTec
         public bool GPSWorking { get => _gpsWorking; set { _gpsWorking = value; OnGPSChanged?.Invoke(value); } }
         public bool IsOpenBDE { get => _isOpenBDE; set { _isOpenBDE = value; OnOpenBDEChanged?.Invoke(value); } }
         public bool AbsenceUpdated { get => _absenceUpdated; set { _absenceUpdated = value; OnAbsenceUpdatedChanged?.Invoke(value); } }
+        public bool RefreshRingtone { get => _refreshRingtone; set { _refreshRingtone = value; OnRefreshRingtoneChanged?.Invoke(value); } }
         public string IsLoading { get => _isLoading; set { _isLoading = value; OnIsLoadingChanged?.Invoke(value); } }
         public string GPSDebug { get => _gpsDebug; set { _gpsDebug = value; OnGPSDebugChanged?.Invoke(value); } }
         public string TrackingDebug { get => _trackingDebug; set { _trackingDebug = value; OnTrackingDebugChanged?.Invoke(value); } }

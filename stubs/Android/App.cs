@@ -1,5 +1,6 @@
-// Stand-in for Mono.Android's Android.App: the app's context and current activity, alarms that fire broadcast
-// receivers on the phone's clock, notifications kept in a list and printed to the console, alert dialog builder.
+// Stand-in for Mono.Android's Android.App: the app's context and current activity, which gets the result of the
+// ringtone picker it starts, alarms that fire broadcast receivers on the phone's clock, notifications kept in a
+// list and printed to the console, alert dialog builder; and MAUI's MauiAppCompatActivity over that activity.
 using System.Reflection;
 using Android.Content;
 
@@ -13,11 +14,31 @@ namespace Android.App
         public static Assembly AppAssembly { get; set; }
         public static Context Context { get; } = new();
         public static Activity CurrentActivity { get; set; } = new();
+        /// <summary>The phone's screen asking the user to choose one of the items under a title; ends with the chosen
+        /// item, or null when the user cancels. The host sets it.</summary>
+        public static Func<string, IReadOnlyList<string>, Task<string>> Choose { get; set; }
     }
+
+    public enum Result { Canceled = 0, Ok = -1 }
 
     public class Activity : Context
     {
-        public void StartActivityForResult(Intent intent, int requestCode) => Console.WriteLine($"[Android screen] opens {intent} (request {requestCode})");
+        /// <summary>Opens the ringtone picker on the phone's screen; the pick, or the cancel, comes back to
+        /// OnActivityResult with the request code, as Android does.</summary>
+        public async void StartActivityForResult(Intent intent, int requestCode)
+        {
+            var picked = await Media.RingtoneManager.Pick(intent);
+            OnActivityResult(requestCode, picked == null ? Result.Canceled : Result.Ok, picked);
+        }
+
+        protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class ActivityAttribute : Attribute
+    {
+        /// <summary>The activity the launcher starts.</summary>
+        public bool MainLauncher { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -134,4 +155,10 @@ namespace Android.App
             public AlertDialog Create() => new();
         }
     }
+}
+
+namespace Microsoft.Maui
+{
+    /// <summary>The activity that hosts a MAUI app; the host runs the app's window itself.</summary>
+    public class MauiAppCompatActivity : Android.App.Activity { }
 }

@@ -51,6 +51,7 @@ namespace Android.Content
 
         public Intent(Context packageContext, Type type) => Component = type;
         public Intent(string action) => Action = action;
+        internal Intent() { }
 
         public string Action { get; }
         internal Type Component { get; }
@@ -59,6 +60,7 @@ namespace Android.Content
         public Intent SetData(Net.Uri data) { Data = data; return this; }
         public Intent PutExtra(string name, object value) { extras[name] = value; return this; }
         public string GetStringExtra(string name) => extras.GetValueOrDefault(name) as string;
+        public object GetParcelableExtra(string name) => extras.GetValueOrDefault(name);
 
         public override string ToString() =>
             string.Join(" ", new[] { Action ?? Component?.Name, Data?.ToString(), string.Join(", ", extras.Select(e => $"{e.Key}={e.Value}")) }.Where(s => !string.IsNullOrEmpty(s)));

@@ -191,8 +191,7 @@ namespace BraleTec.Droid
             intent.PutExtra(Android.Media.RingtoneManager.ExtraRingtoneShowDefault, false);
             intent.PutExtra(Android.Media.RingtoneManager.ExtraRingtoneExistingUri, Android.Media.RingtoneManager.GetDefaultUri(Android.Media.RingtoneType.Alarm));
             var current = Android.App.Application.CurrentActivity;
-            // Result code 0 must be handled by the current activity's result callback to get the
-            // chosen ringtone.
+            // MainActivity.OnActivityResult handles request code 0 and saves the chosen ringtone's name.
             current.StartActivityForResult(intent, 0);
         }
     }
