@@ -33,7 +33,9 @@ sealed class Device
         {
             var app = BraleTec.MauiProgram.CreateMauiApp();
             if (serverUri != null) BraleTec.Parameters.Instance.WebServiceUri = serverUri;
-            var context = new MauiContext(new PhoneServices(app.Services, _dialogs));
+            var services = new PhoneServices(app.Services, _dialogs);
+            var context = new MauiContext(services);
+            AndroidSystem.Start(services);
             var application = (Application)app.Services.GetRequiredService<IApplication>();
             _window = (Window)((IApplication)application).CreateWindow(new ActivationState(context));
             _window.DescendantAdded += (_, e) => Attach(e.Element as Page, context);
@@ -170,8 +172,9 @@ sealed class Device
         }
         if (target is not View view) throw new Refused("nothing to tap");
         Enabled(view);
-        if (view is Button button) for (var i = 0; i < taps; i++) button.SendClicked();
-        if (view is ImageButton imageButton) for (var i = 0; i < taps; i++) imageButton.SendClicked();
+        // As on Android, a view's gesture recognizers take its touches: a button with any does not click.
+        if (view is Button button && view.GestureRecognizers.Count == 0) for (var i = 0; i < taps; i++) button.SendClicked();
+        if (view is ImageButton imageButton && view.GestureRecognizers.Count == 0) for (var i = 0; i < taps; i++) imageButton.SendClicked();
         // A touch nothing on the view takes goes on to the layout around it.
         while (view is not (Button or ImageButton) && view.Parent is View parent && !view.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) view = parent;
         foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().Where(g => g.NumberOfTapsRequired == taps))

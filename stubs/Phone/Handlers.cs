@@ -1,5 +1,5 @@
 // Stands in for the platform's window and page handlers (the native views) and its alert, action sheet and
-// prompt dialogs, which MAUI looks up as keyed services of the window's MauiContext.
+// prompt dialogs, which MAUI looks up as keyed services of the window's MauiContext; and the system's pickers.
 using Microsoft.Extensions.DependencyInjection;
 
 namespace StandInPhone;
@@ -74,4 +74,9 @@ sealed class PhoneServices(IServiceProvider app, List<Dialog> dialogs) : IServic
     Task<string> Prompt(Page page, PromptArguments a) =>
         Open($"prompt: {a.Title}\n{a.Message}\n({a.Placeholder}) [{a.Accept}] [{a.Cancel}]",
             s => (true, Is(s, a.Cancel) ? null : s), null);
+
+    /// <summary>A system picker listing the items, with Cancel; ends with the chosen item, or null when cancelled.</summary>
+    public Task<string> Choose(string title, IReadOnlyList<string> items) =>
+        Open($"picker: {title}\n[{string.Join("] [", items.Append("Cancel"))}]",
+            s => (Is(s, "Cancel") || items.Any(i => Is(s, i)), items.FirstOrDefault(i => Is(s, i))), null);
 }

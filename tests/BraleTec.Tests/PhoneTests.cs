@@ -59,6 +59,20 @@ public class PhoneTests : PhoneJobTest
     }
 
     [Fact]
+    public void PickedRingtoneShowsOnItsButtonAfterARestartAndACancelKeepsIt()
+    {
+        Start();
+        Tap("button ...");
+        Assert.DoesNotContain("-- picker:", Run("answer Helium"));
+        Sees("button Helium");
+        Start();
+        Tap("button Helium");
+        var screen = Run("answer Cancel");
+        Assert.DoesNotContain("app error", screen);
+        Assert.Contains("button Helium", screen);
+    }
+
+    [Fact]
     public void ProtocolPageShowsCopiesAndClearsTheLog()
     {
         LogIn(password: "wrong", sees: Wrong);
