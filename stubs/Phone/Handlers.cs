@@ -1,5 +1,5 @@
 // Stands in for the platform's window and page handlers (the native views) and its alert, action sheet and
-// prompt dialogs, which MAUI looks up as keyed services of the window's MauiContext.
+// prompt dialogs, which MAUI looks up as keyed services of the window's MauiContext; and the system's pickers.
 using Microsoft.Extensions.DependencyInjection;
 
 namespace StandInPhone;
@@ -9,8 +9,15 @@ sealed class WindowHandler() : ElementHandler<IWindow, object>(new PropertyMappe
     protected override object CreatePlatformElement() => new();
 }
 
-sealed class PageHandler() : ElementHandler<IView, object>(new PropertyMapper<IView, PageHandler>()), IViewHandler
+sealed class PageHandler(CommandMapper commands = null) : ElementHandler<IView, object>(new PropertyMapper<IView, PageHandler>(), commands), IViewHandler
 {
+    /// <summary>A navigation page's handler carries out each push or pop at once and reports it finished with the new stack.</summary>
+    public static readonly CommandMapper<IView, PageHandler> Navigation = new()
+    {
+        [nameof(IStackNavigation.RequestNavigation)] = (handler, view, request) =>
+            ((BindableObject)view).Dispatcher.Dispatch(() => ((IStackNavigation)view).NavigationFinished(((NavigationRequest)request).NavigationStack)),
+    };
+
     protected override object CreatePlatformElement() => new();
     public bool HasContainer { get; set; }
     public object ContainerView => null;
@@ -74,4 +81,9 @@ sealed class PhoneServices(IServiceProvider app, List<Dialog> dialogs) : IServic
     Task<string> Prompt(Page page, PromptArguments a) =>
         Open($"prompt: {a.Title}\n{a.Message}\n({a.Placeholder}) [{a.Accept}] [{a.Cancel}]",
             s => (true, Is(s, a.Cancel) ? null : s), null);
+
+    /// <summary>A system picker listing the items, with Cancel; ends with the chosen item, or null when cancelled.</summary>
+    public Task<string> Choose(string title, IReadOnlyList<string> items) =>
+        Open($"picker: {title}\n[{string.Join("] [", items.Append("Cancel"))}]",
+            s => (Is(s, "Cancel") || items.Any(i => Is(s, i)), items.FirstOrDefault(i => Is(s, i))), null);
 }

@@ -148,6 +148,9 @@ public class ExpenseJobTests : PhoneJobTest
         Sees("image (picture)");
         Run($"tap {{{Save}}}");
         Assert.Contains("menu: 1.warning_internet", Sees("label Parking"));
+        Menu("Upload offline expenses");
+        Sees("The expenses could not be uploaded.");
+        Run("answer OK");
         Run($"tap {No("item", 1)}");
         Sees("label Status: Offline");
         Sees("image (picture)");
