@@ -254,9 +254,8 @@ namespace BraleTec
 
                     return true;
                 });
-                // Runs right after the timer is scheduled, so the flag is false once this method
-                // returns.
-                Params.CheckPendingJobsRunning = false;
+                // Set once the timer is scheduled, so later calls start no second timer.
+                Params.CheckPendingJobsRunning = true;
             }
             return true;
         }
@@ -287,7 +286,6 @@ namespace BraleTec
                 }
                 finally
                 {
-                    Params.CheckPendingJobsRunning = false;
                     Checking.Release();
                 }
             }

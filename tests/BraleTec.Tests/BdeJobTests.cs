@@ -130,6 +130,11 @@ public class BdeJobTests : PhoneJobTest
         Sees("button warning.png");
         Assert.Empty(remark.Pictures);
         Run("back");
+        var log = Path.Combine(_folder, "Documents", "Protocol.txt");
+        int Uploads() => File.ReadAllText(log).Split("Attempt to send pictures").Length - 1;
+        var before = Uploads(); // eight ticks of the retry timer: one upload each
+        for (var tick = 0; tick < 8; tick++) Run("wait 15");
+        Assert.InRange(Uploads() - before, 7, 9);
         _server.Store.MaxReceivedMessageSize = long.MaxValue;
         Run("wait 16");
         Sees("server_warning.png", shown: false);
