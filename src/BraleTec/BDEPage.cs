@@ -248,9 +248,10 @@ namespace BraleTec
                 });
 
                 // Restores the previously used work and commission once and then clears them, so
-                // the restore does not repeat. This runs before SetWorkAndCommission fills the
-                // pickers, so at this point both lists are still empty.
-                if (Params.BDELastWorkCode != "" || Params.BDELastCommissionNumber != "")
+                // the restore does not repeat. The pickers are filled first, so the restore selects
+                // in them; with none to restore (null or "") they keep their first items.
+                SetWorkAndCommission();
+                if (!string.IsNullOrEmpty(Params.BDELastWorkCode) || !string.IsNullOrEmpty(Params.BDELastCommissionNumber))
                 {
                     SetWorkField(Params.BDELastWorkCode);
                     SetCommissionField(Params.BDELastCommissionNumber);
@@ -501,7 +502,6 @@ namespace BraleTec
                 };
 
                 ToolbarItems.Add(MenuItem);
-                SetWorkAndCommission();
 
                
                 NavigationPage.SetHasBackButton(this, true);

@@ -23,7 +23,7 @@ public class EvaluationDef { public int ID, SinceDays; public string Name, ViewN
 /// <summary>A come/go (Kind "PZE") or job (Kind "BDE") record.</summary>
 public class Booking
 {
-    public int Id, UserId, RoleId; public int? MissionId; public string Kind, Client, WorkCode, Commission, Remark, Confirmation;
+    public int Id, UserId, RoleId; public int? MissionId; public string Kind, Client, WorkCode, Commission, GoWorkCode, GoCommission, Remark, Confirmation;
     public DateTime? Come, Go; public float Lat, Lon, GoLat, GoLon; public bool Tracking;
 }
 public class EventInfo { public int Id, BookingId; public string Text; public List<byte[]> Pictures = new(); }

@@ -149,6 +149,7 @@ public class TimeService(Store store)
         b.Go = a.ActivityDateTime;
         b.GoLat = a.GPSLatitude;
         b.GoLon = a.GPSLongitude;
+        (b.GoWorkCode, b.GoCommission) = (a.WorkCode, a.CommissionNumber);
         return AddEventInfo(b, remark);
     }
 

@@ -45,8 +45,12 @@ public class BdeJobTests : PhoneJobTest
         Sees("picker Work: W20 Window cleaning {W10 Cleaning | W20 Window cleaning | W30 Maintenance} (disabled)");
         var job = Assert.Single(Jobs);
         Assert.Equal(("W20", "C-2002", null), (job.WorkCode, job.Commission, job.Go));
+        Start();
+        Sees("picker Work: W20 Window cleaning {");
+        Sees("picker Commission: C-2002 Service contract Clinic North {");
         Tap("image end.png");
         Sees("image start.png");
+        Assert.Equal(("W20", "C-2002"), (job.GoWorkCode, job.GoCommission));
         Assert.NotNull(job.Go);
     }
 
