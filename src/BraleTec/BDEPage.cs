@@ -680,6 +680,8 @@ namespace BraleTec
                         btnActivity.Source = ImageSource.FromFile(GetActivityButtonString(1));
                         lblTop.IsVisible = (!string.IsNullOrEmpty(Mission.GenAdress)) && Params.InternetWorking;
                         lblUnder.IsVisible = (Mission.GoTime != null);
+                        Mission_OnGenAdressChanged(Mission.GenAdress);
+                        Mission_OnGoTimeChanged(Mission.GoTime);
                         break;
                     case Parameters.ActiveState.Start:
                         btnActivity.Source = ImageSource.FromFile(GetActivityButtonString(0));

@@ -43,6 +43,8 @@ public class BdeJobTests : PhoneJobTest
         Run("pick {picker Commission} C-2002 Service contract Clinic North");
         Tap("image start.png");
         Sees("picker Work: W20 Window cleaning {W10 Cleaning | W20 Window cleaning | W30 Maintenance} (disabled)");
+        Sees("label Head office, Ringstrasse 1, 1010 Wien");
+        Sees("label Expected end: ");
         var job = Assert.Single(Jobs);
         Assert.Equal(("W20", "C-2002", null), (job.WorkCode, job.Commission, job.Go));
         Start();
