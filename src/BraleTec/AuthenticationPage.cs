@@ -325,6 +325,7 @@ namespace BraleTec
             _swTestMode = new Switch
             {
                 IsVisible = _params.TestMode,
+                IsToggled = _params.TestMode,
                 VerticalOptions = LayoutOptions.Center
             };
             _swTestMode.Toggled += swTestMode_Toggled;

@@ -56,6 +56,10 @@ public class PhoneTests : PhoneJobTest
         Annotate("Same server");
         Start(withServer: false);
         Sees("label Same server");
+        Menu("Settings");
+        Sees("switch on");
+        Run("tap {label Version} 2");
+        Sees($"entry [{_server.Url}/] ()");
     }
 
     [Fact]
