@@ -43,10 +43,16 @@ public class BdeJobTests : PhoneJobTest
         Run("pick {picker Commission} C-2002 Service contract Clinic North");
         Tap("image start.png");
         Sees("picker Work: W20 Window cleaning {W10 Cleaning | W20 Window cleaning | W30 Maintenance} (disabled)");
+        Sees("label Head office, Ringstrasse 1, 1010 Wien");
+        Sees("label Expected end: ");
         var job = Assert.Single(Jobs);
         Assert.Equal(("W20", "C-2002", null), (job.WorkCode, job.Commission, job.Go));
+        Start();
+        Sees("picker Work: W20 Window cleaning {");
+        Sees("picker Commission: C-2002 Service contract Clinic North {");
         Tap("image end.png");
         Sees("image start.png");
+        Assert.Equal(("W20", "C-2002"), (job.GoWorkCode, job.GoCommission));
         Assert.NotNull(job.Go);
     }
 
@@ -130,6 +136,11 @@ public class BdeJobTests : PhoneJobTest
         Sees("button warning.png");
         Assert.Empty(remark.Pictures);
         Run("back");
+        var log = Path.Combine(_folder, "Documents", "Protocol.txt");
+        int Uploads() => File.ReadAllText(log).Split("Attempt to send pictures").Length - 1;
+        var before = Uploads(); // eight ticks of the retry timer: one upload each
+        for (var tick = 0; tick < 8; tick++) Run("wait 15");
+        Assert.InRange(Uploads() - before, 7, 9);
         _server.Store.MaxReceivedMessageSize = long.MaxValue;
         Run("wait 16");
         Sees("server_warning.png", shown: false);
