@@ -268,7 +268,7 @@ namespace BraleTec
         private async Task CheckPendingJobs()
         {
             // Each timer tick resends at most the first failed job, so a backlog is handled one
-            // job per tick. The timers of both pages may tick at once: only one of them sends.
+            // job per tick; a tick that comes while the check before it still runs sends nothing.
             if (!Params.SendingPicturesRunning && Checking.Wait(0))
             {
 
