@@ -263,30 +263,21 @@ namespace BraleTec
         /// <summary>
         /// Resend the first failed pending job
         /// </summary>
-        private static readonly SemaphoreSlim Checking = new(1, 1);
-
         private async Task CheckPendingJobs()
         {
             // Each timer tick resends at most the first failed job, so a backlog is handled one
-            // job per tick; a tick that comes while the check before it still runs sends nothing.
-            if (!Params.SendingPicturesRunning && Checking.Wait(0))
+            // job per tick.
+            if (!Params.SendingPicturesRunning)
             {
 
-                try
+                foreach (PendingJob job in Pending.Items)
                 {
-                    foreach (PendingJob job in Pending.Items)
-                    {
 
-                        if (job.State == PendingJob.JobState.Error)
-                        {
-                            await SendPendingJob(job, true);
-                            break;
-                        }
+                    if (job.State == PendingJob.JobState.Error)
+                    {
+                        await SendPendingJob(job, true);
+                        break;
                     }
-                }
-                finally
-                {
-                    Checking.Release();
                 }
             }
             // is there any ERROR left?
