@@ -243,7 +243,7 @@ namespace BraleTec.RestService
                     // A request the server answers with zero or less stays queued and is sent
                     // again next time, yet the loop goes on. A delete answers true or false and,
                     // as online, is done whatever the answer.
-                    if (retId is bool || Convert.ToInt32(retId) > 0) OfflineDataController.DeleteOfflineExpenseData(request.Identifier);
+                    if (request.Name == nameof(DeleteExpense) || Convert.ToInt32(retId) > 0) OfflineDataController.DeleteOfflineExpenseData(request.Identifier);
                 }
                 catch
                 {
