@@ -730,6 +730,7 @@ namespace BraleTec
             }
 
             _txtTestUri.IsEnabled = _params.TestMode;
+            _txtTestSaveButton.IsEnabled = _params.TestMode;
             _swTestMode.IsToggled = _params.TestMode;
 
         }

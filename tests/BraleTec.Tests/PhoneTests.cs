@@ -60,6 +60,14 @@ public class PhoneTests : PhoneJobTest
         Sees("switch on");
         Run("tap {label Version} 2");
         Sees($"entry [{_server.Url}/] ()");
+        var other = _server.Url.Replace("127.0.0.1", "localhost") + "/";
+        Run($"type {{label Test Mode+2}} {other}", "tap {label Test Mode+3}", "menu 1");
+        Annotate("Other address");
+        Start(withServer: false);
+        Sees("label Other address");
+        Menu("Settings");
+        Run("tap {label Version} 2");
+        Sees($"entry [{other}] ()");
     }
 
     [Fact]
