@@ -142,7 +142,9 @@ public class ExpenseJobTests : PhoneJobTest
         Sees("picker Client: - {}");
         Run($"tap {{{Cancel}}}", "net on", $"tap {{{NewExpense}}}");
         Sees("picker Client: - {Head office | Mall West}");
-        Run($"tap {{{Cancel}}}", "net off", "tap {image (picture)}", "answer Yes", $"tap {{{NewExpense}}}", "pick {picker Client} Mall West",
+        Run($"tap {{{Cancel}}}", "net off", "tap {image (picture)}", "answer Yes");
+        Sees("No expenses in this month.");
+        Run($"tap {{{NewExpense}}}", "pick {picker Client} Mall West",
             "pick {picker Commission} Spring cleaning Mall West", "type {label Currency+1} 7.20", "type {label Description+1} Parking", $"camera {_picture}",
             "tap {image button}", "answer Take picture");
         Sees("image (picture)");
@@ -151,7 +153,7 @@ public class ExpenseJobTests : PhoneJobTest
         Menu("Upload offline expenses");
         Sees("The expenses could not be uploaded.");
         Run("answer OK");
-        Run($"tap {No("item", 1)}");
+        Run($"tap {No("item")}");
         Sees("label Status: Offline");
         Sees("image (picture)");
         Run("type {label Currency+1} 7.80", $"tap {{{Save}}}");

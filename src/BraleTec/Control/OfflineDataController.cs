@@ -189,8 +189,16 @@ namespace BraleTec.Control
             return SaveRequest(new ExpensesOfflineRequest { Identifier = expense.ExpenseGuid, Name = name, Data = JsonConvert.SerializeObject(request) });
         }
 
-        public static int SaveDeleteExpenseRequest(string name, DeleteExpenseRequest request) =>
-            SaveRequest(new ExpensesOfflineRequest { Identifier = request.Identifier.ToString(), Name = name, Data = JsonConvert.SerializeObject(request) });
+        /// <summary>
+        /// Queues the delete and takes the expense out of the saved list, as SaveExpenseRequest
+        /// puts it in.
+        /// </summary>
+        public static int SaveDeleteExpenseRequest(string name, DeleteExpenseRequest request)
+        {
+            var info = GetUserExpenses();
+            if (info?.Expenses.RemoveAll(e => e.ExpenseGuid == request.Identifier.ToString()) > 0) SaveUserExpenses(info);
+            return SaveRequest(new ExpensesOfflineRequest { Identifier = request.Identifier.ToString(), Name = name, Data = JsonConvert.SerializeObject(request) });
+        }
 
         public static int SaveCarRequest(string name, RequestBase request, ExpenseCar car)
         {
