@@ -195,9 +195,10 @@ namespace BraleTec.Control
         /// </summary>
         public static int SaveDeleteExpenseRequest(string name, DeleteExpenseRequest request)
         {
+            var identifier = request.Identifier.ToString();
             var info = GetUserExpenses();
-            if (info?.Expenses.RemoveAll(e => e.ExpenseGuid == request.Identifier.ToString()) > 0) SaveUserExpenses(info);
-            return SaveRequest(new ExpensesOfflineRequest { Identifier = request.Identifier.ToString(), Name = name, Data = JsonConvert.SerializeObject(request) });
+            if (info?.Expenses.RemoveAll(e => e.ExpenseGuid == identifier) > 0) SaveUserExpenses(info);
+            return SaveRequest(new ExpensesOfflineRequest { Identifier = identifier, Name = name, Data = JsonConvert.SerializeObject(request) });
         }
 
         public static int SaveCarRequest(string name, RequestBase request, ExpenseCar car)
