@@ -47,8 +47,9 @@ namespace BraleTec
                 },
                 exception =>
                 {
-                    // The loading text is cleared before rethrowing so it does not stay shown
-                    // after a failed call.
+                    // The loading text and the sending flag are cleared before rethrowing so they
+                    // do not stay set after a failed call.
+                    Params.IsWSSending = false;
                     Parameters.Instance.IsLoading = string.Empty;
                     throw new Exception(exception.Message, (exception.InnerException));
                 });
@@ -75,6 +76,7 @@ namespace BraleTec
                 },
                 exception =>
                 {
+                    Params.IsWSSending = false;
                     Parameters.Instance.IsLoading = string.Empty;
                     throw new Exception(exception.Message, (exception.InnerException));
                 });
