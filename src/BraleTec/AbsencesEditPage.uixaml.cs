@@ -48,7 +48,8 @@ public class AbsencesEditPage : DefaultView
             Title = AppResource.Field_Absences;
             this.editAbsence = editAbsence;
             // The page subscribes to the shared Parameters instance; saving or deleting closes the
-            // page through this handler rather than directly.
+            // page through this handler rather than directly. The handler is removed once the page
+            // is popped.
             Params.OnAbsenceUpdatedChanged += Params_OnAbsenceUpdatedChanged;
 
             AbsEditController = new AbsencesEditController();
@@ -238,6 +239,13 @@ public class AbsencesEditPage : DefaultView
                 }
             }
         });
+    }
+
+    protected override void OnNavigatedFrom(NavigatedFromEventArgs args)
+    {
+        base.OnNavigatedFrom(args);
+        if (args.NavigationType == NavigationType.Pop)
+            Params.OnAbsenceUpdatedChanged -= Params_OnAbsenceUpdatedChanged;
     }
 
     /// <summary>
