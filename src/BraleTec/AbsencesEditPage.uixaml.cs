@@ -369,11 +369,10 @@ public class AbsencesEditPage : DefaultView
     }
     private async Task SaveAbsence()
     {
-        // Uses only the time of day in milliseconds, so the two-second guard compares within one
-        // day. Right after midnight the value drops near zero, the difference goes negative and
-        // the tap is ignored; the first tap on a new page always passes because mLastClickTime
-        // starts at 0.
-        double currentTimestamp = DateTime.Now.TimeOfDay.TotalMilliseconds;
+        // Milliseconds since the system started only grow, so the two-second guard holds across
+        // midnight too; the first tap on a new page always passes because mLastClickTime starts
+        // at 0.
+        double currentTimestamp = Environment.TickCount64;
         //Prevent clicking in a short time frame
         if ((currentTimestamp - mLastClickTime) < 2000)
             return;
