@@ -38,7 +38,7 @@ namespace BraleTec
             var dimensions = Dimensions.Resize(App.ImageResizer.GetImageDimensions(mFile), 1280);
             // If the resizer returns a null stream, the method returns null instead of image
             // bytes.
-            var stream = App.ImageResizer.ReadStreamFromFile(mFile);
+            using var stream = App.ImageResizer.ReadStreamFromFile(mFile);
 
             // convert to bytes and resize image		        
             return ResizeStreamToBytesArray(stream, dimensions);
@@ -56,7 +56,7 @@ namespace BraleTec
         {
             // Unlike the byte version, the target is the given box, 1280 by 1280 by default, and
             // not computed from the image's own dimensions.
-            Stream stream = App.ImageResizer.ReadStreamFromFile(mediaFile);
+            using Stream stream = App.ImageResizer.ReadStreamFromFile(mediaFile);
             return ResizeStreamToImageSource(stream, new Dimensions() { Width = sizex, Height = sizey });
         }
 

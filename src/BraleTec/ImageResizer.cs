@@ -35,10 +35,11 @@ namespace BraleTec
 
                 using (SKImage scaledImage = SKImage.FromBitmap(resize))
                 using (MemoryStream ms = new MemoryStream())
+                // PNG output is lossless, so the quality value of 100 does not change the
+                // result.
+                using (SKData encoded = scaledImage.Encode(SKEncodedImageFormat.Png, 100))
                 {
-                    // PNG output is lossless, so the quality value of 100 does not change the
-                    // result.
-                    scaledImage.Encode(SKEncodedImageFormat.Png, 100).SaveTo(ms);
+                    encoded.SaveTo(ms);
                     return ms.ToArray();
                 }
             }
