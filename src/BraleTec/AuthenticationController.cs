@@ -431,10 +431,7 @@ namespace BraleTec
                                 var result = await GetServiceClient(30).LoginAsync(new LoginRequest(_session.WSLogin, App.UserSettings.GetVersion(), string.IsNullOrEmpty(Culture) ? App.UserSettings.GetSettings("Culture") : Culture, _params.CurrentRoleId));
                                 Client_LoginCompleted(result);
                             },
-                            exception =>
-                            {
-                                throw new Exception(exception.Message, exception.InnerException);
-                            });
+                            ErrorHandler.SendError);
                     }
                     else
                     {

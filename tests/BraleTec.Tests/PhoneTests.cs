@@ -30,9 +30,13 @@ public class PhoneTests : PhoneJobTest
     }
 
     [Fact]
-    public void RestartLogsInWithTheStoredCredentials()
+    public void RestartLogsInWithTheStoredCredentialsAlsoAfterALoginThatFailedOffline()
     {
         LogIn();
+        Menu("Settings");
+        Run("net off", "menu 1");
+        Sees("-- alert");
+        Run("net on");
         Annotate("Welcome back");
         Start();
         Sees("label Welcome back");
