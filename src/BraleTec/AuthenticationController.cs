@@ -336,11 +336,7 @@ namespace BraleTec
                                 var resultCheck = await GetServiceClient(30).CheckVersionAsync(new CheckVersionRequest(_session.WSLogin, App.UserSettings.GetVersion()));
                                 Client_CheckVersionCompleted(resultCheck);
                             },
-                            exception =>
-                            {
-                                ErrorHandler.SendError(exception);
-                                throw new Exception(exception.Message, exception.InnerException);
-                            });
+                            ErrorHandler.SendError);
                     }
                     else if (x.InnerException is System.Net.WebException || x.InnerException is System.ServiceModel.EndpointNotFoundException)
                     {
