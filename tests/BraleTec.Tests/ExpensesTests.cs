@@ -177,6 +177,15 @@ public class ExpensesTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task APageOfExpensesIsCutFromTheListInDateOrder()
+    {
+        foreach (var day in new[] { 3, 1, 2 }) await NewExpense("day " + day, DateTime.Today.AddDays(day)).Save();
+        var login = SessionObject.Instance.WSLogin;
+        var page = await new BraleTec.Services.ExpenseService(null).GetExpensesAsync(login.Initials, login.PasswordHash, CancellationToken.None, 1, 2);
+        Assert.Equal(new[] { "day 2", "day 3" }, page.Select(e => e.Description));
+    }
+
+    [Fact]
     public async Task TheListShowsTheChosenMonth()
     {
         var month = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 15);

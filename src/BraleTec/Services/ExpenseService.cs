@@ -63,10 +63,12 @@ namespace BraleTec.Services
 
             if (!result.IsSuccess) throw new InvalidOperationException(result.ErrorMessage);
 
-            var query = result.Value.AsQueryable();
+            // The full list is sorted before Skip/Take, so pages follow one order: ascending by
+            // date, ties broken by description descending.
+            IQueryable<ExpenseMinimal> query = result.Value.AsQueryable().OrderBy(e => e.Date).ThenByDescending(e => e.Description);
 
             // A zero or negative offset skips nothing. For example, offset 20 with limit 10 yields
-            // items 21 to 30 of the list as returned.
+            // items 21 to 30 of the sorted list.
             if (offset > 0)
                 query = query.Skip(offset);
 
@@ -75,9 +77,7 @@ namespace BraleTec.Services
             if (limit < int.MaxValue)
                 query = query.Take(limit);
 
-            // The sort runs after Skip/Take, so it orders only the page just cut, not the full
-            // list. Ascending by date, ties broken by description descending.
-            var expensesPaginated = query.OrderBy(e => e.Date).ThenByDescending(e => e.Description).ToList();
+            var expensesPaginated = query.ToList();
 
             return new ObservableRangeCollection<ExpenseMinimal>(expensesPaginated);
         }
