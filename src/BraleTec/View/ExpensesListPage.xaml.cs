@@ -86,6 +86,11 @@ public partial class ExpensesListPage : ContentPage
 
     protected override async void OnAppearing()
     {
+        // Subscribed here and removed in OnDisappearing, so the page reacts to network changes
+        // only while shown and the static event does not keep a hidden page alive; changes while
+        // hidden show when it appears. Subscribed before the awaited refresh, so a page left
+        // during it is not subscribed again after OnDisappearing.
+        Connectivity.ConnectivityChanged += this.Connectivity_ConnectivityChanged;
         if (this.BindingContext is ExpensesListViewModel expensesListViewModel)
         {
             Parameters.Instance.IsLoading = AppResource.Field_Loading;
@@ -102,10 +107,6 @@ public partial class ExpensesListPage : ContentPage
             Parameters.Instance.IsLoading = string.Empty;
         }
 
-        // Subscribed here and removed in OnDisappearing, so the page reacts to network changes
-        // only while shown and the static event does not keep a hidden page alive; changes while
-        // hidden show when it appears.
-        Connectivity.ConnectivityChanged += this.Connectivity_ConnectivityChanged;
         this.BuildToolbar();
 
         base.OnAppearing();
@@ -153,6 +154,10 @@ public partial class ExpensesListPage : ContentPage
                 bool success = await Actions.UploadOfflineRecords();
                 if (success)
                 {
+                    if (this.BindingContext is ExpensesListViewModel vm)
+                    {
+                        await vm.RefreshData();
+                    }
                     await PageDialogService.ShowMessage(AppResource.Text_ExpensesUploaded);
                 }
                 else
