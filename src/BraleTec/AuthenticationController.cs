@@ -294,6 +294,11 @@ namespace BraleTec
                         {
                             await _aPage.Navigation.PopToRootAsync();
                         }
+                        else if (_aPage != null)
+                        {
+                            // The login asked for when the page was left is done.
+                            _aPage.NeedLoginWhenDisappearing = false;
+                        }
                     }
                     else
                     {
