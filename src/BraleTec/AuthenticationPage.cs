@@ -52,7 +52,6 @@ namespace BraleTec
             Title = AppResource.Field_Settings;
             _authController = new AuthenticationController(this);
             _params = Parameters.Instance;
-            _params.OnRefreshRingtoneChanged += Params_OnRefreshRingtoneChanged;
 
             //Languages
             Languages = new Dictionary<string, string>
@@ -483,6 +482,9 @@ namespace BraleTec
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            // Removed again in OnDisappearing, so the singleton's event does not keep a closed
+            // settings page alive.
+            Parameters.Instance.OnRefreshRingtoneChanged += Params_OnRefreshRingtoneChanged;
             App.UserSettings.Init();
             if (!string.IsNullOrEmpty(App.UserSettings.GetSettings("Password")))
             {
@@ -582,6 +584,7 @@ namespace BraleTec
         protected override async void OnDisappearing()
         {
             base.OnDisappearing();
+            Parameters.Instance.OnRefreshRingtoneChanged -= Params_OnRefreshRingtoneChanged;
             if (NeedLoginWhenDisappearing)
             {
                 // The language was changed while already logged in, so the login is repeated with
