@@ -294,6 +294,11 @@ namespace BraleTec
                         {
                             await _aPage.Navigation.PopToRootAsync();
                         }
+                        else if (_aPage != null)
+                        {
+                            // The login asked for when the page was left is done.
+                            _aPage.NeedLoginWhenDisappearing = false;
+                        }
                     }
                     else
                     {
@@ -336,11 +341,7 @@ namespace BraleTec
                                 var resultCheck = await GetServiceClient(30).CheckVersionAsync(new CheckVersionRequest(_session.WSLogin, App.UserSettings.GetVersion()));
                                 Client_CheckVersionCompleted(resultCheck);
                             },
-                            exception =>
-                            {
-                                ErrorHandler.SendError(exception);
-                                throw new Exception(exception.Message, exception.InnerException);
-                            });
+                            ErrorHandler.SendError);
                     }
                     else if (x.InnerException is System.Net.WebException || x.InnerException is System.ServiceModel.EndpointNotFoundException)
                     {
@@ -431,10 +432,7 @@ namespace BraleTec
                                 var result = await GetServiceClient(30).LoginAsync(new LoginRequest(_session.WSLogin, App.UserSettings.GetVersion(), string.IsNullOrEmpty(Culture) ? App.UserSettings.GetSettings("Culture") : Culture, _params.CurrentRoleId));
                                 Client_LoginCompleted(result);
                             },
-                            exception =>
-                            {
-                                throw new Exception(exception.Message, exception.InnerException);
-                            });
+                            ErrorHandler.SendError);
                     }
                     else
                     {
