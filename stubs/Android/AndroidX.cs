@@ -23,15 +23,16 @@ namespace AndroidX.Core.App
         {
             readonly string channelId;
             string title, text;
+            int icon;
 
             public Builder(Context context, string channelId) => this.channelId = channelId;
 
             public Builder SetContentTitle(string title) { this.title = title; return this; }
             public Builder SetContentText(string text) { this.text = text; return this; }
-            public Builder SetSmallIcon(int icon) => this;
+            public Builder SetSmallIcon(int icon) { this.icon = icon; return this; }
             public Builder SetAutoCancel(bool autoCancel) => this;
             public Builder SetPriority(int priority) => this;
-            public Notification Build() => new(channelId, title, text);
+            public Notification Build() => new(channelId, title, text, icon);
         }
     }
 

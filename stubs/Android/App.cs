@@ -104,7 +104,7 @@ namespace Android.App
     public enum NotificationPriority { High = 1 }
 
     public record NotificationChannel(string Id, string Name, NotificationImportance Importance);
-    public record Notification(string ChannelId, string Title, string Text);
+    public record Notification(string ChannelId, string Title, string Text, int SmallIcon);
 
     public class NotificationManager
     {
@@ -123,6 +123,8 @@ namespace Android.App
             lock (shown)
             {
                 if (!channels.Contains(notification.ChannelId)) return;
+                // As on Android, a small icon that is no drawable of the phone or the app is a bad notification.
+                if (!Android.Resource.Exists(notification.SmallIcon)) { Console.WriteLine($"[Android notification] #{id} bad notification: no icon {notification.SmallIcon}"); return; }
                 shown[id] = notification;
             }
             Console.WriteLine($"[Android notification] #{id} {notification.Title}: {notification.Text}");

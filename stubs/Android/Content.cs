@@ -24,6 +24,7 @@ namespace Android.Content
 
         public ContentResolver ContentResolver { get; } = new();
         public PM.PackageManager PackageManager { get; } = new();
+        public PM.ApplicationInfo ApplicationInfo { get; } = new();
         public Res.AssetManager Assets { get; } = new();
 
         public string PackageName
@@ -91,6 +92,12 @@ namespace Android.Content.PM
     {
         public string VersionName { get; init; }
         public int VersionCode { get; init; }
+    }
+
+    public class ApplicationInfo
+    {
+        /// <summary>The app's launcher icon, its only resource here.</summary>
+        public int Icon => 0x7f0d0000;
     }
 
     public class PackageManager

@@ -25,6 +25,9 @@ namespace Android
             public const int StatSysWarning = 17301543;
             public const int StatNotifyError = 17301624;
         }
+
+        /// <summary>The phone's drawables above and the app's only one, its launcher icon.</summary>
+        internal static bool Exists(int id) => id == new Content.PM.ApplicationInfo().Icon || typeof(Drawable).GetFields().Any(f => (int)f.GetValue(null) == id);
     }
 }
 

@@ -46,7 +46,7 @@ namespace BraleTec.Droid
             var builder = new NotificationCompat.Builder(context, NotificationReceiver.ChannelId)
                 .SetContentTitle(title)
                 .SetContentText(message)
-                .SetSmallIcon(2131165353)
+                .SetSmallIcon(context.ApplicationInfo.Icon)
                 .SetAutoCancel(true)
                 // For an alarm-like effect, set priority high:
                 .SetPriority((int)NotificationPriority.High);
