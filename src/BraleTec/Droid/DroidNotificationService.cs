@@ -8,7 +8,8 @@ namespace BraleTec.Droid
 {
     /// <summary>
     /// Schedules and cancels one-shot reminder alarms that fire NotificationReceiver; each alarm is
-    /// keyed by the hash of its string id.
+    /// keyed by a hash of its string id that, unlike string.GetHashCode, is the same in every
+    /// process, so an alarm set before the app restarted is still replaced or cancelled.
     /// </summary>
     public static class DroidNotificationService
     {
@@ -33,15 +34,14 @@ namespace BraleTec.Droid
                 // Create a pending intent
                 var pendingIntent = Android.App.PendingIntent.GetBroadcast(
                     context,
-                    id.GetHashCode(),
+                    id.Aggregate(17, (h, c) => h * 31 + c),
                     intent,
                     Android.App.PendingIntentFlags.UpdateCurrent | Android.App.PendingIntentFlags.Immutable
                 );
 
                 // Wall-clock epoch milliseconds, matching RtcWakeup. For example, 5 minutes adds
-                // 300000 ms. The product is computed in int, so it overflows past about 35791
-                // minutes.
-                long triggerTime = Java.Lang.JavaSystem.CurrentTimeMillis() + (minutesFromNow * 60 * 1000);
+                // 300000 ms. The product is computed in long, so it does not overflow.
+                long triggerTime = Java.Lang.JavaSystem.CurrentTimeMillis() + (minutesFromNow * 60 * 1000L);
 
                 var alarmManager = (Android.App.AlarmManager)context.GetSystemService(Context.AlarmService);
                 // For modern Android, use SetExactAndAllowWhileIdle if important
@@ -79,13 +79,13 @@ namespace BraleTec.Droid
                 var intent = new Intent(context, typeof(NotificationReceiver));
                 var pendingIntent = Android.App.PendingIntent.GetBroadcast(
                     context,
-                    id.GetHashCode(),
+                    id.Aggregate(17, (h, c) => h * 31 + c),
                     intent,
                     Android.App.PendingIntentFlags.UpdateCurrent | Android.App.PendingIntentFlags.Immutable
                 );
 
                 var alarmManager = (Android.App.AlarmManager)context.GetSystemService(Context.AlarmService);
-                // This removes only the pending alarm whose request code equals id.GetHashCode().
+                // This removes only the pending alarm whose request code is the hash of id.
                 alarmManager.Cancel(pendingIntent);
 
                 // Also remove any existing notification in the bar

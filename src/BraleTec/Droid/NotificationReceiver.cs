@@ -52,7 +52,7 @@ namespace BraleTec.Droid
                 .SetPriority((int)NotificationPriority.High);
 
             // 3) Notify
-            notificationManager.Notify(id.GetHashCode(), builder.Build());
+            notificationManager.Notify(id.Aggregate(17, (h, c) => h * 31 + c), builder.Build());
         }
     }
 }
