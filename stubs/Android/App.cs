@@ -143,18 +143,23 @@ namespace Android.App
         }
     }
 
-    public class AlertDialog
+    public class AlertDialog(string title, string message)
     {
+        public void Show() => Console.WriteLine($"[Android dialog] {title}: {message}");
+
         /// <summary>Builds a dialog; nothing shows until it is shown.</summary>
         public class Builder
         {
+            string title, message;
+
             public Builder(Context context) { }
-            public Builder SetMessage(string message) => this;
+            public Builder SetTitle(string title) { this.title = title; return this; }
+            public Builder SetMessage(string message) { this.message = message; return this; }
             public Builder SetCancelable(bool cancelable) => this;
             public Builder SetIcon(int iconId) => this;
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => this;
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => this;
-            public AlertDialog Create() => new();
+            public AlertDialog Create() => new(title, message);
         }
     }
 }

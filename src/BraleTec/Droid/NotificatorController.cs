@@ -32,9 +32,13 @@ namespace BraleTec.Droid
         public void Notify(string MessageCaption, string Message, int MessageType, bool ShowMessage = true, bool NewVersionRequired = false)
         {
             var pm = context.PackageManager;
-            var builder = new Android.App.AlertDialog.Builder(context);
+            // A dialog and the store it opens need an activity; the application context has no window.
+            var current = Android.App.Application.CurrentActivity;
+            var builder = new Android.App.AlertDialog.Builder(current);
+            builder.SetTitle(MessageCaption);
             builder.SetMessage(Message);
             builder.SetCancelable(true);
+            var storeButton = true;
 
             // The Play Store option is offered only when the app was installed from the Play Store
             // and an update is required. The single '&' evaluates both sides, with no
@@ -50,7 +54,7 @@ namespace BraleTec.Droid
                     Android.Content.Intent intent = new Android.Content.Intent(Android.Content.Intent.ActionView);
                     intent.SetData(Android.Net.Uri.Parse("market://details?id=com.ralvatia_ag_informatik.braletec"));
                     App.UserSettings.WriteProtocol("Android: Opening Play Store for update to new version.");
-                    context.StartActivity(intent);
+                    current.StartActivity(intent);
                 });
             }
             else if (Message == App.GetString("Error_GooglePlayServiceNotInstalled"))
@@ -64,7 +68,7 @@ namespace BraleTec.Droid
                         Android.Content.Intent intent = new Android.Content.Intent(Android.Content.Intent.ActionView);
                         intent.SetData(Android.Net.Uri.Parse("market://details?id=com.google.android.gms"));
                         App.UserSettings.WriteProtocol("Android: Opening Play Store for Install Google Play Services.");
-                        context.StartActivity(intent);
+                        current.StartActivity(intent);
                     }
                     catch (Exception ex)
                     {
@@ -78,6 +82,7 @@ namespace BraleTec.Droid
             else
             {
                 builder.SetPositiveButton("OK", (a, b) => { });
+                storeButton = false;
             }
 
             // Vibrate(long) is deprecated from API 26 but still works there.
@@ -98,17 +103,17 @@ namespace BraleTec.Droid
                     builder.SetIcon(17301659);
                     break;
             }
-            // Only the native builder's dialog is created here; the alert the user sees is the
-            // MAUI DisplayAlert below, which has none of the buttons set above.
-            builder.Create();
-
+            // The native dialog, with the store buttons set above, is shown when it has them; else
+            // the alert the user sees is the MAUI DisplayAlert below.
             App.UserSettings.WriteProtocol("Android: Notificating User: " + MessageCaption + ": " + Message + ", Type: " + MessageType + ", ShowMessage: " + ShowMessage);
             if (ShowMessage)
             {
-                // DisplayAlert must run on the UI thread. Notify returns before the alert closes.
+                // Dialogs must be made and shown on the UI thread. Notify returns before they close.
                 MainThread.BeginInvokeOnMainThread(async () =>
                 {
-                    if (Microsoft.Maui.Controls.Application.Current?.MainPage != null)
+                    if (storeButton)
+                        builder.Create().Show();
+                    else if (Microsoft.Maui.Controls.Application.Current?.MainPage != null)
                     {
                         await Microsoft.Maui.Controls.Application.Current.MainPage.DisplayAlert(MessageCaption, Message, "OK");
                     }
