@@ -123,6 +123,7 @@ namespace Android.Content.Res
         public Java.IO.FileDescriptor FileDescriptor { get; init; }
         public long StartOffset => 0;
         public long Length => -1;
+        public void Close() { }
     }
 
     /// <summary>The app package's assets; there is no package here, so a descriptor names the asset.</summary>

@@ -9,8 +9,10 @@ namespace Android.Media
         string source;
 
         public void SetDataSource(Java.IO.FileDescriptor fd, long offset, long length) => source = fd.ToString();
+        public event EventHandler Completion;
         public void Prepare() { }
-        public void Start() => Console.WriteLine($"[Android speaker] plays {source}");
+        public void Start() { Console.WriteLine($"[Android speaker] plays {source}"); Completion?.Invoke(this, EventArgs.Empty); }
+        public void Release() { }
     }
 
     public enum RingtoneType { Alarm = 4 }

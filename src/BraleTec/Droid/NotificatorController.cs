@@ -126,7 +126,7 @@ namespace BraleTec.Droid
         /// </summary>
         public void PlaySound(Android.Content.Context context, string file = "error.wav")
         {
-            // A new player is created on every call and never released.
+            // A new player is created on every call and released when its sound ends or fails.
             MediaPlayer player = new MediaPlayer();
             AssetManager assets = context.Assets;
 
@@ -134,11 +134,14 @@ namespace BraleTec.Droid
             {
                 AssetFileDescriptor fd = assets.OpenFd(file);
                 player.SetDataSource(fd.FileDescriptor, fd.StartOffset, fd.Length);
+                fd.Close();
+                player.Completion += (s, e) => player.Release();
                 player.Prepare();
                 player.Start();
             }
             catch (IOException ex)
             {
+                player.Release();
                 App.UserSettings.WriteProtocol("Error playing sound: " + ex.Message);
             }
         }
