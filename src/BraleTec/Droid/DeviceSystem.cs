@@ -284,6 +284,7 @@ class DeviceSystem : IDeviceSystem
             if (files.Length > 0)
                 for (var i = 0; i < files.Length; i++)
                     System.IO.File.Delete(files[i]);
+            ret = true;
         }
         catch (Exception e)
         {
@@ -291,9 +292,9 @@ class DeviceSystem : IDeviceSystem
         }
         finally
         {
-            // Because this runs in finally, ret always comes from DeleteCamFile, and the catch
-            // above has no effect on the result.
-            ret = DeleteCamFile(Filename.Replace(path, ""));
+            // The camera copy is deleted in any case; the result is true only when both
+            // deletions succeeded.
+            ret = DeleteCamFile(Filename.Replace(path, "")) && ret;
         }
 
         return ret;
@@ -328,10 +329,15 @@ class DeviceSystem : IDeviceSystem
                 var timeMM = short.Parse(time.Substring(2, 2));
                 if (timeMM.Equals(0))
                 {
-                    // At hour 00 with minute 00 the hour drops to -1, which builds a pattern that
-                    // matches no file.
+                    // At hour 00 with minute 00 the minute before is 23:59 of the day before.
                     timeHH--;
                     timeMM = 59;
+                    if (timeHH < 0)
+                    {
+                        timeHH = 23;
+                        var day = FilenameBefore.Substring(FilenameBefore.Length - 13, 8);
+                        Filename = Filename.Replace(day, DateTime.ParseExact(day, "yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture).AddDays(-1).ToString("yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture));
+                    }
                 }
                 else
                 {
