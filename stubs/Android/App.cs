@@ -104,7 +104,7 @@ namespace Android.App
     public enum NotificationPriority { High = 1 }
 
     public record NotificationChannel(string Id, string Name, NotificationImportance Importance);
-    public record Notification(string ChannelId, string Title, string Text);
+    public record Notification(string ChannelId, string Title, string Text, int SmallIcon);
 
     public class NotificationManager
     {
@@ -123,6 +123,8 @@ namespace Android.App
             lock (shown)
             {
                 if (!channels.Contains(notification.ChannelId)) return;
+                // As on Android, a small icon that is no drawable of the phone or the app is a bad notification.
+                if (!Android.Resource.Exists(notification.SmallIcon)) { Console.WriteLine($"[Android notification] #{id} bad notification: no icon {notification.SmallIcon}"); return; }
                 shown[id] = notification;
             }
             Console.WriteLine($"[Android notification] #{id} {notification.Title}: {notification.Text}");
@@ -141,18 +143,23 @@ namespace Android.App
         }
     }
 
-    public class AlertDialog
+    public class AlertDialog(string title, string message)
     {
+        public void Show() => Console.WriteLine($"[Android dialog] {title}: {message}");
+
         /// <summary>Builds a dialog; nothing shows until it is shown.</summary>
         public class Builder
         {
+            string title, message;
+
             public Builder(Context context) { }
-            public Builder SetMessage(string message) => this;
+            public Builder SetTitle(string title) { this.title = title; return this; }
+            public Builder SetMessage(string message) { this.message = message; return this; }
             public Builder SetCancelable(bool cancelable) => this;
             public Builder SetIcon(int iconId) => this;
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => this;
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => this;
-            public AlertDialog Create() => new();
+            public AlertDialog Create() => new(title, message);
         }
     }
 }

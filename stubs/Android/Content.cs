@@ -24,6 +24,7 @@ namespace Android.Content
 
         public ContentResolver ContentResolver { get; } = new();
         public PM.PackageManager PackageManager { get; } = new();
+        public PM.ApplicationInfo ApplicationInfo { get; } = new();
         public Res.AssetManager Assets { get; } = new();
 
         public string PackageName
@@ -93,6 +94,12 @@ namespace Android.Content.PM
         public int VersionCode { get; init; }
     }
 
+    public class ApplicationInfo
+    {
+        /// <summary>The app's launcher icon, its only resource here.</summary>
+        public int Icon => 0x7f0d0000;
+    }
+
     public class PackageManager
     {
         internal static Assembly App(Assembly caller) => Application.AppAssembly ??= caller;
@@ -116,6 +123,7 @@ namespace Android.Content.Res
         public Java.IO.FileDescriptor FileDescriptor { get; init; }
         public long StartOffset => 0;
         public long Length => -1;
+        public void Close() { }
     }
 
     /// <summary>The app package's assets; there is no package here, so a descriptor names the asset.</summary>

@@ -46,13 +46,13 @@ namespace BraleTec.Droid
             var builder = new NotificationCompat.Builder(context, NotificationReceiver.ChannelId)
                 .SetContentTitle(title)
                 .SetContentText(message)
-                .SetSmallIcon(2131165353)
+                .SetSmallIcon(context.ApplicationInfo.Icon)
                 .SetAutoCancel(true)
                 // For an alarm-like effect, set priority high:
                 .SetPriority((int)NotificationPriority.High);
 
             // 3) Notify
-            notificationManager.Notify(id.GetHashCode(), builder.Build());
+            notificationManager.Notify(id.Aggregate(17, (h, c) => h * 31 + c), builder.Build());
         }
     }
 }
