@@ -497,7 +497,7 @@ namespace BraleTec
                     ActivityV2 activity = new ActivityV2
                     {
                         ActivityDateTime = null,
-                        ActivityTimeZoneOffsetMinutes = TimeZoneInfo.Local.BaseUtcOffset.TotalMinutes,
+                        ActivityTimeZoneOffsetMinutes = TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).TotalMinutes,
                         ZoneID = App.DeviceSystem?.GetTimeZoneID(),
 
                         Clientnumber = Mission.StartCode,
@@ -524,7 +524,7 @@ namespace BraleTec
             ActivityV2 activity = new ActivityV2
             {
                 ActivityDateTime = null,
-                ActivityTimeZoneOffsetMinutes = TimeZoneInfo.Local.BaseUtcOffset.TotalMinutes,
+                ActivityTimeZoneOffsetMinutes = TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).TotalMinutes,
                 ZoneID = App.DeviceSystem?.GetTimeZoneID(),
 
                 GPSLatitude = 0,
@@ -560,7 +560,7 @@ namespace BraleTec
             ActivityV2 activity = new ActivityV2
             {
                 ActivityDateTime = null,
-                ActivityTimeZoneOffsetMinutes = TimeZoneInfo.Local.BaseUtcOffset.TotalMinutes,
+                ActivityTimeZoneOffsetMinutes = TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).TotalMinutes,
                 ZoneID = App.DeviceSystem?.GetTimeZoneID(),
 
                 Clientnumber = Mission.StartCode,
@@ -872,7 +872,7 @@ namespace BraleTec
                 ActivityV2 activity = new ActivityV2
                 {
                     ActivityDateTime = null,
-                    ActivityTimeZoneOffsetMinutes = TimeZoneInfo.Local.BaseUtcOffset.TotalMinutes,
+                    ActivityTimeZoneOffsetMinutes = TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).TotalMinutes,
                     ZoneID = App.DeviceSystem?.GetTimeZoneID(),
 
                     Clientnumber = Mission.EndCode,
@@ -905,7 +905,7 @@ namespace BraleTec
                     ActivityV2 activity = new ActivityV2
                     {
                         ActivityDateTime = null,
-                        ActivityTimeZoneOffsetMinutes = TimeZoneInfo.Local.BaseUtcOffset.TotalMinutes,
+                        ActivityTimeZoneOffsetMinutes = TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).TotalMinutes,
                         ZoneID = App.DeviceSystem?.GetTimeZoneID(),
 
                         Clientnumber = Mission.EndCode,
@@ -931,7 +931,7 @@ namespace BraleTec
             var act = new ActivityV2
             {
                 ActivityDateTime = null,
-                ActivityTimeZoneOffsetMinutes = TimeZoneInfo.Local.BaseUtcOffset.TotalMinutes,
+                ActivityTimeZoneOffsetMinutes = TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).TotalMinutes,
                 ZoneID = App.DeviceSystem?.GetTimeZoneID(),
 
                 Clientnumber = Mission.EndCode,
@@ -963,7 +963,7 @@ namespace BraleTec
             ActivityV2 act = new ActivityV2
             {
                 ActivityDateTime = null,
-                ActivityTimeZoneOffsetMinutes = TimeZoneInfo.Local.BaseUtcOffset.TotalMinutes,
+                ActivityTimeZoneOffsetMinutes = TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).TotalMinutes,
                 ZoneID = App.DeviceSystem?.GetTimeZoneID(),
 
                 Clientnumber = Mission.EndCode,
@@ -1172,12 +1172,12 @@ namespace BraleTec
                         MessageHandler.SendMessage(AppResource.Error_Internal);
                         Params.IsLoading = string.Empty;
                     }
-                    // This branch runs for any response that was not accepted, including ones
-                    // already handled above. In that case the queued Go action is deleted again
-                    // and the activity is marked active again, because the worker is still on the
-                    // job. MissionNotAllowed is the exception: the mission has already been
+                    // This branch runs for any failed response that was not accepted, including
+                    // ones already handled above. In that case the queued Go action is deleted
+                    // again and the activity is marked active again, because the worker is still
+                    // on the job. MissionNotAllowed is the exception: the mission has already been
                     // cleared, so it stays inactive.
-                    if (e._oAccepted != true)
+                    if (e.GoResult != ActionControllerResult.Success && e._oAccepted != true)
                     {
                         Control.OfflineDataController.DeleteGoWsActions(Params.CurrentActionId);
                         if (e.GoResult != ActionControllerResult.MissionNotAllowed)

@@ -24,7 +24,7 @@ public class EvaluationDef { public int ID, SinceDays; public string Name, ViewN
 public class Booking
 {
     public int Id, UserId, RoleId; public int? MissionId; public string Kind, Client, WorkCode, Commission, GoWorkCode, GoCommission, Remark, Confirmation;
-    public DateTime? Come, Go; public float Lat, Lon, GoLat, GoLon; public bool Tracking;
+    public DateTime? Come, Go; public float Lat, Lon, GoLat, GoLon; public bool Tracking; public double? ComeOffset;
 }
 public class EventInfo { public int Id, BookingId; public string Text; public List<byte[]> Pictures = new(); }
 
@@ -43,6 +43,8 @@ public class Store
     public Dictionary<int, Func<string, string>> Pending = new();
     /// <summary>The largest request the service takes, as a WCF binding's maxReceivedMessageSize; larger ones get 413.</summary>
     public long MaxReceivedMessageSize = long.MaxValue;
+    /// <summary>Whether a go's success reply also sets _oAccepted, which a server may leave unset when the code is 0.</summary>
+    public bool GoAccepted = true;
     int _lastId = 1000;
 
     public static Store Load(string path) => JsonConvert.DeserializeObject<Store>(File.ReadAllText(path));

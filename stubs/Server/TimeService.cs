@@ -95,7 +95,7 @@ public class TimeService(Store store)
     public GoResponse Go(GoRequest r, User u) => End(u, "PZE", OwnClient(r._activity, u), r._eventInfoRemark, (b, id) =>
     {
         b.Tracking = r._tracking;
-        return new GoResponse { _oAccepted = true, _oEventInfoID = id, _oNextMission = Html(store.NextMission(u), "Next mission") };
+        return new GoResponse { _oAccepted = store.GoAccepted, _oEventInfoID = id, _oNextMission = Html(store.NextMission(u), "Next mission") };
     });
 
     public ComeBDEResponse ComeBDE(ComeBDERequest r, User u) =>
@@ -145,7 +145,7 @@ public class TimeService(Store store)
         var b = new Booking
         {
             Id = store.NextId(), Kind = kind, UserId = u.Id, RoleId = roleId, Client = a.Clientnumber, MissionId = a.MissionID > 0 ? a.MissionID : null,
-            WorkCode = a.WorkCode, Commission = a.CommissionNumber, Come = a.ActivityDateTime, Lat = a.GPSLatitude, Lon = a.GPSLongitude
+            WorkCode = a.WorkCode, Commission = a.CommissionNumber, Come = a.ActivityDateTime, ComeOffset = a.ActivityTimeZoneOffsetMinutes, Lat = a.GPSLatitude, Lon = a.GPSLongitude
         };
         store.Bookings.Add(b);
         return b;

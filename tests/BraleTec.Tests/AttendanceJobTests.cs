@@ -29,9 +29,30 @@ public class AttendanceJobTests : PhoneJobTest
         return file;
     }
 
+    /// <summary>Makes the local time zone one in daylight saving time now, until disposed.</summary>
+    sealed class SummerTime : IDisposable
+    {
+        readonly string _zone = Environment.GetEnvironmentVariable("TZ");
+
+        public SummerTime()
+        {
+            Environment.SetEnvironmentVariable("TZ", new[] { "Europe/Vienna", "Australia/Sydney" }.First(z => TimeZoneInfo.FindSystemTimeZoneById(z).IsDaylightSavingTime(DateTime.UtcNow)));
+            TimeZoneInfo.ClearCachedData();
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("TZ", _zone);
+            TimeZoneInfo.ClearCachedData();
+        }
+    }
+
+    /// <summary>In summer time; the server answers the go with code 0 alone, without its accepted flag.</summary>
     [Fact]
     public void ComeOnlineRecordsTheVisitWithPositionAndGoClosesIt()
     {
+        using var summer = new SummerTime();
+        _server.Store.GoAccepted = false;
         User("ab").Settings.GPSActive = true;
         LogIn();
         Run("gps 48.2083 16.3739");
@@ -39,6 +60,7 @@ public class AttendanceJobTests : PhoneJobTest
         Sees("label Expected end:");
         var visit = Assert.Single(Visits("ab"));
         Assert.Equal(("K1000", 48.2083f, null), (visit.Client, visit.Lat, visit.Go));
+        Assert.Equal(TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).TotalMinutes, visit.ComeOffset);
         Tap("image end.png");
         Sees("image start.png");
         Assert.NotNull(visit.Go);
