@@ -406,6 +406,9 @@ namespace BraleTec
                             // automatic end needs no QR scan from the worker.
                             Params.UseStartCodeForEndCode = true;
                             await StopActivityAsync();
+                            // Only the QR code stop uses up the flag, so it is cleared for the
+                            // other roles here; a later stop then scans again.
+                            Params.UseStartCodeForEndCode = false;
                             await PageDialogService.ShowMessage(AppResource.Error_Tracking);
                         }));
                     }
@@ -430,12 +433,7 @@ namespace BraleTec
         public void StopTracking()
         {
 
-            // The GPS service is only told to stop while a TrackUser pass is running. The
-            // remaining cleanup below runs in every case.
-            if (Params.IsTracking == true)
-            {
-                App.GPSServiceLocator.StopGpsTracking();
-            }
+            App.GPSServiceLocator.StopGpsTracking();
 
             App.UserSettings.WriteProtocol("Attempt to stop tracking");
             Params.GPSDebug = "*** STOP-TRACKING";

@@ -140,6 +140,45 @@ public class AttendanceJobTests : PhoneJobTest
         Assert.Equal((3, 501), (visit.RoleId, visit.MissionId));
     }
 
+    /// <summary>A visit ended by leaving the site leaves no trace: a later QR go scans, and a later visit of a role
+    /// without tracking is not ended by the tracking of the QR visit before.</summary>
+    [Fact]
+    public void AfterTrackingEndedAVisitTheNextGoScansAndAVisitWithoutTrackingStays()
+    {
+        User("cd").RoleIds = [1, 2, 3];
+        LogIn("cd", sees: "label Attendance");
+        Menu("Change role");
+        Run("answer Planned missions");
+        Sees("label >");
+        Run("gps 48.1986 16.3417");
+        Tap("image start.png");
+        Sees("image end.png");
+        Run("gps 48.2100 16.3417", "wait 3700");
+        Sees("You left the site, so your visit was ended.");
+        Run("answer OK");
+        Menu("Change role");
+        Run("answer Sites (QR code)");
+        Sees("label Sites (QR code)");
+        Run("gps 48.2736 16.4111");
+        var code = QrPicture("K3000");
+        Tap("image start.png");
+        Sees("Scan the QR code");
+        Run($"camera {code}");
+        Sees("image end.png");
+        Tap("image end.png");
+        Sees("Scan the QR code");
+        Run($"camera {code}");
+        Sees("image start.png");
+        Assert.NotNull(Visits("cd")[1].Go);
+        Menu("Change role");
+        Run("answer Attendance");
+        Sees("label Attendance");
+        Tap("image start.png");
+        Sees("image end.png");
+        Assert.DoesNotContain("You left the site", Run("wait 3700"));
+        Assert.Null(Visits("cd")[2].Go);
+    }
+
     [Fact]
     public void SendLogToSupportPutsTheProtocolIntoTheServersLog()
     {
