@@ -187,7 +187,7 @@ namespace BraleTec
             });
         }
 
-        public async void ReConfirm(string message, string title)
+        public async Task ReConfirm(string message, string title)
         {
             PromptConfig pConf = new()
             {
@@ -218,8 +218,8 @@ namespace BraleTec
               e =>
               {
                   ErrorHandler.SendError(e);
-                  // The error is reported first and then thrown again, so the caller's flow stops
-                  // instead of going on after a failed call.
+                  // The error is reported first and then thrown again, so the returned task fails
+                  // and a caller awaiting it stops instead of going on after a failed call.
                   throw new Exception(e.Message, e.InnerException);
               }
             );

@@ -106,6 +106,21 @@ public class AttendanceJobTests : PhoneJobTest
     }
 
     [Fact]
+    public void AConfirmationThatCannotBeSentIsReportedAndTheAppGoesOn()
+    {
+        LogIn();
+        _server.Store.Bookings.Add(new Booking { Id = 1, Kind = "PZE", UserId = User("ab").Id, Client = "K1000", Come = DateTime.Now.AddHours(-1) });
+        Tap("image start.png");
+        Sees("prompt: Still open");
+        Run("net off");
+        var screen = Run("answer Forgot to go yesterday");
+        Assert.DoesNotContain("app error", screen);
+        Assert.DoesNotContain("-- loading:", screen);
+        Sees("-- alert: Error");
+        Assert.Null(Visits("ab")[1].Confirmation);
+    }
+
+    [Fact]
     public void QrRoleComesAndGoesWithTheScannedCode()
     {
         LogIn("cd");
