@@ -24,8 +24,14 @@ namespace BraleTec
 			try
 			{
 				QrCodePage qrcodepage = new QrCodePage();
+				// The push returns as soon as the page shows, so the result is awaited until the
+				// page reads a code or is left.
+				TaskCompletionSource<bool> done = new TaskCompletionSource<bool>();
+				qrcodepage.ContinueWith = data => done.TrySetResult(true);
+				qrcodepage.Disappearing += (s, e) => done.TrySetResult(false);
 
 				await page.Navigation.PushAsync(qrcodepage);
+				await done.Task;
 
 				if (qrcodepage.BarcodeReadSuccess)
 				{

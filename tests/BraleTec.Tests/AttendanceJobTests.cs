@@ -18,13 +18,15 @@ public class AttendanceJobTests : PhoneJobTest
 
     List<Booking> Visits(string initials) => _server.Store.Bookings.Where(b => b.Kind == "PZE" && b.UserId == User(initials).Id).ToList();
 
-    /// <summary>A picture of a QR code holding the text.</summary>
-    string QrPicture(string text)
+    string QrPicture(string text) => QrPicture(text, _folder);
+
+    /// <summary>A picture of a QR code holding the text, in the folder.</summary>
+    internal static string QrPicture(string text, string folder)
     {
         var pixels = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = new() { Width = 200, Height = 200 } }.Write(text);
         using var bitmap = new SKBitmap(new SKImageInfo(pixels.Width, pixels.Height, SKColorType.Bgra8888));
         Marshal.Copy(pixels.Pixels, 0, bitmap.GetPixels(), pixels.Pixels.Length);
-        var file = Path.Combine(_folder, text + ".png");
+        var file = Path.Combine(folder, text + ".png");
         File.WriteAllBytes(file, bitmap.Encode(SKEncodedImageFormat.Png, 100).ToArray());
         return file;
     }

@@ -118,6 +118,26 @@ public class PagesTests
     }
 
     [Fact]
+    public async Task QrScanHandsBackTheCodeThePageReads()
+    {
+        var context = new MauiContext(new ServiceCollection().BuildServiceProvider());
+        var page = new ContentPage();
+        var navigation = new NavigationPage(page);
+        var window = new Window(navigation) { Handler = new WindowHandler() };
+        window.Handler.SetMauiContext(context);
+        navigation.Handler = new ViewHandler();
+        navigation.Handler.SetMauiContext(context);
+
+        var picture = AttendanceJobTests.QrPicture("K3000", Directory.CreateTempSubdirectory("qr").FullName);
+
+        var scan = new QRCodeController(null).ScanQrCode(page);
+        ZXing.Net.Maui.Controls.CameraBarcodeReaderView.ShowPicture(picture);
+
+        Assert.Equal("K3000", await scan);
+        Directory.Delete(Path.GetDirectoryName(picture), true);
+    }
+
+    [Fact]
     public async Task MissionsAreOrderedByStart()
     {
         var probe = new TcpListener(IPAddress.Loopback, 0);
