@@ -206,7 +206,8 @@ namespace BraleTec
 
         protected override void OnAppearing()
         {
-            if (OperatingSystem.IsAndroid())
+            // Added once: the page appears again each time the user comes back to it.
+            if (OperatingSystem.IsAndroid() && !this.Behaviors.OfType<StatusBarBehavior>().Any())
             {
                 this.Behaviors.Add(new StatusBarBehavior
                 {
@@ -1110,6 +1111,7 @@ namespace BraleTec
             {
                 App.UserSettings.WriteProtocol("btnAnalyses click failed. Exception: " + ex.Message + Environment.NewLine + "InnerException: " + ex.InnerException);
                 EventHandledController.ErrorHandler.SendError(ex);
+                btnAnalyses.IsEnabled = true;
             }
         }
 
@@ -1171,79 +1173,79 @@ namespace BraleTec
 
             _showingMenu = true;
 
-            List<string> buttons = new List<string>();
-
-            buttons.Add(BraleTec.Resources.AppResource.Field_Settings);
-
-            // PZE additions and BDE are offered only while work time is active.
-            if (Params.AdditionsAllowed && Params.Active)
-            {
-                buttons.Add(BraleTec.Resources.AppResource.Field_PZE + " " + BraleTec.Resources.AppResource.Field_Addition);
-            }
-
-            if (Params.BDEAllowed && Params.Active)
-            {
-                buttons.Add(BraleTec.Resources.AppResource.Field_BDE);
-            }
-
-            // Connectivity is checked again only while the app thinks it is online. Once
-            // InternetWorking is false, absences stay hidden until something else sets it true.
-            if (Params.InternetWorking)
-            {
-                Params.InternetWorking = App.ConnectivityChecker.CheckInternetConnection();
-            }
-
-            if (Params.LoggedIn && Params.InternetWorking)
-            {
-                buttons.Add(BraleTec.Resources.AppResource.Field_Absences);
-            }
-            // While ExpensesAllowedLoading is true, the permission is asked again from the service
-            // each time the menu opens. Otherwise the stored value is used.
-            if (Params.ExpensesAllowedLoading)
-            {
-                Params.ExpensesAllowed = await ExpensesService.ExpensesAllowed();
-
-                if (Params.ExpensesAllowed)
-                {
-                    buttons.Add(BraleTec.Resources.AppResource.Text_ExpensesMenu);
-                }
-            }
-            else
-            {
-                if (Params.ExpensesAllowed)
-                {
-                    buttons.Add(BraleTec.Resources.AppResource.Text_ExpensesMenu);
-                }
-            }
-
-            if (Params.CurrentRole.UseMissionSelection)
-            {
-                buttons.Add(BraleTec.Resources.AppResource.Menu_RefreshMissions);
-            }
-            if (Params.CurrentRole.UseQrCode)
-            {
-                buttons.Add(BraleTec.Resources.AppResource.Menu_RefreshNextMission);
-            }
-
-
-
-            if (Params.Offline)
-            {
-                buttons.Add(BraleTec.Resources.AppResource.Field_GoOnline);
-            }
-
-            // A role can be changed only while no activity is running, only when there is at least
-            // one other role, and only when online.
-            if (!Params.Active && Params.Roles.Count() > 1 && !Params.Offline)
-            {
-                buttons.Add(BraleTec.Resources.AppResource.Field_ChangeRolle);
-            }
-
-            buttons.Add("Share Log (" + App.UserSettings.GetVersionBuild() + ")");
-            buttons.Add(BraleTec.Resources.AppResource.Menu_SendLogToSupport);
-
             try
             {
+                List<string> buttons = new List<string>();
+
+                buttons.Add(BraleTec.Resources.AppResource.Field_Settings);
+
+                // PZE additions and BDE are offered only while work time is active.
+                if (Params.AdditionsAllowed && Params.Active)
+                {
+                    buttons.Add(BraleTec.Resources.AppResource.Field_PZE + " " + BraleTec.Resources.AppResource.Field_Addition);
+                }
+
+                if (Params.BDEAllowed && Params.Active)
+                {
+                    buttons.Add(BraleTec.Resources.AppResource.Field_BDE);
+                }
+
+                // Connectivity is checked again only while the app thinks it is online. Once
+                // InternetWorking is false, absences stay hidden until something else sets it true.
+                if (Params.InternetWorking)
+                {
+                    Params.InternetWorking = App.ConnectivityChecker.CheckInternetConnection();
+                }
+
+                if (Params.LoggedIn && Params.InternetWorking)
+                {
+                    buttons.Add(BraleTec.Resources.AppResource.Field_Absences);
+                }
+                // While ExpensesAllowedLoading is true, the permission is asked again from the service
+                // each time the menu opens. Otherwise the stored value is used.
+                if (Params.ExpensesAllowedLoading)
+                {
+                    Params.ExpensesAllowed = await ExpensesService.ExpensesAllowed();
+
+                    if (Params.ExpensesAllowed)
+                    {
+                        buttons.Add(BraleTec.Resources.AppResource.Text_ExpensesMenu);
+                    }
+                }
+                else
+                {
+                    if (Params.ExpensesAllowed)
+                    {
+                        buttons.Add(BraleTec.Resources.AppResource.Text_ExpensesMenu);
+                    }
+                }
+
+                if (Params.CurrentRole.UseMissionSelection)
+                {
+                    buttons.Add(BraleTec.Resources.AppResource.Menu_RefreshMissions);
+                }
+                if (Params.CurrentRole.UseQrCode)
+                {
+                    buttons.Add(BraleTec.Resources.AppResource.Menu_RefreshNextMission);
+                }
+
+
+
+                if (Params.Offline)
+                {
+                    buttons.Add(BraleTec.Resources.AppResource.Field_GoOnline);
+                }
+
+                // A role can be changed only while no activity is running, only when there is at least
+                // one other role, and only when online.
+                if (!Params.Active && Params.Roles.Count() > 1 && !Params.Offline)
+                {
+                    buttons.Add(BraleTec.Resources.AppResource.Field_ChangeRolle);
+                }
+
+                buttons.Add("Share Log (" + App.UserSettings.GetVersionBuild() + ")");
+                buttons.Add(BraleTec.Resources.AppResource.Menu_SendLogToSupport);
+
                 string action = await this.DisplayActionSheet(string.Empty, BraleTec.Resources.AppResource.Field_Cancel, null, buttons.ToArray());
 
                 // The chosen action is matched by its displayed text, in a chain of separate ifs.
