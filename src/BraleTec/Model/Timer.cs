@@ -16,18 +16,21 @@ namespace BraleTec.Model
             OnTick?.Invoke(this, new EventArgs());
         }
         public bool IsRunning { get; private set; }
+        private object _loop;
         /// <summary>
-        /// Nothing starts while there is no MainPage. Calling Start twice runs two loops, and each
-        /// one fires OnTick.
+        /// Nothing starts while there is no MainPage. Only the loop of the latest Start fires
+        /// OnTick; an older one ends at its next tick.
         /// </summary>
         public void Start(int Intervall)
         {
             IsRunning = true;
-            Application.Current?.MainPage?.Dispatcher.StartTimer(TimeSpan.FromMinutes(Intervall), () => { if (IsRunning) OnTimerTick(); return IsRunning; });
+            object loop = _loop = new object();
+            Application.Current?.MainPage?.Dispatcher.StartTimer(TimeSpan.FromMinutes(Intervall), () => { bool run = IsRunning && loop == _loop; if (run) OnTimerTick(); return run; });
         }
         public void Stop()
         {
-            // The loop ends at its next tick, so a Start before then keeps the old loop alive too.
+            // The loop ends at its next tick; a Start before then starts a new loop that the old
+            // one leaves alone.
             IsRunning = false;
         }
 
