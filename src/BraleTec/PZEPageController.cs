@@ -187,7 +187,7 @@ namespace BraleTec
             });
         }
 
-        public async void ReConfirm(string message, string title)
+        public async Task ReConfirm(string message, string title)
         {
             PromptConfig pConf = new()
             {
@@ -218,8 +218,8 @@ namespace BraleTec
               e =>
               {
                   ErrorHandler.SendError(e);
-                  // The error is reported first and then thrown again, so the caller's flow stops
-                  // instead of going on after a failed call.
+                  // The error is reported first and then thrown again, so the returned task fails
+                  // and a caller awaiting it stops instead of going on after a failed call.
                   throw new Exception(e.Message, e.InnerException);
               }
             );
@@ -406,6 +406,9 @@ namespace BraleTec
                             // automatic end needs no QR scan from the worker.
                             Params.UseStartCodeForEndCode = true;
                             await StopActivityAsync();
+                            // Only the QR code stop uses up the flag, so it is cleared for the
+                            // other roles here; a later stop then scans again.
+                            Params.UseStartCodeForEndCode = false;
                             await PageDialogService.ShowMessage(AppResource.Error_Tracking);
                         }));
                     }
@@ -430,12 +433,7 @@ namespace BraleTec
         public void StopTracking()
         {
 
-            // The GPS service is only told to stop while a TrackUser pass is running. The
-            // remaining cleanup below runs in every case.
-            if (Params.IsTracking == true)
-            {
-                App.GPSServiceLocator.StopGpsTracking();
-            }
+            App.GPSServiceLocator.StopGpsTracking();
 
             App.UserSettings.WriteProtocol("Attempt to stop tracking");
             Params.GPSDebug = "*** STOP-TRACKING";
@@ -497,7 +495,7 @@ namespace BraleTec
                     ActivityV2 activity = new ActivityV2
                     {
                         ActivityDateTime = null,
-                        ActivityTimeZoneOffsetMinutes = TimeZoneInfo.Local.BaseUtcOffset.TotalMinutes,
+                        ActivityTimeZoneOffsetMinutes = TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).TotalMinutes,
                         ZoneID = App.DeviceSystem?.GetTimeZoneID(),
 
                         Clientnumber = Mission.StartCode,
@@ -524,7 +522,7 @@ namespace BraleTec
             ActivityV2 activity = new ActivityV2
             {
                 ActivityDateTime = null,
-                ActivityTimeZoneOffsetMinutes = TimeZoneInfo.Local.BaseUtcOffset.TotalMinutes,
+                ActivityTimeZoneOffsetMinutes = TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).TotalMinutes,
                 ZoneID = App.DeviceSystem?.GetTimeZoneID(),
 
                 GPSLatitude = 0,
@@ -560,7 +558,7 @@ namespace BraleTec
             ActivityV2 activity = new ActivityV2
             {
                 ActivityDateTime = null,
-                ActivityTimeZoneOffsetMinutes = TimeZoneInfo.Local.BaseUtcOffset.TotalMinutes,
+                ActivityTimeZoneOffsetMinutes = TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).TotalMinutes,
                 ZoneID = App.DeviceSystem?.GetTimeZoneID(),
 
                 Clientnumber = Mission.StartCode,
@@ -872,7 +870,7 @@ namespace BraleTec
                 ActivityV2 activity = new ActivityV2
                 {
                     ActivityDateTime = null,
-                    ActivityTimeZoneOffsetMinutes = TimeZoneInfo.Local.BaseUtcOffset.TotalMinutes,
+                    ActivityTimeZoneOffsetMinutes = TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).TotalMinutes,
                     ZoneID = App.DeviceSystem?.GetTimeZoneID(),
 
                     Clientnumber = Mission.EndCode,
@@ -905,7 +903,7 @@ namespace BraleTec
                     ActivityV2 activity = new ActivityV2
                     {
                         ActivityDateTime = null,
-                        ActivityTimeZoneOffsetMinutes = TimeZoneInfo.Local.BaseUtcOffset.TotalMinutes,
+                        ActivityTimeZoneOffsetMinutes = TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).TotalMinutes,
                         ZoneID = App.DeviceSystem?.GetTimeZoneID(),
 
                         Clientnumber = Mission.EndCode,
@@ -931,7 +929,7 @@ namespace BraleTec
             var act = new ActivityV2
             {
                 ActivityDateTime = null,
-                ActivityTimeZoneOffsetMinutes = TimeZoneInfo.Local.BaseUtcOffset.TotalMinutes,
+                ActivityTimeZoneOffsetMinutes = TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).TotalMinutes,
                 ZoneID = App.DeviceSystem?.GetTimeZoneID(),
 
                 Clientnumber = Mission.EndCode,
@@ -963,7 +961,7 @@ namespace BraleTec
             ActivityV2 act = new ActivityV2
             {
                 ActivityDateTime = null,
-                ActivityTimeZoneOffsetMinutes = TimeZoneInfo.Local.BaseUtcOffset.TotalMinutes,
+                ActivityTimeZoneOffsetMinutes = TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).TotalMinutes,
                 ZoneID = App.DeviceSystem?.GetTimeZoneID(),
 
                 Clientnumber = Mission.EndCode,
@@ -1172,12 +1170,12 @@ namespace BraleTec
                         MessageHandler.SendMessage(AppResource.Error_Internal);
                         Params.IsLoading = string.Empty;
                     }
-                    // This branch runs for any response that was not accepted, including ones
-                    // already handled above. In that case the queued Go action is deleted again
-                    // and the activity is marked active again, because the worker is still on the
-                    // job. MissionNotAllowed is the exception: the mission has already been
+                    // This branch runs for any failed response that was not accepted, including
+                    // ones already handled above. In that case the queued Go action is deleted
+                    // again and the activity is marked active again, because the worker is still
+                    // on the job. MissionNotAllowed is the exception: the mission has already been
                     // cleared, so it stays inactive.
-                    if (e._oAccepted != true)
+                    if (e.GoResult != ActionControllerResult.Success && e._oAccepted != true)
                     {
                         Control.OfflineDataController.DeleteGoWsActions(Params.CurrentActionId);
                         if (e.GoResult != ActionControllerResult.MissionNotAllowed)

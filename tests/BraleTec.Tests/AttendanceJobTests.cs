@@ -18,20 +18,43 @@ public class AttendanceJobTests : PhoneJobTest
 
     List<Booking> Visits(string initials) => _server.Store.Bookings.Where(b => b.Kind == "PZE" && b.UserId == User(initials).Id).ToList();
 
-    /// <summary>A picture of a QR code holding the text.</summary>
-    string QrPicture(string text)
+    string QrPicture(string text) => QrPicture(text, _folder);
+
+    /// <summary>A picture of a QR code holding the text, in the folder.</summary>
+    internal static string QrPicture(string text, string folder)
     {
         var pixels = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = new() { Width = 200, Height = 200 } }.Write(text);
         using var bitmap = new SKBitmap(new SKImageInfo(pixels.Width, pixels.Height, SKColorType.Bgra8888));
         Marshal.Copy(pixels.Pixels, 0, bitmap.GetPixels(), pixels.Pixels.Length);
-        var file = Path.Combine(_folder, text + ".png");
+        var file = Path.Combine(folder, text + ".png");
         File.WriteAllBytes(file, bitmap.Encode(SKEncodedImageFormat.Png, 100).ToArray());
         return file;
     }
 
+    /// <summary>Makes the local time zone one in daylight saving time now, until disposed.</summary>
+    sealed class SummerTime : IDisposable
+    {
+        readonly string _zone = Environment.GetEnvironmentVariable("TZ");
+
+        public SummerTime()
+        {
+            Environment.SetEnvironmentVariable("TZ", new[] { "Europe/Vienna", "Australia/Sydney" }.First(z => TimeZoneInfo.FindSystemTimeZoneById(z).IsDaylightSavingTime(DateTime.UtcNow)));
+            TimeZoneInfo.ClearCachedData();
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("TZ", _zone);
+            TimeZoneInfo.ClearCachedData();
+        }
+    }
+
+    /// <summary>In summer time; the server answers the go with code 0 alone, without its accepted flag.</summary>
     [Fact]
     public void ComeOnlineRecordsTheVisitWithPositionAndGoClosesIt()
     {
+        using var summer = new SummerTime();
+        _server.Store.GoAccepted = false;
         User("ab").Settings.GPSActive = true;
         LogIn();
         Run("gps 48.2083 16.3739");
@@ -39,6 +62,7 @@ public class AttendanceJobTests : PhoneJobTest
         Sees("label Expected end:");
         var visit = Assert.Single(Visits("ab"));
         Assert.Equal(("K1000", 48.2083f, null), (visit.Client, visit.Lat, visit.Go));
+        Assert.Equal(TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).TotalMinutes, visit.ComeOffset);
         Tap("image end.png");
         Sees("image start.png");
         Assert.NotNull(visit.Go);
@@ -84,6 +108,21 @@ public class AttendanceJobTests : PhoneJobTest
     }
 
     [Fact]
+    public void AConfirmationThatCannotBeSentIsReportedAndTheAppGoesOn()
+    {
+        LogIn();
+        _server.Store.Bookings.Add(new Booking { Id = 1, Kind = "PZE", UserId = User("ab").Id, Client = "K1000", Come = DateTime.Now.AddHours(-1) });
+        Tap("image start.png");
+        Sees("prompt: Still open");
+        Run("net off");
+        var screen = Run("answer Forgot to go yesterday");
+        Assert.DoesNotContain("app error", screen);
+        Assert.DoesNotContain("-- loading:", screen);
+        Sees("-- alert: Error");
+        Assert.Null(Visits("ab")[1].Confirmation);
+    }
+
+    [Fact]
     public void QrRoleComesAndGoesWithTheScannedCode()
     {
         LogIn("cd");
@@ -116,6 +155,45 @@ public class AttendanceJobTests : PhoneJobTest
         Sees("image end.png");
         var visit = Assert.Single(Visits("cd"));
         Assert.Equal((3, 501), (visit.RoleId, visit.MissionId));
+    }
+
+    /// <summary>A visit ended by leaving the site leaves no trace: a later QR go scans, and a later visit of a role
+    /// without tracking is not ended by the tracking of the QR visit before.</summary>
+    [Fact]
+    public void AfterTrackingEndedAVisitTheNextGoScansAndAVisitWithoutTrackingStays()
+    {
+        User("cd").RoleIds = [1, 2, 3];
+        LogIn("cd", sees: "label Attendance");
+        Menu("Change role");
+        Run("answer Planned missions");
+        Sees("label >");
+        Run("gps 48.1986 16.3417");
+        Tap("image start.png");
+        Sees("image end.png");
+        Run("gps 48.2100 16.3417", "wait 3700");
+        Sees("You left the site, so your visit was ended.");
+        Run("answer OK");
+        Menu("Change role");
+        Run("answer Sites (QR code)");
+        Sees("label Sites (QR code)");
+        Run("gps 48.2736 16.4111");
+        var code = QrPicture("K3000");
+        Tap("image start.png");
+        Sees("Scan the QR code");
+        Run($"camera {code}");
+        Sees("image end.png");
+        Tap("image end.png");
+        Sees("Scan the QR code");
+        Run($"camera {code}");
+        Sees("image start.png");
+        Assert.NotNull(Visits("cd")[1].Go);
+        Menu("Change role");
+        Run("answer Attendance");
+        Sees("label Attendance");
+        Tap("image start.png");
+        Sees("image end.png");
+        Assert.DoesNotContain("You left the site", Run("wait 3700"));
+        Assert.Null(Visits("cd")[2].Go);
     }
 
     [Fact]
