@@ -108,8 +108,17 @@ namespace BraleTec
 					if (ex.InnerException is ActionNotSupportedException)
 					{
 						Params.IsLoading = AppResource.Text_ConnectingToServer;
-						ServiceReference1.CheckVersionResponse response = await GetServiceClient(30).CheckVersionAsync(new ServiceReference1.CheckVersionRequest(Session.WSLogin, App.UserSettings.GetVersion()));
-						Client_CheckVersionCompleted(response);
+						try
+						{
+							ServiceReference1.CheckVersionResponse response = await GetServiceClient(30).CheckVersionAsync(new ServiceReference1.CheckVersionRequest(Session.WSLogin, App.UserSettings.GetVersion()));
+							Client_CheckVersionCompleted(response);
+						}
+						catch (Exception checkEx)
+						{
+							Params.IsLoading = string.Empty;
+							App.UserSettings.WriteProtocol("CheckVersion failed. Exception: " + checkEx.Message + Environment.NewLine + "InnerException: " + checkEx.InnerException);
+							EventHandledController.ErrorHandler.SendError(checkEx);
+						}
 					}
 					else if (ex.InnerException is System.Net.WebException)
 					{
@@ -181,9 +190,8 @@ namespace BraleTec
 		}
 
 		/// <summary>
-		/// This is async void, so exceptions from the prompt or the service call are not observed
-		/// by any caller. The prompt can't be cancelled, and the answer is always sent to the
-		/// server.
+		/// This is async void, so a failed service call is reported here and not to a caller. The
+		/// prompt can't be cancelled, and the answer is always sent to the server.
 		/// </summary>
 		public async void ReConfirm(string message, string title)
 		{
@@ -201,8 +209,24 @@ namespace BraleTec
 			result = await OpenPrompt(PConf);
 
 			Params.IsLoading = AppResource.Text_ConnectingToServer;
-			// IsLoading is set to the connecting text here, and this method never resets it.
-			await GetServiceClient(30).ReconfimationAsync(new ServiceReference1.ReconfimationRequest(Session.WSLogin, result, App.UserSettings.GetVersion()));
+			// IsLoading shows the connecting text while the answer is sent, and is cleared when the
+			// call ends, whether it succeeds or fails, unless offline sending owns it.
+			try
+			{
+				await GetServiceClient(30).ReconfimationAsync(new ServiceReference1.ReconfimationRequest(Session.WSLogin, result, App.UserSettings.GetVersion()));
+			}
+			catch (Exception ex)
+			{
+				App.UserSettings.WriteProtocol("Reconfimation failed. Exception: " + ex.Message + Environment.NewLine + "InnerException: " + ex.InnerException);
+				EventHandledController.ErrorHandler.SendError(ex);
+			}
+			finally
+			{
+				if (!Params.IsSendingOffline)
+				{
+					Params.IsLoading = string.Empty;
+				}
+			}
 		}
 	}
 }

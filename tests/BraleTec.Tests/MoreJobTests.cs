@@ -86,6 +86,12 @@ public class MoreJobTests : PhoneJobTest
         Run("back");
         Tap("image analyses.png");
         Sees("[Visits] [Hours per day]");
+        _server.Store.MaxReceivedMessageSize = 100; // the server refuses the request: the app asks to confirm
+        Run("answer Visits");
+        Sees("-- prompt: ");
+        _server.Store.MaxReceivedMessageSize = long.MaxValue;
+        Run("answer seen");
+        Sees("-- loading", shown: false);
     }
 
     [Fact]
