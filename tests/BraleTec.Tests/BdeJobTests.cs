@@ -57,6 +57,20 @@ public class BdeJobTests : PhoneJobTest
     }
 
     [Fact]
+    public void AReasonAskedForAtTheEndThatCannotBeSentLeavesThePageUsable()
+    {
+        ComeToTheJobPage();
+        Tap("image start.png");
+        Sees("image end.png");
+        Jobs.Single().Go = DateTime.Now; // ended elsewhere: the server asks for a reason for this end
+        Tap("image end.png");
+        Sees("-- prompt: Nothing open");
+        var screen = Run("net off", "answer forgot");
+        Assert.DoesNotContain("app error", screen);
+        Sees("-- loading", shown: false);
+    }
+
+    [Fact]
     public void BookAJobAfterwardsWithATime()
     {
         ComeToTheJobPage();
