@@ -964,8 +964,13 @@ namespace BraleTec
             // than the previous selection.
             Params.BDECommissionNumber = "";
 
-            // SelectedIndex is -1 when nothing is selected, and indexing with it throws. The event
-            // handlers guard only on Items.Count, and the activity button calls this unguarded.
+            // SelectedIndex is -1 when nothing is selected (an empty list), and the number then
+            // stays empty, so the activity button still books.
+            if (fldCommission.SelectedIndex < 0)
+            {
+                return;
+            }
+
             string text = fldCommission.Items[fldCommission.SelectedIndex];
             Params.BDECommissionNumber = CommisssionDictionary[text];
         }
@@ -975,6 +980,11 @@ namespace BraleTec
             // The parameter is cleared first, so a failed lookup leaves an empty code rather than
             // the previous selection.
             Params.BDEWorkCode = "";
+
+            if (fldWork.SelectedIndex < 0)
+            {
+                return;
+            }
 
             string text = fldWork.Items[fldWork.SelectedIndex];
             Params.BDEWorkCode = WorkDictionary[text];

@@ -71,6 +71,16 @@ public class BdeJobTests : PhoneJobTest
     }
 
     [Fact]
+    public void AJobIsStartedWhenTheCompanyHasNoCommissions()
+    {
+        _server.Store.Commissions = [];
+        ComeToTheJobPage();
+        Tap("image start.png");
+        Sees("image end.png");
+        Assert.Equal("W10", Assert.Single(Jobs).WorkCode);
+    }
+
+    [Fact]
     public void BookAJobAfterwardsWithATime()
     {
         ComeToTheJobPage();
