@@ -485,9 +485,8 @@ internal class BDEPageController : ConnectionController
                     });
 
                 // Online, these run right after the call returns, while StopActivityBdeCompleted
-                // still runs later on the main thread.
+                // may still run later on the main thread; its finally releases GoBDESync.
                 Params.IsLoading = string.Empty;
-                GoBDEResponded = true;
                 BDEPage.btnActivity.IsVisible = true;
             }
             else
