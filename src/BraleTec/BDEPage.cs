@@ -600,7 +600,7 @@ namespace BraleTec
                 if (Params.InternetWorking)
                 {
                     // Disabled during the menu so repeated taps do not open it twice. If
-                    // ShowEvaluationMenu throws, the button stays disabled.
+                    // ShowEvaluationMenu throws, the catch enables it again.
                     btnAnalyses.IsEnabled = false;
                     await ShowEvaluationMenu();
                     btnAnalyses.IsEnabled = true;
@@ -610,6 +610,7 @@ namespace BraleTec
             {
                 App.UserSettings.WriteProtocol("btnAnalyses click BDE failed. Exception: " + e.Message + Environment.NewLine + "InnerException: " + e.InnerException);
                 EventHandledController.ErrorHandler.SendError(e);
+                btnAnalyses.IsEnabled = true;
             }
         }
 
