@@ -146,7 +146,7 @@ internal class BDEPageController : ConnectionController
         ActivityV2 act = new()
         {
             ActivityDateTime = DateTimeActivity,
-            ActivityTimeZoneOffsetMinutes = TimeZoneInfo.Local.BaseUtcOffset.TotalMinutes,
+            ActivityTimeZoneOffsetMinutes = TimeZoneInfo.Local.GetUtcOffset(DateTimeActivity ?? DateTime.Now).TotalMinutes,
             ZoneID = App.DeviceSystem.GetTimeZoneID(),
             Clientnumber = Mission.StartCode,
             GPSLatitude = 0,
@@ -417,7 +417,7 @@ internal class BDEPageController : ConnectionController
             ActivityV2 act = new()
             {
                 ActivityDateTime = DateTimeActivity,
-                ActivityTimeZoneOffsetMinutes = TimeZoneInfo.Local.BaseUtcOffset.TotalMinutes,
+                ActivityTimeZoneOffsetMinutes = TimeZoneInfo.Local.GetUtcOffset(DateTimeActivity ?? DateTime.Now).TotalMinutes,
                 ZoneID = App.DeviceSystem.GetTimeZoneID(),
                 Clientnumber = Mission.EndCode,
                 GPSLatitude = 0,
