@@ -6,7 +6,9 @@ using Xunit;
 
 namespace BraleTec.Tests;
 
-/// <summary>Attendance jobs by use (come/go, offline, confirm, QR code, role, support log).</summary>
+/// <summary>Attendance jobs by use (come/go, offline, confirm, QR code, role, support log). One of them sets the
+/// process's time zone, so they run apart from the other classes.</summary>
+[Collection(nameof(TimeZoneSetting))]
 public class AttendanceJobTests : PhoneJobTest
 {
     /// <summary>"ab" gets no job recording, so come stays on the main page.</summary>
@@ -210,3 +212,6 @@ public class AttendanceJobTests : PhoneJobTest
         Assert.Contains(_server.Store.Logs[User("ab").Id], l => l.Contains("Login Completed"));
     }
 }
+
+[CollectionDefinition(nameof(TimeZoneSetting), DisableParallelization = true)]
+public class TimeZoneSetting;
