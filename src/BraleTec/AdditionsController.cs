@@ -334,7 +334,7 @@ namespace BraleTec
 							EventInfoRemark = EventInfoRemark,
 							_BDEID = BDEID,
 							_PZEID = PZEID,
-							_OfflinePZEID = BDEID,
+							_OfflinePZEID = PZEID,
 							_OfflineBDEID = BDEID,
 							_version = App.UserSettings.GetVersion()
 						});
@@ -416,7 +416,7 @@ namespace BraleTec
 							EventInfoRemark = EventInfoRemark,
 							_BDEID = BDEID,
 							_PZEID = PZEID,
-							_OfflinePZEID = BDEID,
+							_OfflinePZEID = PZEID,
 							_OfflineBDEID = BDEID,
 							_version = App.UserSettings.GetVersion()
 						});

@@ -1,5 +1,7 @@
 extern alias StandIn;
+using BraleTec.Model;
 using SkiaSharp;
+using SQLite;
 using StandIn::Server;
 using Xunit;
 
@@ -115,6 +117,23 @@ public class BdeJobTests : PhoneJobTest
         var job = _server.Store.EventInfos.Single(e => e.Text == "Ladder needed");
         Assert.Equal(Jobs.Single().Id, job.BookingId);
         Assert.Equal(new[] { SKColors.Red }, Colors(job));
+    }
+
+    [Fact]
+    public void ARemarkWrittenOfflineIsQueuedForTheOpenVisit()
+    {
+        ComeToTheJobPage();
+        Run("net off");
+        Sees("label Offline mode");
+        Menu("Attendance Addition");
+        Run("type {editor} Gate closed", "menu 1");
+        Sees("== Job ==");
+        var visit = _server.Store.Bookings.Single(b => b.Kind == "PZE");
+        using (var db = new SQLiteConnection(Path.Combine(_folder, "files", "BraleTec.db")))
+        {
+            var remark = db.Table<RemarkOfflineData>().Single();
+            Assert.Equal(("Gate closed", visit.Id, visit.Id, 0), (remark.EventInfoRemark, remark._PZEID, remark._OfflinePZEID, remark._BDEID));
+        }
     }
 
     [Fact]
