@@ -365,16 +365,16 @@ namespace BraleTec
 
 					if (Params.InternetWorking && !offline)
 					{
-						// Client_RemarkCompleted deletes the queued action by this id, so it must
-						// be set before the call and not changed by another send until that call
-						// completes.
+						// Client_RemarkCompleted is given this id and the remark's role, so it
+						// deletes this action and sends this remark's pictures even if another
+						// send changes the id first.
 						Params.CurrentActionId = ActionID;
 						Params.IsWSSending = true;
 						await WcfCallHelper.SafeCallWcfService(MethodBase.GetCurrentMethod()?.Name,
 							async () =>
 							{
 								ServiceReference1.RemarkResponse e = await GetServiceClient(30).RemarkAsync(new ServiceReference1.RemarkRequest(Session.WSLogin, PZEID, 0, EventInfoRemark, App.UserSettings.GetVersion()));
-								Client_RemarkCompleted(e);
+								Client_RemarkCompleted(e, ActionID, false);
 							},
 							(exception) =>
 							{
@@ -449,7 +449,7 @@ namespace BraleTec
 							async () =>
 							{
 								ServiceReference1.RemarkResponse e = await GetServiceClient(30).RemarkAsync(new ServiceReference1.RemarkRequest(Session.WSLogin, 0, BDEID, EventInfoRemark, App.UserSettings.GetVersion()));
-								Client_RemarkCompleted(e);
+								Client_RemarkCompleted(e, ActionID, true);
 							},
 							EventHandledController.ErrorHandler.SendError);
 					}
@@ -462,7 +462,7 @@ namespace BraleTec
 			}
 		}
 
-		void Client_RemarkCompleted(ServiceReference1.RemarkResponse e)
+		void Client_RemarkCompleted(ServiceReference1.RemarkResponse e, int actionId, bool bde)
 		{
 			MainThread.BeginInvokeOnMainThread(async () =>
 			{
@@ -477,11 +477,11 @@ namespace BraleTec
 					App.UserSettings.WriteProtocol("Remark completed");
 					// The queued action is removed before the result code is checked, so a remark
 					// the server rejects is not resent from the offline queue.
-					OfflineDataController.DeleteRemarkWsActions(Params.CurrentActionId);
+					OfflineDataController.DeleteRemarkWsActions(actionId);
 
 					if (e.RemarkResult == 0)
 					{
-						if (BDE)
+						if (bde)
 						{
 							await PendingController.SendAdditionalPictures(e._oEventInfoID, Mission.BDEPictureList, PendingJob.RoleState.BDE);
 						}
@@ -493,7 +493,7 @@ namespace BraleTec
 
 						// Only a zero result clears the comment and pictures; on any other code
 						// they stay so the user can retry.
-						Mission.ClearAdditionalInfo(BDE);
+						Mission.ClearAdditionalInfo(bde);
 					}
 					else if (e.RemarkResult != 0)
 					{
