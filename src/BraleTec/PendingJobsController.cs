@@ -110,10 +110,11 @@ namespace BraleTec
         public async Task ResendManuallyPendingJobs()
         {
             // Only jobs in Error state are resent, one after another and awaited, before the flag
-            // is recomputed.
+            // is recomputed. A copy of the list is walked, since the retry timer's check may
+            // remove sent jobs from it while a send is awaited.
             if (Pending.Items != null)
             {
-                foreach (PendingJob job in Pending.Items)
+                foreach (PendingJob job in Pending.Items.ToList())
                 {
                     if (job.State == PendingJob.JobState.Error)
                     {

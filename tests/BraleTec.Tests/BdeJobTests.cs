@@ -166,4 +166,51 @@ public class BdeJobTests : PhoneJobTest
         Until(_ => remark.Pictures.Count > 0);
         Assert.Equal(new[] { SKColors.Red }, Colors(remark));
     }
+
+    [Fact]
+    public void AResendByHandGoesOnWhenTheRetryTimerClearsAPictureItSent()
+    {
+        ComeToTheJobPage();
+        Tap("image start.png");
+        Sees("image end.png");
+        OpenAddition("Job Addition", "Two windows");
+        Tap("button camera.png");
+        Pick(SKColors.Red, "Take picture");
+        Tap("button camera.png");
+        Pick(SKColors.Blue, "Take picture");
+        _server.Store.MaxReceivedMessageSize = 4000;
+        Run("menu 1");
+        Tap("image server_warning.png");
+        Until(s => s.Split("Status Error").Length == 3);
+        var remark = _server.Store.EventInfos.Single(e => e.Text == "Two windows");
+        var log = Path.Combine(_folder, "Documents", "Protocol.txt");
+        int Uploads() => File.ReadAllText(log).Split("Attempt to send pictures").Length - 1;
+        var store = _server.Store;
+        Monitor.Enter(store); // the server answers no upload while the test holds its store
+        try
+        {
+            store.MaxReceivedMessageSize = long.MaxValue;
+            var before = Uploads();
+            var refresh = Task.Run(() => Run("menu 1")); // Refresh: the pictures go out by hand, the command returns once both are done
+            Assert.True(SpinWait.SpinUntil(() => Uploads() > before, 30000));
+            Monitor.Exit(store);
+            Assert.True(SpinWait.SpinUntil(() => // lets the first picture in, then holds the second
+            {
+                Monitor.Enter(store);
+                if (remark.Pictures.Count > 0) return true;
+                Monitor.Exit(store);
+                return false;
+            }, 30000));
+            Assert.True(SpinWait.SpinUntil(() => Uploads() - before == 2, 30000));
+            Thread.Sleep(16000); // a tick of the retry timer clears the sent picture meanwhile
+            Monitor.Exit(store);
+            Assert.DoesNotContain("app error", refresh.Result);
+        }
+        finally
+        {
+            if (Monitor.IsEntered(store)) Monitor.Exit(store);
+        }
+        Sees("Status SentOK");
+        Assert.Equal(new[] { SKColors.Blue, SKColors.Red }, Colors(remark));
+    }
 }
