@@ -351,7 +351,8 @@ namespace BraleTec
             catch(Exception e)
             {
                 // Cancelling the camera or gallery ends in a TaskCanceledException, which is not
-                // reported as an error. AskForSave stays false on any exception.
+                // reported as an error. The save prompt is asked for again either way.
+                AskForSave = true;
                 if (e.InnerException is not TaskCanceledException) EventHandledController.ErrorHandler.SendError(e);
             }
            
@@ -361,6 +362,7 @@ namespace BraleTec
         {
             try
             {
+                AskForSave = false;
                 string result = await DisplayActionSheet(BraleTec.Resources.AppResource.Text_SelectImageSource, BraleTec.Resources.AppResource.Field_Cancel, null, BraleTec.Resources.AppResource.Text_TakePicture, BraleTec.Resources.AppResource.Text_ChooseFromGallery);
 
                 if (result == BraleTec.Resources.AppResource.Text_TakePicture)
@@ -396,10 +398,11 @@ namespace BraleTec
                     await BuildContent();
 
                 }
-
+                AskForSave = true;
             }
             catch(Exception e)
             {
+                AskForSave = true;
                 if (e.InnerException is not TaskCanceledException) EventHandledController.ErrorHandler.SendError(e);
             }
         }
