@@ -421,8 +421,8 @@ namespace BraleTec
 							_version = App.UserSettings.GetVersion()
 						});
 
-						// A null BDE picture list throws here and is swallowed by the empty catch,
-						// so the remark is kept without pictures and nothing is logged.
+						// A null BDE picture list throws here and is logged by the catch below, so
+						// the remark is kept without pictures.
 						if (Mission.BDEPictureList.Any())
 						{
 							int remarkID = OfflineDataController.QueryLastRemarkOfflineData(db);
@@ -437,8 +437,9 @@ namespace BraleTec
 							}
 						}
 					}
-					catch (Exception)
+					catch (Exception ex)
 					{
+						App.UserSettings.WriteProtocol(MethodBase.GetCurrentMethod()?.Name + " failed (2) (Exception). Message: " + ex.Message);
 					}
 
 					if (Params.InternetWorking && !offline)
