@@ -441,6 +441,18 @@ namespace BraleTec
             base.OnDisappearing();
         }
 
+        /// <summary>
+        /// Once popped the page is done, so it stops following the loading text.
+        /// </summary>
+        protected override void OnNavigatedFrom(NavigatedFromEventArgs args)
+        {
+            if (args.NavigationType == NavigationType.Pop)
+            {
+                Params.OnIsLoadingChanged -= Params_OnIsLoadingChanged;
+            }
+            base.OnNavigatedFrom(args);
+        }
+
         protected override bool OnBackButtonPressed()
         {
             if (OperatingSystem.IsAndroid())
