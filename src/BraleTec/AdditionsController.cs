@@ -378,10 +378,9 @@ namespace BraleTec
 							},
 							(exception) =>
 							{
+								// The failure is reported, as for a BDE remark; the action stays
+								// queued, so the remark is sent again from the offline queue.
 								EventHandledController.ErrorHandler.SendError(exception);
-								// Rethrowing passes a PZE send failure to the caller, and the BDE
-								// remark below is then neither stored nor sent.
-								throw new Exception(exception.Message, exception.InnerException);
 							});
 					}
 					else

@@ -161,6 +161,23 @@ public class BdeJobTests : PhoneJobTest
     }
 
     [Fact]
+    public void ARemarkTheServerRefusesIsReportedAndThePageCloses()
+    {
+        ComeToTheJobPage();
+        OpenAddition("Attendance Addition", "Gate closed");
+        _server.Store.MaxReceivedMessageSize = 100;
+        var screen = Run("menu 1");
+        Assert.DoesNotContain("app error", screen);
+        Sees("-- alert: Error");
+        Run("answer OK");
+        Sees("== Job ==");
+        _server.Store.MaxReceivedMessageSize = long.MaxValue;
+        Run("net off", "net on");
+        Until(_ => _server.Store.EventInfos.Any(e => e.Text == "Gate closed"));
+        Assert.Single(_server.Store.EventInfos, e => e.Text == "Gate closed");
+    }
+
+    [Fact]
     public void APictureTheServerRefusesIsPendingUntilARetrySendsIt()
     {
         ComeToTheJobPage();
