@@ -56,6 +56,13 @@ namespace BraleTec.View
                 MainThread.BeginInvokeOnMainThread(async () => await Reload());
         }
 
+        protected override void OnNavigatedFrom(NavigatedFromEventArgs args)
+        {
+            base.OnNavigatedFrom(args);
+            if (args.NavigationType == NavigationType.Pop)
+                Parameters.Instance.OnAbsenceUpdatedChanged -= Params_OnAbsenceUpdatedChanged;
+        }
+
         public async Task Reload()
         {
             try
