@@ -13,6 +13,9 @@ namespace BraleTec.Droid
     /// </summary>
     public static class DroidNotificationService
     {
+        /// <summary>The alarm's request code and the notification's number for the id.</summary>
+        internal static int RequestCode(string id) => id.Aggregate(17, (h, c) => h * 31 + c);
+
         /// <summary>
         /// Calling again with the same id replaces the pending alarm, because the request code and
         /// intent match and UpdateCurrent is set.
@@ -34,7 +37,7 @@ namespace BraleTec.Droid
                 // Create a pending intent
                 var pendingIntent = Android.App.PendingIntent.GetBroadcast(
                     context,
-                    id.Aggregate(17, (h, c) => h * 31 + c),
+                    RequestCode(id),
                     intent,
                     Android.App.PendingIntentFlags.UpdateCurrent | Android.App.PendingIntentFlags.Immutable
                 );
@@ -79,7 +82,7 @@ namespace BraleTec.Droid
                 var intent = new Intent(context, typeof(NotificationReceiver));
                 var pendingIntent = Android.App.PendingIntent.GetBroadcast(
                     context,
-                    id.Aggregate(17, (h, c) => h * 31 + c),
+                    RequestCode(id),
                     intent,
                     Android.App.PendingIntentFlags.UpdateCurrent | Android.App.PendingIntentFlags.Immutable
                 );

@@ -52,7 +52,7 @@ namespace BraleTec.Droid
                 .SetPriority((int)NotificationPriority.High);
 
             // 3) Notify
-            notificationManager.Notify(id.Aggregate(17, (h, c) => h * 31 + c), builder.Build());
+            notificationManager.Notify(DroidNotificationService.RequestCode(id), builder.Build());
         }
     }
 }
