@@ -686,8 +686,8 @@ internal class BDEPageController : ConnectionController
     }
 
     /// <summary>
-    /// async void: callers cannot await this. A failed service call is reported and logged here,
-    /// so it does not escape to the synchronization context.
+    /// async void: callers cannot await this. A failed service call is reported here and not
+    /// thrown again, so it does not escape to the synchronization context.
     /// </summary>
     public async void ReConfirm(string message, string title)
     {
@@ -705,24 +705,16 @@ internal class BDEPageController : ConnectionController
         // The loading text is cleared again in Client_ReconfimationCompleted unless offline
         // sending is running, or at once when the call fails.
         Params.IsLoading = AppResource.Text_ConnectingToServer;
-        try
-        {
-            await WcfCallHelper.SafeCallWcfService(MethodInfo.GetCurrentMethod()?.Name, async () =>
-                {
-                    ServiceReference1.ReconfimationResponse response = await GetServiceClient(30).ReconfimationAsync(new(Session.WSLogin, ReMessage, App.UserSettings.GetVersion()));
-                    Client_ReconfimationCompleted(response);
-                },
-                exception =>
-                {
-                    Params.IsLoading = string.Empty;
-                    ErrorHandler.SendError(exception);
-                    throw new Exception(exception.Message, exception.InnerException);
-                });
-        }
-        catch (Exception ex)
-        {
-            App.UserSettings.WriteProtocol("BDE: Reconfirmation failed. Exception: " + ex.Message + Environment.NewLine + "InnerException: " + ex.InnerException);
-        }
+        await WcfCallHelper.SafeCallWcfService(MethodInfo.GetCurrentMethod()?.Name, async () =>
+            {
+                ServiceReference1.ReconfimationResponse response = await GetServiceClient(30).ReconfimationAsync(new(Session.WSLogin, ReMessage, App.UserSettings.GetVersion()));
+                Client_ReconfimationCompleted(response);
+            },
+            exception =>
+            {
+                Params.IsLoading = string.Empty;
+                ErrorHandler.SendError(exception);
+            });
     }
 
     private void Client_ReconfimationCompleted(ServiceReference1.ReconfimationResponse e)

@@ -187,7 +187,7 @@ namespace BraleTec
             });
         }
 
-        public async Task ReConfirm(string message, string title)
+        public async void ReConfirm(string message, string title)
         {
             PromptConfig pConf = new()
             {
@@ -215,13 +215,8 @@ namespace BraleTec
                   ));
                   Client_ReconfimationCompleted(ReconfirmationResult);
               },
-              e =>
-              {
-                  ErrorHandler.SendError(e);
-                  // The error is reported first and then thrown again, so the returned task fails
-                  // and a caller awaiting it stops instead of going on after a failed call.
-                  throw new Exception(e.Message, e.InnerException);
-              }
+              // The error is reported and not thrown again: nothing awaits this method.
+              ErrorHandler.SendError
             );
         }
 
