@@ -3,9 +3,9 @@ using Microsoft.Maui.Controls.Xaml;
 namespace BraleTec.Ressources
 {
     /// <summary>
-    /// Empty class declared alongside the 200 resource dictionary.
+    /// Empty class declared alongside the TabActivityPeriod resource dictionary.
     /// </summary>
-    public class _200
+    public class TabActivityPeriod
     {
     }
 }
