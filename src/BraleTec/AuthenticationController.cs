@@ -135,7 +135,7 @@ namespace BraleTec
 
                         if (e._oUserSettings.ErlaubenDropdowns)
                         {
-                            await MissionsService.InitMissionController(GetServiceClient(30), MissionController.Instance);
+                            await MissionsService.InitMissionController(GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS), MissionController.Instance);
 
                             if (MissionController.Instance.IsEmpty)
                             {
@@ -145,7 +145,7 @@ namespace BraleTec
                             {
                                 MissionController.Instance.SelectToday();
 
-                                var todaysMission = await MissionsService.GetNextMissionHtml(GetServiceClient(30), MissionController.Instance.NextMissionId);
+                                var todaysMission = await MissionsService.GetNextMissionHtml(GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS), MissionController.Instance.NextMissionId);
                                 _mission.NextMission = HtmlMessageService.CreateNextMissionHtml(todaysMission);
                             }
                         }
@@ -338,7 +338,7 @@ namespace BraleTec
                             System.Reflection.MethodBase.GetCurrentMethod()?.Name,
                             async () =>
                             {
-                                var resultCheck = await GetServiceClient(30).CheckVersionAsync(new CheckVersionRequest(_session.WSLogin, App.UserSettings.GetVersion()));
+                                var resultCheck = await GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).CheckVersionAsync(new CheckVersionRequest(_session.WSLogin, App.UserSettings.GetVersion()));
                                 Client_CheckVersionCompleted(resultCheck);
                             },
                             ErrorHandler.SendError);
@@ -422,14 +422,14 @@ namespace BraleTec
                         _params.InternetWorking = App.ConnectivityChecker.CheckInternetConnection();
 
                         App.UserSettings.WriteProtocol("Attempt Login from Authentication Page. AppCode: " + _appCode + ", CompanyNr: " + _companyNr +
-                            ", Initials: " + _initials + ", Adress: " + GetServiceClient(30).Endpoint.Address);
+                            ", Initials: " + _initials + ", Adress: " + GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).Endpoint.Address);
                         _params.IsWSSending = true;
 
                         await WcfCallHelper.SafeCallWcfService(
                             System.Reflection.MethodBase.GetCurrentMethod()?.Name,
                             async () =>
                             {            
-                                var result = await GetServiceClient(30).LoginAsync(new LoginRequest(_session.WSLogin, App.UserSettings.GetVersion(), string.IsNullOrEmpty(Culture) ? App.UserSettings.GetSettings("Culture") : Culture, _params.CurrentRoleId));
+                                var result = await GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).LoginAsync(new LoginRequest(_session.WSLogin, App.UserSettings.GetVersion(), string.IsNullOrEmpty(Culture) ? App.UserSettings.GetSettings("Culture") : Culture, _params.CurrentRoleId));
                                 Client_LoginCompleted(result);
                             },
                             ErrorHandler.SendError);
@@ -454,7 +454,7 @@ namespace BraleTec
                 else
                 {                    
                     App.UserSettings.WriteProtocol("Attempt Login from other than Authentication Page. AppCode: " + _appCode + ", CompanyNr: " + _companyNr +
-                        ", Initials: " + _initials + ", Adress: " + GetServiceClient(30).Endpoint.Address);
+                        ", Initials: " + _initials + ", Adress: " + GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).Endpoint.Address);
 
                     if (App.ConnectivityChecker.CheckInternetConnection())
                     {                
@@ -465,7 +465,7 @@ namespace BraleTec
                                 System.Reflection.MethodBase.GetCurrentMethod()?.Name,
                                 async () =>
                                 {
-                                    var result = await GetServiceClient(30).LoginAsync(new LoginRequest(_session.WSLogin, App.UserSettings.GetVersion(), string.IsNullOrEmpty(Culture) ? App.UserSettings.GetSettings("Culture") : Culture, _params.CurrentRoleId));
+                                    var result = await GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).LoginAsync(new LoginRequest(_session.WSLogin, App.UserSettings.GetVersion(), string.IsNullOrEmpty(Culture) ? App.UserSettings.GetSettings("Culture") : Culture, _params.CurrentRoleId));
                                     Client_LoginCompleted(result);
                                 },
                                 ErrorHandler.SendError
@@ -563,7 +563,7 @@ namespace BraleTec
                 System.Reflection.MethodBase.GetCurrentMethod()?.Name,
                 async () =>
                 {
-                    await GetServiceClient(30).ReconfimationAsync(new ReconfimationRequest(_session.WSLogin, reMessage, App.UserSettings.GetVersion()));
+                    await GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).ReconfimationAsync(new ReconfimationRequest(_session.WSLogin, reMessage, App.UserSettings.GetVersion()));
                 },
                 ErrorHandler.SendError);
         }

@@ -37,7 +37,7 @@ namespace BraleTec
         /// Create a client for the web service
         /// </summary>
         /// <returns></returns>
-        public ServiceReference1.ServiceClient GetServiceClient(int webServiceTimeout = 30)
+        public ServiceReference1.ServiceClient GetServiceClient(int webServiceTimeout = Constants.WEBSERVICE_TIMEOUT_SECONDS)
         {
             // Seconds are taken as given, so 300 yields a five-minute timeout applied to send,
             // open, close and receive alike.
@@ -57,7 +57,7 @@ namespace BraleTec
                 {
                     Name = "basicHttpBinding",
                     MaxBufferSize = int.MaxValue,
-                    MaxReceivedMessageSize = 2147483647L,
+                    MaxReceivedMessageSize = int.MaxValue,
 
                     SendTimeout = _timeout,
                     OpenTimeout = _timeout,
@@ -80,7 +80,7 @@ namespace BraleTec
                 {
                     Name = "basicHttpBinding",
                     MaxBufferSize = int.MaxValue,
-                    MaxReceivedMessageSize = 2147483647L,
+                    MaxReceivedMessageSize = int.MaxValue,
 
                     SendTimeout = _timeout,
                     OpenTimeout = _timeout,
