@@ -456,23 +456,23 @@ namespace BraleTec
             // language handler relies on these values.
             if (_txtAppCode.Text.Contains(("test/")))
             {
-                StartMode = 1;
+                StartMode = (int)CallingMode.Test;
             }
             else if (_txtAppCode.Text.Contains("develop/"))
             {
-                StartMode = 2;
+                StartMode = (int)CallingMode.Develop;
             }
             else if (_txtAppCode.Text.Contains("test1/"))
             {
-                StartMode = 3;
+                StartMode = (int)CallingMode.Test1;
             }
             else if (string.IsNullOrEmpty(_txtAppCode.Text))
             {
-                StartMode = 99;
+                StartMode = (int)CallingMode.DirectLogin;
             }
             else
             {
-                StartMode = 0;
+                StartMode = (int)CallingMode.Default;
             }
             // Subscribed only after the initial SelectedIndex has been set, so restoring the saved
             // language does not count as a user change.
@@ -567,7 +567,7 @@ namespace BraleTec
             if (_params is {LoggedIn: true})
             {
                 //Wenn User bereits angemeldet ist => Login beim Verlassen der Seite
-                if (StartMode is 0 or 1 or 2 or 3)
+                if (StartMode is (int)CallingMode.Default or (int)CallingMode.Test or (int)CallingMode.Develop or (int)CallingMode.Test1)
                 {
                     AppResource.Culture = new CultureInfo(App.UserSettings.GetSettings("Culture"));
                     NeedLoginWhenDisappearing = true;
