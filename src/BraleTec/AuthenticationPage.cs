@@ -814,7 +814,7 @@ namespace BraleTec
             }
             else
             {
-                App.Notifier.Notify(AppResource.Field_Warning, AppResource.Text_FillAllFields, 1, true, false);
+                App.Notifier.Notify(AppResource.Field_Warning, AppResource.Text_FillAllFields, (int)NotificationType.Warning, true, false);
             }
         }
         #endregion

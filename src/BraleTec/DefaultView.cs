@@ -50,7 +50,7 @@ namespace BraleTec
                 Params.Offline = true;
             }
             else
-                App.Notifier.Notify(AppResource.Field_Error, ex.Message + "\n" + (ex.InnerException != null ? ex.InnerException.Message : ""), 2, true, false);
+                App.Notifier.Notify(AppResource.Field_Error, ex.Message + "\n" + (ex.InnerException != null ? ex.InnerException.Message : ""), (int)NotificationType.Error, true, false);
         }
 
         private void MessageHandler_OnMessage(object sender, string msg)
