@@ -59,11 +59,11 @@ namespace BraleTec
                         _params.IsLoading = string.Empty;
                     }
 
-                    if (e.CheckVersionResult == 0)
+                    if (e.CheckVersionResult == ActionControllerResult.Success)
                     {                        
                         ErrorHandler.SendError(new Exception(AppResource.Error_Internal));
                     }
-                    else if (e.CheckVersionResult != 0)
+                    else if (e.CheckVersionResult != ActionControllerResult.Success)
                     {
                         App.UserSettings.WriteProtocol("CheckVersion failed. MessageCaption: " + e._oMessageCaption + Environment.NewLine +
                             "Message: " + e._oMessage + ", ResultCode: " + e.CheckVersionResult);
@@ -101,9 +101,9 @@ namespace BraleTec
                     App.UserSettings.WriteProtocol("Login Attempt executed");
                     _params.IsWSSending = false;
 
-                    if (e.LoginResult == 0 || (e.LoginResult != 0 && e._oAccepted))
+                    if (e.LoginResult == ActionControllerResult.Success || (e.LoginResult != ActionControllerResult.Success && e._oAccepted))
                     {
-                        if (e.LoginResult != 0)
+                        if (e.LoginResult != ActionControllerResult.Success)
                         {
                             if (e.LoginResult == (int)SoapResultCodes.E_RECONFIRM)
                             {
@@ -302,7 +302,7 @@ namespace BraleTec
                     }
                     else
                     {
-                        if (e.LoginResult != 0)
+                        if (e.LoginResult != ActionControllerResult.Success)
                         {
                             App.UserSettings.WriteProtocol("Login failed. MessageCaption: " + e._oMessageCaption + Environment.NewLine +
                             "Message: " + e._oMessage + ", ResultCode: " + e.LoginResult);
