@@ -235,7 +235,7 @@ namespace BraleTec
                             _params.IsBDEIDOffline, _params.LastSendedPZEID, _params.LastSendedBDEID, _params.GPSActive,
                             _params.AllowBdePlannedDropdown, _params.CurrentRoleId);
 
-                        string debugInfo = $"Login Completed. AdditionsAllowed: {_params.AdditionsAllowed}, " +
+                        App.UserSettings.WriteProtocol($"Login Completed. AdditionsAllowed: {_params.AdditionsAllowed}, " +
                             $"AnalysesAllowed: {_params.AnalysesAllowed}, " +
                             $"TrackingIntervall: {_params.TrackingIntervall}, " +
                             $"ScannerEnabled: {_params.ScannerEnabled}, " +
@@ -243,8 +243,7 @@ namespace BraleTec
                             $"BDEAllowed: {_params.BDEAllowed}, " +
                             $"BDETimeEditAllowed: {_params.BDETimeEditAllowed}, " +
                             $"GPSActiv: {_params.GPSActive}, " +
-                            $"Dropdown enabled: {_params.AllowBdePlannedDropdown}";
-                        App.UserSettings.WriteProtocol(debugInfo);
+                            $"Dropdown enabled: {_params.AllowBdePlannedDropdown}");
 
                         if (App.UserSettings.GetSettings("Culture") != e._oUserSettings.Language)
                         {

@@ -43,8 +43,7 @@ namespace BraleTec
             // open, close and receive alike.
             _timeout = new TimeSpan(0, 0, webServiceTimeout);
             var client = new ServiceReference1.ServiceClient();
-            var serviceAddress = Parameters.Instance.WebServiceUri + "Service.svc";
-            client.Endpoint.Address = new EndpointAddress(serviceAddress);
+            client.Endpoint.Address = new EndpointAddress(Parameters.Instance.WebServiceUri + "Service.svc");
             // Transport security is chosen only when the URI starts with "https"; any other
             // scheme, including uppercase "HTTPS", gets no security.
             var mode = Parameters.Instance.WebServiceUri.StartsWith("https") ? BasicHttpSecurityMode.Transport : BasicHttpSecurityMode.None;

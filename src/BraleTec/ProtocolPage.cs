@@ -33,8 +33,7 @@ namespace BraleTec
             ClearItem = new ToolbarItem { Text = "Clear", Command = new Command(ClearProtocol) };
             ToolbarItems.Add(ClearItem);
 
-            ToolbarItem CopyItem = new ToolbarItem { Text = "Copy", Command = new Command(CopyProtocol) };
-            ToolbarItems.Add(CopyItem);
+            ToolbarItems.Add(new ToolbarItem { Text = "Copy", Command = new Command(CopyProtocol) });
 
             scrollViewProtocol = new ScrollView
             {

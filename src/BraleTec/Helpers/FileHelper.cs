@@ -14,11 +14,10 @@ namespace BraleTec.Helpers
         {
             try
             {
-                var file = new ShareFile(filePath);
                 var request = new ShareFileRequest
                 {
                     Title = title,
-                    File = file
+                    File = new ShareFile(filePath)
                 };
                 // Opens the platform share sheet for the file at filePath.
                 await Share.Default.RequestAsync(request);
