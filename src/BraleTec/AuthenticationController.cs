@@ -351,7 +351,7 @@ namespace BraleTec
                             _params.IsLoading = string.Empty;
                         }
 
-                        ErrorCodeError(0, 0, AppResource.Field_Error, BraleTec.Resources.AppResource.Error_Internet);
+                        ErrorCodeError(0, 0, AppResource.Field_Error, AppResource.Error_Internet);
                     }
                     else
                     {
@@ -472,7 +472,7 @@ namespace BraleTec
                     }
                     else
                     {
-                        ErrorCodeError(0, 0, BraleTec.Resources.AppResource.Field_Error, BraleTec.Resources.AppResource.Error_Internet);
+                        ErrorCodeError(0, 0, AppResource.Field_Error, AppResource.Error_Internet);
                     }
                 }
             }

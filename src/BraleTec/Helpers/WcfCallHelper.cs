@@ -116,7 +116,7 @@ namespace BraleTec.Helpers
             if (phoneHasInternet)
             {
                 // Nur wenn das Gerät verbunden ist, prüfen wir, ob der Server erreichbar ist.
-                serverContactable = await BraleTec.Helpers.RestServiceHelper.PingServer();
+                serverContactable = await RestServiceHelper.PingServer();
             }
 
             // In der modernen .NET MAUI-Plattform solltest du den UI-Thread mit MainThread.BeginInvokeOnMainThread verwenden.
