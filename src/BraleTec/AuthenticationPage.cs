@@ -31,7 +31,7 @@ namespace BraleTec
         private readonly Label _lblTestMode;
         private readonly Switch _swTestMode;
         private readonly Entry _txtTestUri;
-        private readonly Button _txtTestSaveButton;
+        private readonly Button _btnTestSave;
         public Picker LangPicker;
         private readonly ToolbarItem _loginItem;
         private readonly AuthenticationController _authController;
@@ -338,7 +338,7 @@ namespace BraleTec
                 Margin = new Thickness(5)
             };
 
-            _txtTestSaveButton = new Button
+            _btnTestSave = new Button
             {
                 BackgroundColor = Colors.Gray,
                 IsVisible = _params.TestMode,
@@ -419,7 +419,7 @@ namespace BraleTec
                         Orientation= StackOrientation.Horizontal,
                         Children =
                         {
-                            _txtTestUri, _txtTestSaveButton
+                            _txtTestUri, _btnTestSave
                         }
                     }
                 }
@@ -632,7 +632,7 @@ namespace BraleTec
             // updated at once.
             _params.TestMode = e.Value;
             _txtTestUri.IsEnabled = e.Value;
-            _txtTestSaveButton.IsEnabled = e.Value;
+            _btnTestSave.IsEnabled = e.Value;
             if (e.Value)
             {
                 _txtTestUri.Text = Parameters.TestUri;
@@ -726,14 +726,14 @@ namespace BraleTec
             _swTestMode.IsVisible = true;
             _lblTestMode.IsVisible = true;
             _txtTestUri.IsVisible = true;
-            _txtTestSaveButton.IsVisible = true;
+            _btnTestSave.IsVisible = true;
             if (_params == null)
             {
                 return;
             }
 
             _txtTestUri.IsEnabled = _params.TestMode;
-            _txtTestSaveButton.IsEnabled = _params.TestMode;
+            _btnTestSave.IsEnabled = _params.TestMode;
             _swTestMode.IsToggled = _params.TestMode;
 
         }
