@@ -305,7 +305,7 @@ internal class BDEPageController : ConnectionController
 
                     // The queued action is deleted here and again after both branches.
                     // CurrentActionId is reset only in finally.
-                    OfflineDataController.DeleteComeBdewsActions(Params.CurrentActionId);
+                    OfflineDataController.DeleteComeBdeWsActions(Params.CurrentActionId);
 
                     if (e.ComeBDEResult != 0)
                     {
@@ -351,7 +351,7 @@ internal class BDEPageController : ConnectionController
                     }
                 }
                 
-                OfflineDataController.DeleteComeBdewsActions(Params.CurrentActionId);
+                OfflineDataController.DeleteComeBdeWsActions(Params.CurrentActionId);
 
                 Params.IsLoading = string.Empty;
             }
@@ -566,7 +566,7 @@ internal class BDEPageController : ConnectionController
                 {
                     App.UserSettings.WriteProtocol("GoBDE Completed. MessageCaption: " + e._oMessageCaption + Environment.NewLine + "Message: " + e._oMessage + ", ResultCode: " + e.GoBDEResult + ", Accepted: " + e._oAccepted);
 
-                    OfflineDataController.DeleteGoBdewsActions(Params.CurrentActionId);
+                    OfflineDataController.DeleteGoBdeWsActions(Params.CurrentActionId);
 
                     if (e.GoBDEResult != 0)
                     {
@@ -611,7 +611,7 @@ internal class BDEPageController : ConnectionController
                 // after the queued action row has been deleted.
                 if (!e._oAccepted)
                 {
-                    OfflineDataController.DeleteGoBdewsActions(Params.CurrentActionId);
+                    OfflineDataController.DeleteGoBdeWsActions(Params.CurrentActionId);
                     Params.BDEActive = Parameters.ActiveState.Start;
                 }
 

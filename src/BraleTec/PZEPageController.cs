@@ -1304,7 +1304,7 @@ namespace BraleTec
                     {
                         App.UserSettings.WriteProtocol("ComeBDE Completed. MessageCaption: " + e._oMessageCaption + Environment.NewLine + "Message: " + e._oMessage + ", ResultCode: " + e.ComeBDEResult.ToString() + ", Accepted: " + e._oAccepted.ToString());
 
-                        Control.OfflineDataController.DeleteComeBdewsActions(Params.CurrentActionId);
+                        Control.OfflineDataController.DeleteComeBdeWsActions(Params.CurrentActionId);
                         if (e.ComeBDEResult != ActionControllerResult.Success)
                         {
                             if (e.ComeBDEResult == ActionControllerResult.ReNeeded)
@@ -1343,7 +1343,7 @@ namespace BraleTec
                             ErrorCodeError(e.ComeBDEResult, e._oMessagetype, e._oMessageCaption, e._oMessage);
                         }
                     }
-                    Control.OfflineDataController.DeleteComeBdewsActions(Params.CurrentActionId);
+                    Control.OfflineDataController.DeleteComeBdeWsActions(Params.CurrentActionId);
                 }
                 catch (Exception ex)
                 {
@@ -1381,7 +1381,7 @@ namespace BraleTec
                     {
                         App.UserSettings.WriteProtocol("GoBDE Completed. MessageCaption: " + e._oMessageCaption + Environment.NewLine + "Message: " + e._oMessage + ", ResultCode: " + e.GoBDEResult.ToString() + ", Accepted: " + e._oAccepted.ToString());
 
-                        Control.OfflineDataController.DeleteGoBdewsActions(Params.CurrentActionId);
+                        Control.OfflineDataController.DeleteGoBdeWsActions(Params.CurrentActionId);
                         if (e.GoBDEResult != ActionControllerResult.Success)
                         {
                             if (e.GoBDEResult == ActionControllerResult.ReNeeded)
@@ -1422,7 +1422,7 @@ namespace BraleTec
                     }
                     if (e._oAccepted != true)
                     {
-                        Control.OfflineDataController.DeleteGoBdewsActions(Params.CurrentActionId);
+                        Control.OfflineDataController.DeleteGoBdeWsActions(Params.CurrentActionId);
                     }
                 }
                 catch (Exception ex)

@@ -90,8 +90,8 @@ public class OfflineDataControllerTests : IDisposable
 
         OfflineDataController.DeleteComeWsActions(come);
         OfflineDataController.DeleteGoWsActions(go);
-        OfflineDataController.DeleteComeBdewsActions(comeBde);
-        OfflineDataController.DeleteGoBdewsActions(goBde);
+        OfflineDataController.DeleteComeBdeWsActions(comeBde);
+        OfflineDataController.DeleteGoBdeWsActions(goBde);
         Assert.Equal(new[] { remarks[1] }, db.QueryWsActions().Select(x => x.Id));
         Assert.Empty(OfflineDataController.QueryComeOfflineData(db, come));
         Assert.Empty(OfflineDataController.QueryGoOfflineData(db, go));

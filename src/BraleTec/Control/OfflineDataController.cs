@@ -84,8 +84,8 @@ namespace BraleTec.Control
 
         public static void DeleteComeWsActions(int actionId) => DeleteAction(actionId, nameof(ComeOfflineData));
         public static void DeleteGoWsActions(int actionId) => DeleteAction(actionId, nameof(GoOfflineData));
-        public static void DeleteComeBdewsActions(int actionId) => DeleteAction(actionId, nameof(ComeBDEOfflineData));
-        public static void DeleteGoBdewsActions(int actionId) => DeleteAction(actionId, nameof(GoBDEOfflineData));
+        public static void DeleteComeBdeWsActions(int actionId) => DeleteAction(actionId, nameof(ComeBDEOfflineData));
+        public static void DeleteGoBdeWsActions(int actionId) => DeleteAction(actionId, nameof(GoBDEOfflineData));
 
         /// <summary>
         /// Removes the remark's picture rows too; the picture files stay for the upload.

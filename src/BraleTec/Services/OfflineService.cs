@@ -266,7 +266,7 @@ namespace BraleTec.Services
                     clientGoBdeCompleted(response);
                     // Deletion comes after the completion handler, so a handler that throws leaves
                     // the row to be sent again.
-                    OfflineDataController.DeleteGoBdewsActions(action.Id);
+                    OfflineDataController.DeleteGoBdeWsActions(action.Id);
                 }, exception => { App.UserSettings.WriteProtocol(exception); });
         }
 
@@ -306,7 +306,7 @@ namespace BraleTec.Services
                     var response = await client.ComeBDEAsync(new ComeBDERequest(SessionObject.Instance.WSLogin, act,
                         App.UserSettings.GetVersion()));
                     Client_ComeBDECompleted(response);
-                    OfflineDataController.DeleteComeBdewsActions(action.Id);
+                    OfflineDataController.DeleteComeBdeWsActions(action.Id);
                 }, exception => { App.UserSettings.WriteProtocol(exception); });
         }
 
