@@ -59,11 +59,11 @@ namespace BraleTec
                         _params.IsLoading = string.Empty;
                     }
 
-                    if (e.CheckVersionResult == 0)
+                    if (e.CheckVersionResult == ActionControllerResult.Success)
                     {                        
                         ErrorHandler.SendError(new Exception(AppResource.Error_Internal));
                     }
-                    else if (e.CheckVersionResult != 0)
+                    else if (e.CheckVersionResult != ActionControllerResult.Success)
                     {
                         App.UserSettings.WriteProtocol("CheckVersion failed. MessageCaption: " + e._oMessageCaption + Environment.NewLine +
                             "Message: " + e._oMessage + ", ResultCode: " + e.CheckVersionResult);
@@ -101,9 +101,9 @@ namespace BraleTec
                     App.UserSettings.WriteProtocol("Login Attempt executed");
                     _params.IsWSSending = false;
 
-                    if (e.LoginResult == 0 || (e.LoginResult != 0 && e._oAccepted))
+                    if (e.LoginResult == ActionControllerResult.Success || (e.LoginResult != ActionControllerResult.Success && e._oAccepted))
                     {
-                        if (e.LoginResult != 0)
+                        if (e.LoginResult != ActionControllerResult.Success)
                         {
                             if (e.LoginResult == (int)SoapResultCodes.E_RECONFIRM)
                             {
@@ -135,7 +135,7 @@ namespace BraleTec
 
                         if (e._oUserSettings.ErlaubenDropdowns)
                         {
-                            await MissionsService.InitMissionController(GetServiceClient(30), MissionController.Instance);
+                            await MissionsService.InitMissionController(GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS), MissionController.Instance);
 
                             if (MissionController.Instance.IsEmpty)
                             {
@@ -145,7 +145,7 @@ namespace BraleTec
                             {
                                 MissionController.Instance.SelectToday();
 
-                                var todaysMission = await MissionsService.GetNextMissionHtml(GetServiceClient(30), MissionController.Instance.NextMissionId);
+                                var todaysMission = await MissionsService.GetNextMissionHtml(GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS), MissionController.Instance.NextMissionId);
                                 _mission.NextMission = HtmlMessageService.CreateNextMissionHtml(todaysMission);
                             }
                         }
@@ -235,7 +235,7 @@ namespace BraleTec
                             _params.IsBDEIDOffline, _params.LastSendedPZEID, _params.LastSendedBDEID, _params.GPSActive,
                             _params.AllowBdePlannedDropdown, _params.CurrentRoleId);
 
-                        string debugInfo = $"Login Completed. AdditionsAllowed: {_params.AdditionsAllowed}, " +
+                        App.UserSettings.WriteProtocol($"Login Completed. AdditionsAllowed: {_params.AdditionsAllowed}, " +
                             $"AnalysesAllowed: {_params.AnalysesAllowed}, " +
                             $"TrackingIntervall: {_params.TrackingIntervall}, " +
                             $"ScannerEnabled: {_params.ScannerEnabled}, " +
@@ -243,8 +243,7 @@ namespace BraleTec
                             $"BDEAllowed: {_params.BDEAllowed}, " +
                             $"BDETimeEditAllowed: {_params.BDETimeEditAllowed}, " +
                             $"GPSActiv: {_params.GPSActive}, " +
-                            $"Dropdown enabled: {_params.AllowBdePlannedDropdown}";
-                        App.UserSettings.WriteProtocol(debugInfo);
+                            $"Dropdown enabled: {_params.AllowBdePlannedDropdown}");
 
                         if (App.UserSettings.GetSettings("Culture") != e._oUserSettings.Language)
                         {
@@ -302,7 +301,7 @@ namespace BraleTec
                     }
                     else
                     {
-                        if (e.LoginResult != 0)
+                        if (e.LoginResult != ActionControllerResult.Success)
                         {
                             App.UserSettings.WriteProtocol("Login failed. MessageCaption: " + e._oMessageCaption + Environment.NewLine +
                             "Message: " + e._oMessage + ", ResultCode: " + e.LoginResult);
@@ -338,7 +337,7 @@ namespace BraleTec
                             System.Reflection.MethodBase.GetCurrentMethod()?.Name,
                             async () =>
                             {
-                                var resultCheck = await GetServiceClient(30).CheckVersionAsync(new CheckVersionRequest(_session.WSLogin, App.UserSettings.GetVersion()));
+                                var resultCheck = await GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).CheckVersionAsync(new CheckVersionRequest(_session.WSLogin, App.UserSettings.GetVersion()));
                                 Client_CheckVersionCompleted(resultCheck);
                             },
                             ErrorHandler.SendError);
@@ -352,7 +351,7 @@ namespace BraleTec
                             _params.IsLoading = string.Empty;
                         }
 
-                        ErrorCodeError(0, 0, AppResource.Field_Error, BraleTec.Resources.AppResource.Error_Internet);
+                        ErrorCodeError(0, 0, AppResource.Field_Error, AppResource.Error_Internet);
                     }
                     else
                     {
@@ -422,14 +421,14 @@ namespace BraleTec
                         _params.InternetWorking = App.ConnectivityChecker.CheckInternetConnection();
 
                         App.UserSettings.WriteProtocol("Attempt Login from Authentication Page. AppCode: " + _appCode + ", CompanyNr: " + _companyNr +
-                            ", Initials: " + _initials + ", Adress: " + GetServiceClient(30).Endpoint.Address);
+                            ", Initials: " + _initials + ", Adress: " + GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).Endpoint.Address);
                         _params.IsWSSending = true;
 
                         await WcfCallHelper.SafeCallWcfService(
                             System.Reflection.MethodBase.GetCurrentMethod()?.Name,
                             async () =>
                             {            
-                                var result = await GetServiceClient(30).LoginAsync(new LoginRequest(_session.WSLogin, App.UserSettings.GetVersion(), string.IsNullOrEmpty(Culture) ? App.UserSettings.GetSettings("Culture") : Culture, _params.CurrentRoleId));
+                                var result = await GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).LoginAsync(new LoginRequest(_session.WSLogin, App.UserSettings.GetVersion(), string.IsNullOrEmpty(Culture) ? App.UserSettings.GetSettings("Culture") : Culture, _params.CurrentRoleId));
                                 Client_LoginCompleted(result);
                             },
                             ErrorHandler.SendError);
@@ -454,7 +453,7 @@ namespace BraleTec
                 else
                 {                    
                     App.UserSettings.WriteProtocol("Attempt Login from other than Authentication Page. AppCode: " + _appCode + ", CompanyNr: " + _companyNr +
-                        ", Initials: " + _initials + ", Adress: " + GetServiceClient(30).Endpoint.Address);
+                        ", Initials: " + _initials + ", Adress: " + GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).Endpoint.Address);
 
                     if (App.ConnectivityChecker.CheckInternetConnection())
                     {                
@@ -465,7 +464,7 @@ namespace BraleTec
                                 System.Reflection.MethodBase.GetCurrentMethod()?.Name,
                                 async () =>
                                 {
-                                    var result = await GetServiceClient(30).LoginAsync(new LoginRequest(_session.WSLogin, App.UserSettings.GetVersion(), string.IsNullOrEmpty(Culture) ? App.UserSettings.GetSettings("Culture") : Culture, _params.CurrentRoleId));
+                                    var result = await GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).LoginAsync(new LoginRequest(_session.WSLogin, App.UserSettings.GetVersion(), string.IsNullOrEmpty(Culture) ? App.UserSettings.GetSettings("Culture") : Culture, _params.CurrentRoleId));
                                     Client_LoginCompleted(result);
                                 },
                                 ErrorHandler.SendError
@@ -473,7 +472,7 @@ namespace BraleTec
                     }
                     else
                     {
-                        ErrorCodeError(0, 0, BraleTec.Resources.AppResource.Field_Error, BraleTec.Resources.AppResource.Error_Internet);
+                        ErrorCodeError(0, 0, AppResource.Field_Error, AppResource.Error_Internet);
                     }
                 }
             }
@@ -563,7 +562,7 @@ namespace BraleTec
                 System.Reflection.MethodBase.GetCurrentMethod()?.Name,
                 async () =>
                 {
-                    await GetServiceClient(30).ReconfimationAsync(new ReconfimationRequest(_session.WSLogin, reMessage, App.UserSettings.GetVersion()));
+                    await GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).ReconfimationAsync(new ReconfimationRequest(_session.WSLogin, reMessage, App.UserSettings.GetVersion()));
                 },
                 ErrorHandler.SendError);
         }

@@ -31,7 +31,7 @@ namespace BraleTec
         private readonly Label _lblTestMode;
         private readonly Switch _swTestMode;
         private readonly Entry _txtTestUri;
-        private readonly Button _txtTestSaveButton;
+        private readonly Button _btnTestSave;
         public Picker LangPicker;
         private readonly ToolbarItem _loginItem;
         private readonly AuthenticationController _authController;
@@ -338,7 +338,7 @@ namespace BraleTec
                 Margin = new Thickness(5)
             };
 
-            _txtTestSaveButton = new Button
+            _btnTestSave = new Button
             {
                 BackgroundColor = Colors.Gray,
                 IsVisible = _params.TestMode,
@@ -419,7 +419,7 @@ namespace BraleTec
                         Orientation= StackOrientation.Horizontal,
                         Children =
                         {
-                            _txtTestUri, _txtTestSaveButton
+                            _txtTestUri, _btnTestSave
                         }
                     }
                 }
@@ -456,23 +456,23 @@ namespace BraleTec
             // language handler relies on these values.
             if (_txtAppCode.Text.Contains(("test/")))
             {
-                StartMode = 1;
+                StartMode = (int)CallingMode.Test;
             }
             else if (_txtAppCode.Text.Contains("develop/"))
             {
-                StartMode = 2;
+                StartMode = (int)CallingMode.Develop;
             }
             else if (_txtAppCode.Text.Contains("test1/"))
             {
-                StartMode = 3;
+                StartMode = (int)CallingMode.Test1;
             }
             else if (string.IsNullOrEmpty(_txtAppCode.Text))
             {
-                StartMode = 99;
+                StartMode = (int)CallingMode.DirectLogin;
             }
             else
             {
-                StartMode = 0;
+                StartMode = (int)CallingMode.Default;
             }
             // Subscribed only after the initial SelectedIndex has been set, so restoring the saved
             // language does not count as a user change.
@@ -567,7 +567,7 @@ namespace BraleTec
             if (_params is {LoggedIn: true})
             {
                 //Wenn User bereits angemeldet ist => Login beim Verlassen der Seite
-                if (StartMode is 0 or 1 or 2 or 3)
+                if (StartMode is (int)CallingMode.Default or (int)CallingMode.Test or (int)CallingMode.Develop or (int)CallingMode.Test1)
                 {
                     AppResource.Culture = new CultureInfo(App.UserSettings.GetSettings("Culture"));
                     NeedLoginWhenDisappearing = true;
@@ -632,7 +632,7 @@ namespace BraleTec
             // updated at once.
             _params.TestMode = e.Value;
             _txtTestUri.IsEnabled = e.Value;
-            _txtTestSaveButton.IsEnabled = e.Value;
+            _btnTestSave.IsEnabled = e.Value;
             if (e.Value)
             {
                 _txtTestUri.Text = Parameters.TestUri;
@@ -726,14 +726,14 @@ namespace BraleTec
             _swTestMode.IsVisible = true;
             _lblTestMode.IsVisible = true;
             _txtTestUri.IsVisible = true;
-            _txtTestSaveButton.IsVisible = true;
+            _btnTestSave.IsVisible = true;
             if (_params == null)
             {
                 return;
             }
 
             _txtTestUri.IsEnabled = _params.TestMode;
-            _txtTestSaveButton.IsEnabled = _params.TestMode;
+            _btnTestSave.IsEnabled = _params.TestMode;
             _swTestMode.IsToggled = _params.TestMode;
 
         }
@@ -814,7 +814,7 @@ namespace BraleTec
             }
             else
             {
-                App.Notifier.Notify(AppResource.Field_Warning, AppResource.Text_FillAllFields, 1, true, false);
+                App.Notifier.Notify(AppResource.Field_Warning, AppResource.Text_FillAllFields, (int)NotificationType.Warning, true, false);
             }
         }
         #endregion

@@ -37,14 +37,13 @@ namespace BraleTec
         /// Create a client for the web service
         /// </summary>
         /// <returns></returns>
-        public ServiceReference1.ServiceClient GetServiceClient(int webServiceTimeout = 30)
+        public ServiceReference1.ServiceClient GetServiceClient(int webServiceTimeout = Constants.WEBSERVICE_TIMEOUT_SECONDS)
         {
             // Seconds are taken as given, so 300 yields a five-minute timeout applied to send,
             // open, close and receive alike.
             _timeout = new TimeSpan(0, 0, webServiceTimeout);
             var client = new ServiceReference1.ServiceClient();
-            var serviceAddress = Parameters.Instance.WebServiceUri + "Service.svc";
-            client.Endpoint.Address = new EndpointAddress(serviceAddress);
+            client.Endpoint.Address = new EndpointAddress(Parameters.Instance.WebServiceUri + "Service.svc");
             // Transport security is chosen only when the URI starts with "https"; any other
             // scheme, including uppercase "HTTPS", gets no security.
             var mode = Parameters.Instance.WebServiceUri.StartsWith("https") ? BasicHttpSecurityMode.Transport : BasicHttpSecurityMode.None;
@@ -57,7 +56,7 @@ namespace BraleTec
                 {
                     Name = "basicHttpBinding",
                     MaxBufferSize = int.MaxValue,
-                    MaxReceivedMessageSize = 2147483647L,
+                    MaxReceivedMessageSize = int.MaxValue,
 
                     SendTimeout = _timeout,
                     OpenTimeout = _timeout,
@@ -80,7 +79,7 @@ namespace BraleTec
                 {
                     Name = "basicHttpBinding",
                     MaxBufferSize = int.MaxValue,
-                    MaxReceivedMessageSize = 2147483647L,
+                    MaxReceivedMessageSize = int.MaxValue,
 
                     SendTimeout = _timeout,
                     OpenTimeout = _timeout,
