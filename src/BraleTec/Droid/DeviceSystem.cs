@@ -213,7 +213,7 @@ class DeviceSystem : IDeviceSystem
         var granted = false;
 
         // permission only needed for Marshmallow and higher on
-        if ((int)Build.VERSION.SdkInt >= 23)
+        if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
         {
             try
             {
