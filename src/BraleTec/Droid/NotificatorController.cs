@@ -26,8 +26,8 @@ namespace BraleTec.Droid
             context = _Context;
         }
         /// <summary>
-        /// MessageType 1 and 2 vibrate and play error.wav with different icons, 3 sets an icon
-        /// only, and any other value adds no icon or sound.
+        /// MessageType Warning (1) and Error (2) vibrate and play error.wav with different icons,
+        /// Information (3) sets an icon only, and any other value adds no icon or sound.
         /// </summary>
         public void Notify(string MessageCaption, string Message, int MessageType, bool ShowMessage = true, bool NewVersionRequired = false)
         {
@@ -75,7 +75,7 @@ namespace BraleTec.Droid
                         // This runs after the dialog was built, so changing the message and
                         // MessageType here has no visible effect.
                         builder.SetMessage(ex.Message);
-                        MessageType = 2;
+                        MessageType = (int)NotificationType.Error;
                     }
                 });
             }
@@ -89,17 +89,17 @@ namespace BraleTec.Droid
             vibrator = (Vibrator)context.GetSystemService(Android.Content.Context.VibratorService);
             switch (MessageType)
             {
-                case 1:
+                case (int)NotificationType.Warning:
                     builder.SetIcon(Android.Resource.Drawable.StatSysWarning);
                     vibrator.Vibrate(1200);
                     PlaySound(context, "error.wav");
                     break;
-                case 2:
+                case (int)NotificationType.Error:
                     builder.SetIcon(Android.Resource.Drawable.StatNotifyError);
                     vibrator.Vibrate(1200);
                     PlaySound(context, "error.wav");
                     break;
-                case 3:
+                case (int)NotificationType.Information:
                     builder.SetIcon(17301659);
                     break;
             }
