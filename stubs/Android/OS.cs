@@ -24,6 +24,7 @@ namespace Android
         {
             public const int StatSysWarning = 17301543;
             public const int StatNotifyError = 17301624;
+            public const int IcDialogInfo = 17301659;
         }
 
         /// <summary>The phone's drawables above and the app's only one, its launcher icon.</summary>

@@ -100,7 +100,7 @@ namespace BraleTec.Droid
                     PlaySound(context, "error.wav");
                     break;
                 case (int)NotificationType.Information:
-                    builder.SetIcon(17301659);
+                    builder.SetIcon(Android.Resource.Drawable.IcDialogInfo);
                     break;
             }
             // The native dialog, with the store buttons set above, is shown when it has them; else
