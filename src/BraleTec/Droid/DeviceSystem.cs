@@ -217,13 +217,11 @@ class DeviceSystem : IDeviceSystem
         {
             try
             {
-                var cure = Application.CurrentActivity;
                 if (ContextCompat.CheckSelfPermission(context, _permission) != Permission.Granted)
                 {
-                    string[] permissions1 = {_permission};
                     // RequestPermissions does not wait for the user to answer, so the check right
                     // after it normally still reports not granted on the first request.
-                    ActivityCompat.RequestPermissions(cure, permissions1, 0);
+                    ActivityCompat.RequestPermissions(Application.CurrentActivity, new[] { _permission }, 0);
                     if (ContextCompat.CheckSelfPermission(context, _permission) == Permission.Granted)
                     {
                         granted = true;

@@ -31,7 +31,6 @@ namespace BraleTec.Droid
         /// </summary>
         public void Notify(string MessageCaption, string Message, int MessageType, bool ShowMessage = true, bool NewVersionRequired = false)
         {
-            var pm = context.PackageManager;
             // A dialog and the store it opens need an activity; the application context has no window.
             var current = Android.App.Application.CurrentActivity;
             var builder = new Android.App.AlertDialog.Builder(current);
@@ -43,7 +42,7 @@ namespace BraleTec.Droid
             // The Play Store option is offered only when the app was installed from the Play Store
             // and an update is required. The single '&' evaluates both sides, with no
             // short-circuit.
-            if (pm.GetInstallerPackageName("com.ralvatia_ag_informatik.braletec") == "com.android.vending" & NewVersionRequired == true)
+            if (context.PackageManager.GetInstallerPackageName("com.ralvatia_ag_informatik.braletec") == "com.android.vending" & NewVersionRequired == true)
             {
                 // Der Installer ist der Play Store, so dass die den Store öffnen's wenn OK gedrückt wurde.
                 builder.SetNegativeButton(App.GetString("Field_Cancel"), (a, b) => { });
@@ -128,11 +127,10 @@ namespace BraleTec.Droid
         {
             // A new player is created on every call and released when its sound ends or fails.
             MediaPlayer player = new MediaPlayer();
-            AssetManager assets = context.Assets;
 
             try
             {
-                AssetFileDescriptor fd = assets.OpenFd(file);
+                AssetFileDescriptor fd = context.Assets.OpenFd(file);
                 player.SetDataSource(fd.FileDescriptor, fd.StartOffset, fd.Length);
                 fd.Close();
                 player.Completion += (s, e) => player.Release();
@@ -181,8 +179,7 @@ namespace BraleTec.Droid
                 // reports a pending alarm.
                 if (MissionObject.Instance.MinutesUntilAlarm > 0)
                 {
-                    NotificationManager manager = NotificationManager.FromContext(context);
-                    manager.Cancel(1337);
+                    NotificationManager.FromContext(context).Cancel(1337);
                 }
             }
             catch (System.Exception ex)
@@ -198,9 +195,8 @@ namespace BraleTec.Droid
             intent.PutExtra(Android.Media.RingtoneManager.ExtraRingtoneShowSilent, false);
             intent.PutExtra(Android.Media.RingtoneManager.ExtraRingtoneShowDefault, false);
             intent.PutExtra(Android.Media.RingtoneManager.ExtraRingtoneExistingUri, Android.Media.RingtoneManager.GetDefaultUri(Android.Media.RingtoneType.Alarm));
-            var current = Android.App.Application.CurrentActivity;
             // MainActivity.OnActivityResult handles request code 0 and saves the chosen ringtone's name.
-            current.StartActivityForResult(intent, 0);
+            Android.App.Application.CurrentActivity.StartActivityForResult(intent, 0);
         }
     }
 }

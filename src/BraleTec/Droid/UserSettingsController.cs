@@ -51,8 +51,7 @@ namespace BraleTec.Droid
 			{
 				await PermissionsService.RequestStorageReadPermission();
 				await PermissionsService.RequestCameraPermission();
-				var status = await PermissionsService.RequestStorageWritePermission();
-				_canLog = status;
+				_canLog = await PermissionsService.RequestStorageWritePermission();
 				_inited = true;
 			});
 		}
