@@ -21,25 +21,6 @@ namespace ServiceReference1 {
     }
 }
 
-namespace GartaRio.Model {
-    
-    
-    public enum ExpenseStatus : int {
-        
-        Offline = -1,
-        
-        NotSet = 0,
-        
-        Waiting = 1,
-        
-        Approved = 2,
-        
-        Refused = 3,
-        
-        Draft = 4,
-    }
-}
-
 namespace ServiceReference1 {
     [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.Tools.ServiceModel.Svcutil", "8.0.0")]
     [System.ServiceModel.ServiceContractAttribute(ConfigurationName="ServiceReference1.IService")]
