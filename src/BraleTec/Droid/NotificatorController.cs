@@ -175,11 +175,11 @@ namespace BraleTec.Droid
         {
             try
             {
-                // Only clears the notification with fixed id 1337, and only while MissionObject
+                // Only clears the notification with the fixed alarm id (1337), and only while MissionObject
                 // reports a pending alarm.
                 if (MissionObject.Instance.MinutesUntilAlarm > 0)
                 {
-                    NotificationManager.FromContext(context).Cancel(1337);
+                    NotificationManager.FromContext(context).Cancel(Constants.NOTIFICATION_ALARM_ID);
                 }
             }
             catch (System.Exception ex)
