@@ -213,17 +213,15 @@ class DeviceSystem : IDeviceSystem
         var granted = false;
 
         // permission only needed for Marshmallow and higher on
-        if ((int)Build.VERSION.SdkInt >= 23)
+        if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
         {
             try
             {
-                var cure = Application.CurrentActivity;
                 if (ContextCompat.CheckSelfPermission(context, _permission) != Permission.Granted)
                 {
-                    string[] permissions1 = {_permission};
                     // RequestPermissions does not wait for the user to answer, so the check right
                     // after it normally still reports not granted on the first request.
-                    ActivityCompat.RequestPermissions(cure, permissions1, 0);
+                    ActivityCompat.RequestPermissions(Application.CurrentActivity, new[] { _permission }, 0);
                     if (ContextCompat.CheckSelfPermission(context, _permission) == Permission.Granted)
                     {
                         granted = true;

@@ -26,12 +26,11 @@ namespace BraleTec.Droid
             context = _Context;
         }
         /// <summary>
-        /// MessageType 1 and 2 vibrate and play error.wav with different icons, 3 sets an icon
-        /// only, and any other value adds no icon or sound.
+        /// MessageType Warning (1) and Error (2) vibrate and play error.wav with different icons,
+        /// Information (3) sets an icon only, and any other value adds no icon or sound.
         /// </summary>
         public void Notify(string MessageCaption, string Message, int MessageType, bool ShowMessage = true, bool NewVersionRequired = false)
         {
-            var pm = context.PackageManager;
             // A dialog and the store it opens need an activity; the application context has no window.
             var current = Android.App.Application.CurrentActivity;
             var builder = new Android.App.AlertDialog.Builder(current);
@@ -43,7 +42,7 @@ namespace BraleTec.Droid
             // The Play Store option is offered only when the app was installed from the Play Store
             // and an update is required. The single '&' evaluates both sides, with no
             // short-circuit.
-            if (pm.GetInstallerPackageName("com.ralvatia_ag_informatik.braletec") == "com.android.vending" & NewVersionRequired == true)
+            if (context.PackageManager.GetInstallerPackageName("com.ralvatia_ag_informatik.braletec") == "com.android.vending" & NewVersionRequired == true)
             {
                 // Der Installer ist der Play Store, so dass die den Store öffnen's wenn OK gedrückt wurde.
                 builder.SetNegativeButton(App.GetString("Field_Cancel"), (a, b) => { });
@@ -75,7 +74,7 @@ namespace BraleTec.Droid
                         // This runs after the dialog was built, so changing the message and
                         // MessageType here has no visible effect.
                         builder.SetMessage(ex.Message);
-                        MessageType = 2;
+                        MessageType = (int)NotificationType.Error;
                     }
                 });
             }
@@ -89,18 +88,18 @@ namespace BraleTec.Droid
             vibrator = (Vibrator)context.GetSystemService(Android.Content.Context.VibratorService);
             switch (MessageType)
             {
-                case 1:
+                case (int)NotificationType.Warning:
                     builder.SetIcon(Android.Resource.Drawable.StatSysWarning);
                     vibrator.Vibrate(1200);
                     PlaySound(context, "error.wav");
                     break;
-                case 2:
+                case (int)NotificationType.Error:
                     builder.SetIcon(Android.Resource.Drawable.StatNotifyError);
                     vibrator.Vibrate(1200);
                     PlaySound(context, "error.wav");
                     break;
-                case 3:
-                    builder.SetIcon(17301659);
+                case (int)NotificationType.Information:
+                    builder.SetIcon(Android.Resource.Drawable.IcDialogInfo);
                     break;
             }
             // The native dialog, with the store buttons set above, is shown when it has them; else
@@ -128,11 +127,10 @@ namespace BraleTec.Droid
         {
             // A new player is created on every call and released when its sound ends or fails.
             MediaPlayer player = new MediaPlayer();
-            AssetManager assets = context.Assets;
 
             try
             {
-                AssetFileDescriptor fd = assets.OpenFd(file);
+                AssetFileDescriptor fd = context.Assets.OpenFd(file);
                 player.SetDataSource(fd.FileDescriptor, fd.StartOffset, fd.Length);
                 fd.Close();
                 player.Completion += (s, e) => player.Release();
@@ -177,12 +175,11 @@ namespace BraleTec.Droid
         {
             try
             {
-                // Only clears the notification with fixed id 1337, and only while MissionObject
+                // Only clears the notification with the fixed alarm id (1337), and only while MissionObject
                 // reports a pending alarm.
                 if (MissionObject.Instance.MinutesUntilAlarm > 0)
                 {
-                    NotificationManager manager = NotificationManager.FromContext(context);
-                    manager.Cancel(1337);
+                    NotificationManager.FromContext(context).Cancel(Constants.NOTIFICATION_ALARM_ID);
                 }
             }
             catch (System.Exception ex)
@@ -198,9 +195,8 @@ namespace BraleTec.Droid
             intent.PutExtra(Android.Media.RingtoneManager.ExtraRingtoneShowSilent, false);
             intent.PutExtra(Android.Media.RingtoneManager.ExtraRingtoneShowDefault, false);
             intent.PutExtra(Android.Media.RingtoneManager.ExtraRingtoneExistingUri, Android.Media.RingtoneManager.GetDefaultUri(Android.Media.RingtoneType.Alarm));
-            var current = Android.App.Application.CurrentActivity;
             // MainActivity.OnActivityResult handles request code 0 and saves the chosen ringtone's name.
-            current.StartActivityForResult(intent, 0);
+            Android.App.Application.CurrentActivity.StartActivityForResult(intent, 0);
         }
     }
 }
