@@ -10,7 +10,6 @@ using BraleTec.Helpers;
 using BraleTec.Services;
 using BraleTec.Control;
 using BraleTec.Model;
-using BraleTec.Services;
 using AppResource = BraleTec.Resources.AppResource;
 
 namespace BraleTec;

@@ -11,7 +11,6 @@ using BraleTec.Services;
 using ServiceReference1;
 using BraleTec;
 using BraleTec.Helpers;
-using BraleTec.Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;
