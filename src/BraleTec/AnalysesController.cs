@@ -43,17 +43,17 @@ namespace BraleTec
 						Params.IsLoading = string.Empty;
 					}
 
-					if (e.CheckVersionResult == 0)
+					if (e.CheckVersionResult == ActionControllerResult.Success)
 					{
 						EventHandledController.ErrorHandler.SendError(new Exception(AppResource.Error_Internal));
 					}
-					else if (e.CheckVersionResult != 0)
+					else if (e.CheckVersionResult != ActionControllerResult.Success)
 					{
 						App.UserSettings.WriteProtocol("CheckVersion failed. MessageCaption: " + e._oMessageCaption + Environment.NewLine + "Message: " + e._oMessage + ", ResultCode: " + e.CheckVersionResult);
 
 						// Result code 4 asks the user to confirm, and all other non-zero codes go
 						// through the general error handler; zero is treated as an internal error.
-						if (e.CheckVersionResult == 4)
+						if (e.CheckVersionResult == ActionControllerResult.ReNeeded)
 						{
 							ReConfirm(e._oMessage, e._oMessageCaption);
 						}

@@ -47,16 +47,16 @@ internal class BDEPageController : ConnectionController
             {
                 App.UserSettings.WriteProtocol("BDE: CheckVersion Attempt executed");
 
-                if (e.CheckVersionResult == 0)
+                if (e.CheckVersionResult == ActionControllerResult.Success)
                 {
                     ErrorHandler.SendError(new Exception(AppResource.Error_Internal));
                 }
-                else if (e.CheckVersionResult != 0)
+                else if (e.CheckVersionResult != ActionControllerResult.Success)
                 {
                     App.UserSettings.WriteProtocol("BDE: CheckVersion failed. MessageCaption: " + e._oMessageCaption + Environment.NewLine + "Message: " + e._oMessage + ", ResultCode: " + e.CheckVersionResult);
                     // Only code 4 gets the confirmation prompt. All other nonzero codes are shown
                     // as errors.
-                    if (e.CheckVersionResult == 4)
+                    if (e.CheckVersionResult == ActionControllerResult.ReNeeded)
                     {
                         ReConfirm(e._oMessage, e._oMessageCaption);
                     }
@@ -298,7 +298,7 @@ internal class BDEPageController : ConnectionController
                 // A response counts as a completed start when the code is 0 or the server marks it
                 // accepted. A nonzero accepted code still shows its message, but the local state
                 // is switched anyway.
-                if (e.ComeBDEResult == 0 || e._oAccepted)
+                if (e.ComeBDEResult == ActionControllerResult.Success || e._oAccepted)
                 {
                     App.UserSettings.WriteProtocol("ComeBDE Completed. MessageCaption: " + e._oMessageCaption + Environment.NewLine + "Message: " + e._oMessage + ", ResultCode: " + e.ComeBDEResult + ", Accepted: " + e._oAccepted);
 
@@ -306,11 +306,11 @@ internal class BDEPageController : ConnectionController
                     // CurrentActionId is reset only in finally.
                     OfflineDataController.DeleteComeBdewsActions(Params.CurrentActionId);
 
-                    if (e.ComeBDEResult != 0)
+                    if (e.ComeBDEResult != ActionControllerResult.Success)
                     {
                         // Code 4 means the server wants a typed confirmation. The answer is sent
                         // back through ReConfirm.
-                        if (e.ComeBDEResult == 4)
+                        if (e.ComeBDEResult == ActionControllerResult.ReNeeded)
                         {
                             ReConfirm(e._oMessage, e._oMessageCaption);
                         }
@@ -331,14 +331,14 @@ internal class BDEPageController : ConnectionController
                     Params.IsLoading = string.Empty;
 
                 }
-                else if (e.ComeBDEResult != 0)
+                else if (e.ComeBDEResult != ActionControllerResult.Success)
                 {
                     App.UserSettings.WriteProtocol("BDE: ComeBDE failed. MessageCaption: " + e._oMessageCaption + Environment.NewLine + "Message: " + e._oMessage + ", ResultCode: " + e.ComeBDEResult);
-                    if (e.ComeBDEResult == 4)
+                    if (e.ComeBDEResult == ActionControllerResult.ReNeeded)
                     {
                         ReConfirm(e._oMessage, e._oMessageCaption);
                     }
-                    else if (e.ComeBDEResult == 22)
+                    else if (e.ComeBDEResult == ActionControllerResult.SessionExpired)
                     {
                         Params.LoggedIn = false;
                         Params.NeedReLogin = true;
@@ -561,15 +561,15 @@ internal class BDEPageController : ConnectionController
 
                 // An accepted response with a nonzero code still clears the mission and pending
                 // files after its message is shown.
-                if (e.GoBDEResult == 0 || e._oAccepted)
+                if (e.GoBDEResult == ActionControllerResult.Success || e._oAccepted)
                 {
                     App.UserSettings.WriteProtocol("GoBDE Completed. MessageCaption: " + e._oMessageCaption + Environment.NewLine + "Message: " + e._oMessage + ", ResultCode: " + e.GoBDEResult + ", Accepted: " + e._oAccepted);
 
                     OfflineDataController.DeleteGoBdewsActions(Params.CurrentActionId);
 
-                    if (e.GoBDEResult != 0)
+                    if (e.GoBDEResult != ActionControllerResult.Success)
                     {
-                        if (e.GoBDEResult == 4)
+                        if (e.GoBDEResult == ActionControllerResult.ReNeeded)
                         {
                             ReConfirm(e._oMessage, e._oMessageCaption);
                         }
@@ -587,14 +587,14 @@ internal class BDEPageController : ConnectionController
                     Params.BDEActive = Parameters.ActiveState.Start;
 
                 }
-                else if (e.GoBDEResult != 0)
+                else if (e.GoBDEResult != ActionControllerResult.Success)
                 {
                     App.UserSettings.WriteProtocol("BDE: GoBDE failed. MessageCaption: " + e._oMessageCaption + Environment.NewLine + "Message: " + e._oMessage + ", ResultCode: " + e.GoBDEResult);
-                    if (e.GoBDEResult == 4)
+                    if (e.GoBDEResult == ActionControllerResult.ReNeeded)
                     {
                         ReConfirm(e._oMessage, e._oMessageCaption);
                     }
-                    else if (e.GoBDEResult == 22)
+                    else if (e.GoBDEResult == ActionControllerResult.SessionExpired)
                     {
                         Params.LoggedIn = false;
                         Params.NeedReLogin = true;
@@ -732,10 +732,10 @@ internal class BDEPageController : ConnectionController
                     Params.IsLoading = string.Empty;
                 }
 
-                if (e.ReconfimationResult != 0)
+                if (e.ReconfimationResult != ActionControllerResult.Success)
                 {
                     App.UserSettings.WriteProtocol("BDE: Reconfirmation failed. MessageCaption: " + e._oMessageCaption + Environment.NewLine + "Message: " + e._oMessage + ", ResultCode: " + e.ReconfimationResult);
-                    if (e.ReconfimationResult == 4)
+                    if (e.ReconfimationResult == ActionControllerResult.ReNeeded)
                     {
                         // Another code 4 prompts again, so the confirmation round trip repeats
                         // until the server stops returning 4.
