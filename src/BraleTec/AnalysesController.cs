@@ -110,7 +110,7 @@ namespace BraleTec
 						Params.IsLoading = AppResource.Text_ConnectingToServer;
 						try
 						{
-							ServiceReference1.CheckVersionResponse response = await GetServiceClient(30).CheckVersionAsync(new ServiceReference1.CheckVersionRequest(Session.WSLogin, App.UserSettings.GetVersion()));
+							ServiceReference1.CheckVersionResponse response = await GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).CheckVersionAsync(new ServiceReference1.CheckVersionRequest(Session.WSLogin, App.UserSettings.GetVersion()));
 							Client_CheckVersionCompleted(response);
 						}
 						catch (Exception checkEx)
@@ -138,7 +138,7 @@ namespace BraleTec
 			await WcfCallHelper.SafeCallWcfService(MethodBase.GetCurrentMethod()?.Name,
 				async () =>
 				{
-					ServiceReference1.getEvaluationResponse e = await GetServiceClient(30).getEvaluationAsync(new ServiceReference1.getEvaluationRequest(Session.WSLogin, _evaluationID, Params.CurrentRoleId, App.UserSettings.GetVersion()));
+					ServiceReference1.getEvaluationResponse e = await GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).getEvaluationAsync(new ServiceReference1.getEvaluationRequest(Session.WSLogin, _evaluationID, Params.CurrentRoleId, App.UserSettings.GetVersion()));
 					Client_getEvaluationCompleted(e);
 				},
 				(FaultException ex) => {
@@ -213,7 +213,7 @@ namespace BraleTec
 			// call ends, whether it succeeds or fails, unless offline sending owns it.
 			try
 			{
-				await GetServiceClient(30).ReconfimationAsync(new ServiceReference1.ReconfimationRequest(Session.WSLogin, result, App.UserSettings.GetVersion()));
+				await GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).ReconfimationAsync(new ServiceReference1.ReconfimationRequest(Session.WSLogin, result, App.UserSettings.GetVersion()));
 			}
 			catch (Exception ex)
 			{

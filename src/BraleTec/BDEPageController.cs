@@ -100,7 +100,7 @@ internal class BDEPageController : ConnectionController
         {
             await WcfCallHelper.SafeCallWcfService(MethodInfo.GetCurrentMethod()?.Name, async () =>
             {
-                Client_CheckVersionCompleted(await GetServiceClient(30).CheckVersionAsync(new (Session.WSLogin, App.UserSettings.GetVersion())));
+                Client_CheckVersionCompleted(await GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).CheckVersionAsync(new (Session.WSLogin, App.UserSettings.GetVersion())));
             }, exception =>
             {
                 ErrorHandler.SendError(exception);
@@ -197,7 +197,7 @@ internal class BDEPageController : ConnectionController
 
             await WcfCallHelper.SafeCallWcfService(MethodInfo.GetCurrentMethod()?.Name, async () =>
                 {
-                    ComeBDEResponse response = await GetServiceClient(30).ComeBDEAsync(new(Session.WSLogin, act, App.UserSettings.GetVersion()));
+                    ComeBDEResponse response = await GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).ComeBDEAsync(new(Session.WSLogin, act, App.UserSettings.GetVersion()));
                     StartActivityBdeCompleted(response);
                 },
                 exception =>
@@ -469,7 +469,7 @@ internal class BDEPageController : ConnectionController
                 Params.IsWSSending = true;
                 await WcfCallHelper.SafeCallWcfService(MethodInfo.GetCurrentMethod()?.Name, async () =>
                     {
-                        ServiceReference1.GoBDEResponse response = await GetServiceClient(30).GoBDEAsync(new(Session.WSLogin,
+                        ServiceReference1.GoBDEResponse response = await GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).GoBDEAsync(new(Session.WSLogin,
                         act,
                         eventInfoRemark,
                         App.UserSettings.GetVersion()));
@@ -706,7 +706,7 @@ internal class BDEPageController : ConnectionController
         Params.IsLoading = AppResource.Text_ConnectingToServer;
         await WcfCallHelper.SafeCallWcfService(MethodInfo.GetCurrentMethod()?.Name, async () =>
             {
-                ServiceReference1.ReconfimationResponse response = await GetServiceClient(30).ReconfimationAsync(new(Session.WSLogin, ReMessage, App.UserSettings.GetVersion()));
+                ServiceReference1.ReconfimationResponse response = await GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).ReconfimationAsync(new(Session.WSLogin, ReMessage, App.UserSettings.GetVersion()));
                 Client_ReconfimationCompleted(response);
             },
             exception =>
@@ -787,7 +787,7 @@ internal class BDEPageController : ConnectionController
             while (!ComeBDEResponded)
             {
                 TimeoutCounter++;
-                await Task.Delay(100);
+                await Task.Delay(Constants.WEBSERVICE_SYNC_DELAY_MS);
                 if (TimeoutCounter > 900)
                 {
                     break;
@@ -812,7 +812,7 @@ internal class BDEPageController : ConnectionController
             while (!GoBDEResponded)
             {
                 TimeoutCounter++;
-                await Task.Delay(100);
+                await Task.Delay(Constants.WEBSERVICE_SYNC_DELAY_MS);
                 if (TimeoutCounter > 900)
                 {
                     break;

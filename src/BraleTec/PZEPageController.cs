@@ -1244,7 +1244,7 @@ namespace BraleTec
             while (!this.GPSPositionToleranceResponded)
             {
                 TimeoutCounter++;
-                await Task.Delay(100);
+                await Task.Delay(Constants.WEBSERVICE_SYNC_DELAY_MS);
                 if (TimeoutCounter > 900)
                 {
                     break;
