@@ -1060,16 +1060,16 @@ namespace BraleTec
                     switch (gpsResult.ResultCode)
                     {
                         case GPSResult.ResultCode.LocationDisabled:
-                            App.Notifier.Notify(AppResource.Field_Warning, AppResource.Error_EnableLocationServices, 3, true);
+                            App.Notifier.Notify(AppResource.Field_Warning, AppResource.Error_EnableLocationServices, NotificationType.Information, true);
                             break;
                         case GPSResult.ResultCode.LocationWhenInUseNotGranted:
-                            App.Notifier.Notify(AppResource.Field_Warning, AppResource.Error_LocationPermissions, 3, true);
+                            App.Notifier.Notify(AppResource.Field_Warning, AppResource.Error_LocationPermissions, NotificationType.Information, true);
                             break;
                         case GPSResult.ResultCode.Unknown:
                         case GPSResult.ResultCode.ZeroPosition:
                         case GPSResult.ResultCode.PositionNotReceived:
                         case GPSResult.ResultCode.Error:
-                            App.Notifier.Notify(AppResource.Field_Warning, AppResource.Error_GPSService, 3, true);
+                            App.Notifier.Notify(AppResource.Field_Warning, AppResource.Error_GPSService, NotificationType.Information, true);
                             break;
                     }
                 }
@@ -1082,7 +1082,7 @@ namespace BraleTec
 
         void InternetWarning()
         {
-            App.Notifier.Notify(AppResource.Field_Warning, AppResource.Error_Internet, 3, true);
+            App.Notifier.Notify(AppResource.Field_Warning, AppResource.Error_Internet, NotificationType.Information, true);
         }
         #endregion
 

@@ -1454,12 +1454,12 @@ namespace BraleTec
                     {
                         case GPSResult.ResultCode.LocationDisabled:
 
-                            App.Notifier.Notify(BraleTec.Resources.AppResource.Field_Warning, BraleTec.Resources.AppResource.Error_EnableLocationServices, 3);
+                            App.Notifier.Notify(BraleTec.Resources.AppResource.Field_Warning, BraleTec.Resources.AppResource.Error_EnableLocationServices, NotificationType.Information);
                             break;
 
                         case GPSResult.ResultCode.LocationWhenInUseNotGranted:
 
-                            App.Notifier.Notify(BraleTec.Resources.AppResource.Field_Warning, BraleTec.Resources.AppResource.Error_LocationPermissions, 3);
+                            App.Notifier.Notify(BraleTec.Resources.AppResource.Field_Warning, BraleTec.Resources.AppResource.Error_LocationPermissions, NotificationType.Information);
                             break;
 
                         case GPSResult.ResultCode.Unknown:
@@ -1467,7 +1467,7 @@ namespace BraleTec
                         case GPSResult.ResultCode.PositionNotReceived:
                         case GPSResult.ResultCode.Error:
 
-                            App.Notifier.Notify(BraleTec.Resources.AppResource.Field_Warning, BraleTec.Resources.AppResource.Error_GPSService, 3);
+                            App.Notifier.Notify(BraleTec.Resources.AppResource.Field_Warning, BraleTec.Resources.AppResource.Error_GPSService, NotificationType.Information);
                             break;
                     }
                 }
@@ -1480,7 +1480,7 @@ namespace BraleTec
 
         private void InternetWarning()
         {
-            App.Notifier.Notify(BraleTec.Resources.AppResource.Field_Warning, BraleTec.Resources.AppResource.Error_Internet, 3);
+            App.Notifier.Notify(BraleTec.Resources.AppResource.Field_Warning, BraleTec.Resources.AppResource.Error_Internet, NotificationType.Information);
         }
     }
 }
