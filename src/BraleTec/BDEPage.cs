@@ -1108,10 +1108,10 @@ namespace BraleTec
             lblRole.Text = Params.CurrentRoleName;
             switch (Params.Mode)
             {
-                case 0: lblMode.Text = ""; lblMode.IsVisible = false; break;
-                case 1: lblMode.Text = AppResource.Text_TestMode + " NEU (ohne Kentico)"; lblMode.IsVisible = true; break;
-                case 2: lblMode.Text = AppResource.Text_DevelopmentMode; lblMode.IsVisible = true; break;
-                case 3: lblMode.Text = AppResource.Text_TestMode + " ALT (mit Kentico)"; lblMode.IsVisible = true; break;
+                case (int)CallingMode.Default: lblMode.Text = ""; lblMode.IsVisible = false; break;
+                case (int)CallingMode.Test: lblMode.Text = AppResource.Text_TestMode + " NEU (ohne Kentico)"; lblMode.IsVisible = true; break;
+                case (int)CallingMode.Develop: lblMode.Text = AppResource.Text_DevelopmentMode; lblMode.IsVisible = true; break;
+                case (int)CallingMode.Test1: lblMode.Text = AppResource.Text_TestMode + " ALT (mit Kentico)"; lblMode.IsVisible = true; break;
                 default: lblMode.Text = ""; lblMode.IsVisible = false; break;
             }
 

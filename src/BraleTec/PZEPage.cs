@@ -888,26 +888,26 @@ namespace BraleTec
         {
             Title = BraleTec.Resources.AppResource.AppName;
 
-            // Modes 1 and 3 both show the test-mode text, each with a different suffix. Mode 0 and
-            // any unknown mode hide the label.
+            // Modes Test and Test1 both show the test-mode text, each with a different suffix.
+            // Default and any unknown mode hide the label.
             switch (value)
             {
-                case 0:
+                case (int)CallingMode.Default:
                     lblMode.Text = "";
                     lblMode.IsVisible = false;
                     break;
 
-                case 1:
+                case (int)CallingMode.Test:
                     lblMode.Text = BraleTec.Resources.AppResource.Text_TestMode + " NEU (ohne Kentico)";
                     lblMode.IsVisible = true;
                     break;
 
-                case 2:
+                case (int)CallingMode.Develop:
                     lblMode.Text = BraleTec.Resources.AppResource.Text_DevelopmentMode;
                     lblMode.IsVisible = true;
                     break;
 
-                case 3:
+                case (int)CallingMode.Test1:
                     lblMode.Text = BraleTec.Resources.AppResource.Text_TestMode + " ALT (mit Kentico)";
                     lblMode.IsVisible = true;
                     break;
