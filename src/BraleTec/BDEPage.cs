@@ -678,20 +678,20 @@ namespace BraleTec
                 switch (value)
                 {
                     case Parameters.ActiveState.Ende:
-                        btnActivity.Source = ImageSource.FromFile(GetActivityButtonString(1));
+                        btnActivity.Source = ImageSource.FromFile(GetActivityButtonString((int)Parameters.ActiveState.Ende));
                         lblTop.IsVisible = (!string.IsNullOrEmpty(Mission.GenAdress)) && Params.InternetWorking;
                         lblUnder.IsVisible = (Mission.GoTime != null);
                         Mission_OnGenAdressChanged(Mission.GenAdress);
                         Mission_OnGoTimeChanged(Mission.GoTime);
                         break;
                     case Parameters.ActiveState.Start:
-                        btnActivity.Source = ImageSource.FromFile(GetActivityButtonString(0));
+                        btnActivity.Source = ImageSource.FromFile(GetActivityButtonString((int)Parameters.ActiveState.Start));
                         lblTop.IsVisible = false;
                         lblUnder.IsVisible = (!string.IsNullOrEmpty(Params.Annotation));
                         lblUnder.Text = Params.Annotation;
                         break;
                     case Parameters.ActiveState.Speichern:
-                        btnActivity.Source = ImageSource.FromFile(GetActivityButtonString(2));
+                        btnActivity.Source = ImageSource.FromFile(GetActivityButtonString((int)Parameters.ActiveState.Speichern));
                         lblTop.IsVisible = false;
                         lblUnder.IsVisible = (!string.IsNullOrEmpty(Params.Annotation));
                         lblUnder.Text = Params.Annotation;

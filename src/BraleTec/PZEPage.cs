@@ -661,7 +661,7 @@ namespace BraleTec
                 if (value)
                 {
                     //Active
-                    btnActivity.Source = ImageSource.FromFile(GetActivityButtonString(1));
+                    btnActivity.Source = ImageSource.FromFile(GetActivityButtonString((int)Parameters.ActiveState.Ende));
                     SetMissionSelectionVisibility();
 
                     lblUnder.FontSize = DefaultView.HeaderSize;
@@ -677,7 +677,7 @@ namespace BraleTec
                 }
                 else
                 {
-                    btnActivity.Source = ImageSource.FromFile(GetActivityButtonString(0));
+                    btnActivity.Source = ImageSource.FromFile(GetActivityButtonString((int)Parameters.ActiveState.Start));
                     Params.GPSDebug = "*** Params.IsTracking = " + (Params.IsTracking ? "true" : "false");
                     lblTop.IsVisible = false;
                     lblUnder.FontSize = DefaultView.TextSize;

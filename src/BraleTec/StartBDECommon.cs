@@ -11,11 +11,11 @@ namespace BraleTec
         public StartBDECommon(ErrorHandlerController _ErrorHandler, MessageHandlerController _MessageHandler) : base(_ErrorHandler, _MessageHandler) { }
 
         /// <summary>
-        /// State 0 start, 1 end, 2 save.
+        /// State as a Parameters.ActiveState value: 0 start, 1 end, 2 save.
         /// </summary>
         public string GetActivityButtonString(int state)
         {
-            return state switch { 1 => "end.png", 2 => "save.png", _ => "start.png" };
+            return state switch { (int)Parameters.ActiveState.Ende => "end.png", (int)Parameters.ActiveState.Speichern => "save.png", _ => "start.png" };
         }
 
         public bool AdditionButtonVisible(string comment, List<string> pictures)
