@@ -526,8 +526,6 @@ namespace BraleTec
                 // Hidden while booking to block double taps. It is shown again only by the
                 // BDEActive change handler, OnAppearing, or the catch below.
                 btnActivity.IsVisible = false;
-                var DateTimeZone = TimeZoneInfo.Local.DisplayName;
-                var DateTimeZoneOffset = TimeZoneInfo.Local.BaseUtcOffset.TotalMinutes;
 
                 GetWorkFromField();
                 GetCommissionFromField();
