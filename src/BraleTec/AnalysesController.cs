@@ -110,8 +110,7 @@ namespace BraleTec
 						Params.IsLoading = AppResource.Text_ConnectingToServer;
 						try
 						{
-							ServiceReference1.CheckVersionResponse response = await GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).CheckVersionAsync(new ServiceReference1.CheckVersionRequest(Session.WSLogin, App.UserSettings.GetVersion()));
-							Client_CheckVersionCompleted(response);
+							Client_CheckVersionCompleted(await GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).CheckVersionAsync(new ServiceReference1.CheckVersionRequest(Session.WSLogin, App.UserSettings.GetVersion())));
 						}
 						catch (Exception checkEx)
 						{
@@ -138,8 +137,7 @@ namespace BraleTec
 			await WcfCallHelper.SafeCallWcfService(MethodBase.GetCurrentMethod()?.Name,
 				async () =>
 				{
-					ServiceReference1.getEvaluationResponse e = await GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).getEvaluationAsync(new ServiceReference1.getEvaluationRequest(Session.WSLogin, _evaluationID, Params.CurrentRoleId, App.UserSettings.GetVersion()));
-					Client_getEvaluationCompleted(e);
+					Client_getEvaluationCompleted(await GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).getEvaluationAsync(new ServiceReference1.getEvaluationRequest(Session.WSLogin, _evaluationID, Params.CurrentRoleId, App.UserSettings.GetVersion())));
 				},
 				(FaultException ex) => {
 					App.UserSettings.WriteProtocol(ex);

@@ -197,8 +197,7 @@ internal class BDEPageController : ConnectionController
 
             await WcfCallHelper.SafeCallWcfService(MethodInfo.GetCurrentMethod()?.Name, async () =>
                 {
-                    ComeBDEResponse response = await GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).ComeBDEAsync(new(Session.WSLogin, act, App.UserSettings.GetVersion()));
-                    StartActivityBdeCompleted(response);
+                    StartActivityBdeCompleted(await GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).ComeBDEAsync(new(Session.WSLogin, act, App.UserSettings.GetVersion())));
                 },
                 exception =>
                 {
@@ -211,10 +210,9 @@ internal class BDEPageController : ConnectionController
         {
             //Aktionstabelle
 
-            var dbPath = App.DeviceSystem.GetDBPath();
             // Offline, the event is queued in two rows: an action row and the payload row that
             // points to it through Action.
-            using var db = new SQLiteConnection(dbPath, true);
+            using var db = new SQLiteConnection(App.DeviceSystem.GetDBPath(), true);
             //create new row in aktionen table 
             db.Insert(new WSAction() { ActionDateTime = DateTime.Now, isComeBDE = true });
             //get id from aktionen table
@@ -469,12 +467,10 @@ internal class BDEPageController : ConnectionController
                 Params.IsWSSending = true;
                 await WcfCallHelper.SafeCallWcfService(MethodInfo.GetCurrentMethod()?.Name, async () =>
                     {
-                        ServiceReference1.GoBDEResponse response = await GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).GoBDEAsync(new(Session.WSLogin,
+                        StopActivityBdeCompleted(await GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).GoBDEAsync(new(Session.WSLogin,
                         act,
                         eventInfoRemark,
-                        App.UserSettings.GetVersion()));
-
-                        StopActivityBdeCompleted(response);
+                        App.UserSettings.GetVersion())));
                     },
                     exception =>
                     {
@@ -491,8 +487,7 @@ internal class BDEPageController : ConnectionController
             else
             {
                 //Aktionstabelle
-                var dbPath = App.DeviceSystem.GetDBPath();
-                using var db = new SQLiteConnection(dbPath, true);
+                using var db = new SQLiteConnection(App.DeviceSystem.GetDBPath(), true);
                 //create new row in aktionen table 
                 db.Insert(new WSAction() { ActionDateTime = DateTime.Now, isGoBDE = true });
                 //get id from aktionen table
@@ -706,8 +701,7 @@ internal class BDEPageController : ConnectionController
         Params.IsLoading = AppResource.Text_ConnectingToServer;
         await WcfCallHelper.SafeCallWcfService(MethodInfo.GetCurrentMethod()?.Name, async () =>
             {
-                ServiceReference1.ReconfimationResponse response = await GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).ReconfimationAsync(new(Session.WSLogin, ReMessage, App.UserSettings.GetVersion()));
-                Client_ReconfimationCompleted(response);
+                Client_ReconfimationCompleted(await GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).ReconfimationAsync(new(Session.WSLogin, ReMessage, App.UserSettings.GetVersion())));
             },
             exception =>
             {

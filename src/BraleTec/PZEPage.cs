@@ -1021,8 +1021,7 @@ namespace BraleTec
             // handler is not marshalled otherwise.
             MainThread.BeginInvokeOnMainThread(() =>
             {
-                var htmlSource = new HtmlWebViewSource { Html = value };
-                WVNextMission.Source = htmlSource;
+                WVNextMission.Source = new HtmlWebViewSource { Html = value };
             });
         }
 

@@ -109,11 +109,10 @@ namespace BraleTec
                 {
                     Params.IsLoading = AppResource.Text_ConnectingToServer;
                 }
-                CheckVersionResponse CheckVersionResult = await GetServiceClient().CheckVersionAsync(new CheckVersionRequest(
+                Client_CheckVersionCompleted(await GetServiceClient().CheckVersionAsync(new CheckVersionRequest(
                     Session.WSLogin,
                     App.UserSettings.GetVersion()
-                ));
-                Client_CheckVersionCompleted(CheckVersionResult);
+                )));
             }
             catch (Exception ex)
             {
@@ -207,12 +206,11 @@ namespace BraleTec
               System.Reflection.MethodBase.GetCurrentMethod()?.Name,
               async () =>
               {
-                  var ReconfirmationResult = await GetServiceClient().ReconfimationAsync(new ReconfimationRequest(
+                  Client_ReconfimationCompleted(await GetServiceClient().ReconfimationAsync(new ReconfimationRequest(
                       Session.WSLogin,
                       ReMessage,
                       App.UserSettings.GetVersion()
-                  ));
-                  Client_ReconfimationCompleted(ReconfirmationResult);
+                  )));
               },
               // The error is reported and not thrown again: nothing awaits this method.
               ErrorHandler.SendError
@@ -642,13 +640,12 @@ namespace BraleTec
                                         await OfflineService.UploadAllActionsAsync(this);
                                     }
 
-                                    ComeResponse comeResult = await GetServiceClient().ComeAsync(new ComeRequest(
+                                    StartCompleted(await GetServiceClient().ComeAsync(new ComeRequest(
                                                Session.WSLogin,
                                                activity,
                                                Params.CurrentRoleId,
                                                App.UserSettings.GetVersion()
-                                          ));
-                                    StartCompleted(comeResult);
+                                          )));
                                     // For planned BDE with GPS, the site tolerance for the scanned
                                     // code is fetched and awaited. The auto-end check in TrackUser
                                     // then uses the server value.
@@ -764,8 +761,7 @@ namespace BraleTec
                             var missionInfo = await MissionsService.GetCurrentMission(GetServiceClient());
                             MissionController.Instance.SetCurrentMission(missionInfo);
 
-                            var html = await MissionsService.GetCurrentMissionHtml(GetServiceClient(), missionInfo.ID);
-                            Mission.NextMission = html;
+                            Mission.NextMission = await MissionsService.GetCurrentMissionHtml(GetServiceClient(), missionInfo.ID);
                         }
                     }
                     else if (e.ComeResult != ActionControllerResult.Success)
@@ -1046,15 +1042,13 @@ namespace BraleTec
                                     await OfflineService.UploadAllActionsAsync(this);
                                 }
 
-                                GoResponse goResult = await GetServiceClient().GoAsync(new GoRequest(
+                                StopCompleted(await GetServiceClient().GoAsync(new GoRequest(
                                         Session.WSLogin,
                                         act,
                                         Params.IsTracking,
                                         eventInfoRemark,
                                         App.UserSettings.GetVersion()
-                                    ));
-
-                                StopCompleted(goResult);
+                                    )));
                             },
 
                             _ =>
@@ -1222,12 +1216,11 @@ namespace BraleTec
               System.Reflection.MethodBase.GetCurrentMethod()?.Name,
               async () =>
               {
-                  var getAdressGPSPositionTolerancecResult = await GetServiceClient().getAdressGPSPositionToleranceAsync(new getAdressGPSPositionToleranceRequest(
+                  Client_getAdressGPSPositionToleranceCompleted(await GetServiceClient().getAdressGPSPositionToleranceAsync(new getAdressGPSPositionToleranceRequest(
                       _login,
                       _ClientNumber,
                       App.UserSettings.GetVersion()
-                  ));
-                  Client_getAdressGPSPositionToleranceCompleted(getAdressGPSPositionTolerancecResult);
+                  )));
               },
               e =>
               {
@@ -1482,8 +1475,7 @@ namespace BraleTec
             Params.IsLoading = AppResource.Field_Loading;
             try
             {
-                var nmid = MissionController.Instance.NextMissionId;
-                var html = await MissionsService.GetNextMissionHtml(GetServiceClient(), nmid);
+                var html = await MissionsService.GetNextMissionHtml(GetServiceClient(), MissionController.Instance.NextMissionId);
                 // The HTML is applied on the main thread because the page binds to
                 // Mission.NextMission.
                 MainThread.BeginInvokeOnMainThread(() =>
