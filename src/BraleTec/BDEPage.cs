@@ -196,7 +196,7 @@ namespace BraleTec
 
                 fldWork.Title = AppResource.Field_Work;
                 fldWork.IsVisible = true;
-                fldWork.IsEnabled = !(Params.BDEActive == Parameters.ActiveState.Ende); ;
+                fldWork.IsEnabled = !(Params.BDEActive == Parameters.ActiveState.Ende);
                 fldWork.TextColor = Colors.White;
 
                 // Cleared before the pickers are filled. The first SelectedIndex assignment then

@@ -651,7 +651,6 @@ namespace BraleTec
             // address shows only when logged in, active, online and non-empty.
             lblTop.IsVisible = value && Params.Active && !string.IsNullOrEmpty(Mission.GenAdress) && Params.InternetWorking;
             lblUnder.IsVisible = value;
-            lblUnder.IsVisible = value;
         }
 
         private void Params_OnActiveChanged(bool value)
