@@ -1195,7 +1195,7 @@ namespace BraleTec
             if (Params.Commissions != null)
             {
 
-                List<CommissionDataItem> commissionitem = new List<CommissionDataItem>();
+                List<CommissionDataItem> commissionlist = new List<CommissionDataItem>();
                 // The same copy-on-add reliance as for works: CommissionDataItem must stay a
                 // struct, or all entries end up as the last commission.
                 CommissionDataItem commissionItem = new CommissionDataItem();
@@ -1205,10 +1205,10 @@ namespace BraleTec
                     commissionItem.Number = commission.Number;
                     commissionItem.Text = commission.Text;
                     commissionItem.Occurrence = commission.Occurrence;
-                    commissionitem.Add(commissionItem);
+                    commissionlist.Add(commissionItem);
                 }
 
-                foreach (var item in commissionitem.OrderByDescending(p => p.Occurrence).ThenBy(p => p.Number))
+                foreach (var item in commissionlist.OrderByDescending(p => p.Occurrence).ThenBy(p => p.Number))
                 {
                     var NextLine = item.Number + SEPARATOR + item.Text;
                     fldCommission.Items.Add(NextLine);

@@ -11,7 +11,7 @@ namespace BraleTec
 	public class MissionController
 	{
 		private ServiceReference1.MissionInfo? _nextMission = null;
-		private int _currentMission;
+		private int _currentMissionId;
 		public List<ServiceReference1.MissionInfo> UserMissions = new List<ServiceReference1.MissionInfo>();
 
 		private MissionController() { }
@@ -92,7 +92,7 @@ namespace BraleTec
 			}
 		}
 
-		public int CurrentMissionId => _currentMission;
+		public int CurrentMissionId => _currentMissionId;
 
 		public const string CurrentMissionIdKey = "CurrentMissionId";
 		public const string CurrentMissionAddressKey = "CurrentMissionAddress";
@@ -111,28 +111,28 @@ namespace BraleTec
 
 		public void SetCurrentMission(MissionInfo current)
 		{
-			_currentMission = current.ID;
+			_currentMissionId = current.ID;
 			_currentMissionAddress = current.AdresseNummer;
 			// Saves are not awaited; the values in memory change at once even if storing them
 			// fails.
-			_ = OfflineDataController.SaveKeyValue(CurrentMissionIdKey,_currentMission);
+			_ = OfflineDataController.SaveKeyValue(CurrentMissionIdKey,_currentMissionId);
             _ = OfflineDataController.SaveKeyValue(CurrentMissionAddressKey, _currentMissionAddress);
         }
 
         public void SetCurrentMission(int? missionId, string addressNumber)
         {
             // A null id is stored as 0, the same value StopMission uses for no active mission.
-            _currentMission = missionId ?? 0;
+            _currentMissionId = missionId ?? 0;
             _currentMissionAddress = addressNumber;
-            _ = OfflineDataController.SaveKeyValue(CurrentMissionIdKey, _currentMission);
+            _ = OfflineDataController.SaveKeyValue(CurrentMissionIdKey, _currentMissionId);
             _ = OfflineDataController.SaveKeyValue(CurrentMissionAddressKey, _currentMissionAddress);
         }
 
         public void StopMission()
 		{
-			_currentMission = 0;
+			_currentMissionId = 0;
 			_currentMissionAddress = string.Empty;
-            _ = OfflineDataController.SaveKeyValue(CurrentMissionIdKey,_currentMission);
+            _ = OfflineDataController.SaveKeyValue(CurrentMissionIdKey,_currentMissionId);
             _ = OfflineDataController.SaveKeyValue(CurrentMissionAddressKey, _currentMissionAddress);
         }
 

@@ -287,12 +287,12 @@ namespace BraleTec
                     {
 
                         List<string> savedPictures = new();
-                        var xy = Control.OfflineDataController.QuerySendEventInfoPictureOfflineData(Params.OfflineRemarkID);
+                        var offlinePictures = Control.OfflineDataController.QuerySendEventInfoPictureOfflineData(Params.OfflineRemarkID);
                         // Picture names are read under OfflineRemarkID, but the queued remark is
                         // deleted under CurrentActionId.
                         Control.OfflineDataController.DeleteRemarkWsActions(Params.CurrentActionId);
 
-                        foreach (var offlinePicture in xy)
+                        foreach (var offlinePicture in offlinePictures)
                         {
                             savedPictures.Add(offlinePicture._eventInfoPicture);
                         }
