@@ -19,7 +19,6 @@ using Microsoft.Maui.Layouts;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Devices;
-using System.ComponentModel;
 
 namespace BraleTec
 {
@@ -223,29 +222,29 @@ namespace BraleTec
                     TextColor = Colors.White
                 };
 
-                fldTime.PropertyChanged += new PropertyChangedEventHandler((sender, e) =>
+                fldTime.PropertyChanged += (sender, e) =>
                 {
                     if (e.PropertyName == TimePicker.TimeProperty.PropertyName)
                     {
                         ChangedTime();
                     }
-                });
+                };
 
-                fldCommission.SelectedIndexChanged += new EventHandler((sender, args) =>
+                fldCommission.SelectedIndexChanged += (sender, args) =>
                 { 
                     if (fldCommission.Items.Count > 0)
                     {
                         GetCommissionFromField();
                     }
-                });
+                };
 
-                fldWork.SelectedIndexChanged += new EventHandler((sender, args) =>
+                fldWork.SelectedIndexChanged += (sender, args) =>
                 {
                     if (fldWork.Items.Count > 0)
                     {
                         GetWorkFromField();
                     }
-                });
+                };
 
                 // Restores the previously used work and commission once and then clears them, so
                 // the restore does not repeat. The pickers are filled first, so the restore selects

@@ -392,7 +392,7 @@ namespace BraleTec
                         App.UserSettings.WriteProtocol("Tracking Timer: Distance too large, attempt to stop");
                         Params.GPSDebug = $"EvaluateTracking Tracking Timer: Distance too large ({DistLast}), attempt to stop (Auto Ende)";
 
-                        MainThread.BeginInvokeOnMainThread(new Action(async () =>
+                        MainThread.BeginInvokeOnMainThread(async () =>
                         {
                             // Makes ScanQrCodeAndStop reuse the start code as the end code, so an
                             // automatic end needs no QR scan from the worker.
@@ -402,7 +402,7 @@ namespace BraleTec
                             // other roles here; a later stop then scans again.
                             Params.UseStartCodeForEndCode = false;
                             await PageDialogService.ShowMessage(AppResource.Error_Tracking);
-                        }));
+                        });
                     }
                 }
                 else
