@@ -43,17 +43,17 @@ namespace BraleTec
 						Params.IsLoading = string.Empty;
 					}
 
-					if (e.CheckVersionResult == 0)
+					if (e.CheckVersionResult == ActionControllerResult.Success)
 					{
 						EventHandledController.ErrorHandler.SendError(new Exception(AppResource.Error_Internal));
 					}
-					else if (e.CheckVersionResult != 0)
+					else if (e.CheckVersionResult != ActionControllerResult.Success)
 					{
 						App.UserSettings.WriteProtocol("CheckVersion failed. MessageCaption: " + e._oMessageCaption + Environment.NewLine + "Message: " + e._oMessage + ", ResultCode: " + e.CheckVersionResult);
 
 						// Result code 4 asks the user to confirm, and all other non-zero codes go
 						// through the general error handler; zero is treated as an internal error.
-						if (e.CheckVersionResult == 4)
+						if (e.CheckVersionResult == ActionControllerResult.ReNeeded)
 						{
 							ReConfirm(e._oMessage, e._oMessageCaption);
 						}
@@ -110,8 +110,7 @@ namespace BraleTec
 						Params.IsLoading = AppResource.Text_ConnectingToServer;
 						try
 						{
-							ServiceReference1.CheckVersionResponse response = await GetServiceClient(30).CheckVersionAsync(new ServiceReference1.CheckVersionRequest(Session.WSLogin, App.UserSettings.GetVersion()));
-							Client_CheckVersionCompleted(response);
+							Client_CheckVersionCompleted(await GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).CheckVersionAsync(new ServiceReference1.CheckVersionRequest(Session.WSLogin, App.UserSettings.GetVersion())));
 						}
 						catch (Exception checkEx)
 						{
@@ -138,8 +137,7 @@ namespace BraleTec
 			await WcfCallHelper.SafeCallWcfService(MethodBase.GetCurrentMethod()?.Name,
 				async () =>
 				{
-					ServiceReference1.getEvaluationResponse e = await GetServiceClient(30).getEvaluationAsync(new ServiceReference1.getEvaluationRequest(Session.WSLogin, _evaluationID, Params.CurrentRoleId, App.UserSettings.GetVersion()));
-					Client_getEvaluationCompleted(e);
+					Client_getEvaluationCompleted(await GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).getEvaluationAsync(new ServiceReference1.getEvaluationRequest(Session.WSLogin, _evaluationID, Params.CurrentRoleId, App.UserSettings.GetVersion())));
 				},
 				(FaultException ex) => {
 					App.UserSettings.WriteProtocol(ex);
@@ -213,7 +211,7 @@ namespace BraleTec
 			// call ends, whether it succeeds or fails, unless offline sending owns it.
 			try
 			{
-				await GetServiceClient(30).ReconfimationAsync(new ServiceReference1.ReconfimationRequest(Session.WSLogin, result, App.UserSettings.GetVersion()));
+				await GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).ReconfimationAsync(new ServiceReference1.ReconfimationRequest(Session.WSLogin, result, App.UserSettings.GetVersion()));
 			}
 			catch (Exception ex)
 			{

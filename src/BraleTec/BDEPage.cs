@@ -19,7 +19,6 @@ using Microsoft.Maui.Layouts;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Devices;
-using System.ComponentModel;
 
 namespace BraleTec
 {
@@ -196,7 +195,7 @@ namespace BraleTec
 
                 fldWork.Title = AppResource.Field_Work;
                 fldWork.IsVisible = true;
-                fldWork.IsEnabled = !(Params.BDEActive == Parameters.ActiveState.Ende); ;
+                fldWork.IsEnabled = !(Params.BDEActive == Parameters.ActiveState.Ende);
                 fldWork.TextColor = Colors.White;
 
                 // Cleared before the pickers are filled. The first SelectedIndex assignment then
@@ -223,29 +222,29 @@ namespace BraleTec
                     TextColor = Colors.White
                 };
 
-                fldTime.PropertyChanged += new PropertyChangedEventHandler((sender, e) =>
+                fldTime.PropertyChanged += (sender, e) =>
                 {
                     if (e.PropertyName == TimePicker.TimeProperty.PropertyName)
                     {
                         ChangedTime();
                     }
-                });
+                };
 
-                fldCommission.SelectedIndexChanged += new EventHandler((sender, args) =>
+                fldCommission.SelectedIndexChanged += (sender, args) =>
                 { 
                     if (fldCommission.Items.Count > 0)
                     {
                         GetCommissionFromField();
                     }
-                });
+                };
 
-                fldWork.SelectedIndexChanged += new EventHandler((sender, args) =>
+                fldWork.SelectedIndexChanged += (sender, args) =>
                 {
                     if (fldWork.Items.Count > 0)
                     {
                         GetWorkFromField();
                     }
-                });
+                };
 
                 // Restores the previously used work and commission once and then clears them, so
                 // the restore does not repeat. The pickers are filled first, so the restore selects
@@ -526,8 +525,6 @@ namespace BraleTec
                 // Hidden while booking to block double taps. It is shown again only by the
                 // BDEActive change handler, OnAppearing, or the catch below.
                 btnActivity.IsVisible = false;
-                var DateTimeZone = TimeZoneInfo.Local.DisplayName;
-                var DateTimeZoneOffset = TimeZoneInfo.Local.BaseUtcOffset.TotalMinutes;
 
                 GetWorkFromField();
                 GetCommissionFromField();
@@ -678,20 +675,20 @@ namespace BraleTec
                 switch (value)
                 {
                     case Parameters.ActiveState.Ende:
-                        btnActivity.Source = ImageSource.FromFile(GetActivityButtonString(1));
+                        btnActivity.Source = ImageSource.FromFile(GetActivityButtonString((int)Parameters.ActiveState.Ende));
                         lblTop.IsVisible = (!string.IsNullOrEmpty(Mission.GenAdress)) && Params.InternetWorking;
                         lblUnder.IsVisible = (Mission.GoTime != null);
                         Mission_OnGenAdressChanged(Mission.GenAdress);
                         Mission_OnGoTimeChanged(Mission.GoTime);
                         break;
                     case Parameters.ActiveState.Start:
-                        btnActivity.Source = ImageSource.FromFile(GetActivityButtonString(0));
+                        btnActivity.Source = ImageSource.FromFile(GetActivityButtonString((int)Parameters.ActiveState.Start));
                         lblTop.IsVisible = false;
                         lblUnder.IsVisible = (!string.IsNullOrEmpty(Params.Annotation));
                         lblUnder.Text = Params.Annotation;
                         break;
                     case Parameters.ActiveState.Speichern:
-                        btnActivity.Source = ImageSource.FromFile(GetActivityButtonString(2));
+                        btnActivity.Source = ImageSource.FromFile(GetActivityButtonString((int)Parameters.ActiveState.Speichern));
                         lblTop.IsVisible = false;
                         lblUnder.IsVisible = (!string.IsNullOrEmpty(Params.Annotation));
                         lblUnder.Text = Params.Annotation;
@@ -1060,16 +1057,16 @@ namespace BraleTec
                     switch (gpsResult.ResultCode)
                     {
                         case GPSResult.ResultCode.LocationDisabled:
-                            App.Notifier.Notify(AppResource.Field_Warning, AppResource.Error_EnableLocationServices, 3, true);
+                            App.Notifier.Notify(AppResource.Field_Warning, AppResource.Error_EnableLocationServices, NotificationType.Information, true);
                             break;
                         case GPSResult.ResultCode.LocationWhenInUseNotGranted:
-                            App.Notifier.Notify(AppResource.Field_Warning, AppResource.Error_LocationPermissions, 3, true);
+                            App.Notifier.Notify(AppResource.Field_Warning, AppResource.Error_LocationPermissions, NotificationType.Information, true);
                             break;
                         case GPSResult.ResultCode.Unknown:
                         case GPSResult.ResultCode.ZeroPosition:
                         case GPSResult.ResultCode.PositionNotReceived:
                         case GPSResult.ResultCode.Error:
-                            App.Notifier.Notify(AppResource.Field_Warning, AppResource.Error_GPSService, 3, true);
+                            App.Notifier.Notify(AppResource.Field_Warning, AppResource.Error_GPSService, NotificationType.Information, true);
                             break;
                     }
                 }
@@ -1082,7 +1079,7 @@ namespace BraleTec
 
         void InternetWarning()
         {
-            App.Notifier.Notify(AppResource.Field_Warning, AppResource.Error_Internet, 3, true);
+            App.Notifier.Notify(AppResource.Field_Warning, AppResource.Error_Internet, NotificationType.Information, true);
         }
         #endregion
 
@@ -1108,10 +1105,10 @@ namespace BraleTec
             lblRole.Text = Params.CurrentRoleName;
             switch (Params.Mode)
             {
-                case 0: lblMode.Text = ""; lblMode.IsVisible = false; break;
-                case 1: lblMode.Text = AppResource.Text_TestMode + " NEU (ohne Kentico)"; lblMode.IsVisible = true; break;
-                case 2: lblMode.Text = AppResource.Text_DevelopmentMode; lblMode.IsVisible = true; break;
-                case 3: lblMode.Text = AppResource.Text_TestMode + " ALT (mit Kentico)"; lblMode.IsVisible = true; break;
+                case (int)CallingMode.Default: lblMode.Text = ""; lblMode.IsVisible = false; break;
+                case (int)CallingMode.Test: lblMode.Text = AppResource.Text_TestMode + " NEU (ohne Kentico)"; lblMode.IsVisible = true; break;
+                case (int)CallingMode.Develop: lblMode.Text = AppResource.Text_DevelopmentMode; lblMode.IsVisible = true; break;
+                case (int)CallingMode.Test1: lblMode.Text = AppResource.Text_TestMode + " ALT (mit Kentico)"; lblMode.IsVisible = true; break;
                 default: lblMode.Text = ""; lblMode.IsVisible = false; break;
             }
 
@@ -1197,7 +1194,7 @@ namespace BraleTec
             if (Params.Commissions != null)
             {
 
-                List<CommissionDataItem> commissionitem = new List<CommissionDataItem>();
+                List<CommissionDataItem> commissionlist = new List<CommissionDataItem>();
                 // The same copy-on-add reliance as for works: CommissionDataItem must stay a
                 // struct, or all entries end up as the last commission.
                 CommissionDataItem commissionItem = new CommissionDataItem();
@@ -1207,10 +1204,10 @@ namespace BraleTec
                     commissionItem.Number = commission.Number;
                     commissionItem.Text = commission.Text;
                     commissionItem.Occurrence = commission.Occurrence;
-                    commissionitem.Add(commissionItem);
+                    commissionlist.Add(commissionItem);
                 }
 
-                foreach (var item in commissionitem.OrderByDescending(p => p.Occurrence).ThenBy(p => p.Number))
+                foreach (var item in commissionlist.OrderByDescending(p => p.Occurrence).ThenBy(p => p.Number))
                 {
                     var NextLine = item.Number + SEPARATOR + item.Text;
                     fldCommission.Items.Add(NextLine);

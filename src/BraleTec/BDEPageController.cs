@@ -10,7 +10,6 @@ using BraleTec.Helpers;
 using BraleTec.Services;
 using BraleTec.Control;
 using BraleTec.Model;
-using BraleTec.Services;
 using AppResource = BraleTec.Resources.AppResource;
 
 namespace BraleTec;
@@ -48,16 +47,16 @@ internal class BDEPageController : ConnectionController
             {
                 App.UserSettings.WriteProtocol("BDE: CheckVersion Attempt executed");
 
-                if (e.CheckVersionResult == 0)
+                if (e.CheckVersionResult == ActionControllerResult.Success)
                 {
                     ErrorHandler.SendError(new Exception(AppResource.Error_Internal));
                 }
-                else if (e.CheckVersionResult != 0)
+                else if (e.CheckVersionResult != ActionControllerResult.Success)
                 {
                     App.UserSettings.WriteProtocol("BDE: CheckVersion failed. MessageCaption: " + e._oMessageCaption + Environment.NewLine + "Message: " + e._oMessage + ", ResultCode: " + e.CheckVersionResult);
                     // Only code 4 gets the confirmation prompt. All other nonzero codes are shown
                     // as errors.
-                    if (e.CheckVersionResult == 4)
+                    if (e.CheckVersionResult == ActionControllerResult.ReNeeded)
                     {
                         ReConfirm(e._oMessage, e._oMessageCaption);
                     }
@@ -101,7 +100,7 @@ internal class BDEPageController : ConnectionController
         {
             await WcfCallHelper.SafeCallWcfService(MethodInfo.GetCurrentMethod()?.Name, async () =>
             {
-                Client_CheckVersionCompleted(await GetServiceClient(30).CheckVersionAsync(new (Session.WSLogin, App.UserSettings.GetVersion())));
+                Client_CheckVersionCompleted(await GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).CheckVersionAsync(new (Session.WSLogin, App.UserSettings.GetVersion())));
             }, exception =>
             {
                 ErrorHandler.SendError(exception);
@@ -198,8 +197,7 @@ internal class BDEPageController : ConnectionController
 
             await WcfCallHelper.SafeCallWcfService(MethodInfo.GetCurrentMethod()?.Name, async () =>
                 {
-                    ComeBDEResponse response = await GetServiceClient(30).ComeBDEAsync(new(Session.WSLogin, act, App.UserSettings.GetVersion()));
-                    StartActivityBdeCompleted(response);
+                    StartActivityBdeCompleted(await GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).ComeBDEAsync(new(Session.WSLogin, act, App.UserSettings.GetVersion())));
                 },
                 exception =>
                 {
@@ -212,10 +210,9 @@ internal class BDEPageController : ConnectionController
         {
             //Aktionstabelle
 
-            var dbPath = App.DeviceSystem.GetDBPath();
             // Offline, the event is queued in two rows: an action row and the payload row that
             // points to it through Action.
-            using var db = new SQLiteConnection(dbPath, true);
+            using var db = new SQLiteConnection(App.DeviceSystem.GetDBPath(), true);
             //create new row in aktionen table 
             db.Insert(new WSAction() { ActionDateTime = DateTime.Now, isComeBDE = true });
             //get id from aktionen table
@@ -299,7 +296,7 @@ internal class BDEPageController : ConnectionController
                 // A response counts as a completed start when the code is 0 or the server marks it
                 // accepted. A nonzero accepted code still shows its message, but the local state
                 // is switched anyway.
-                if (e.ComeBDEResult == 0 || e._oAccepted)
+                if (e.ComeBDEResult == ActionControllerResult.Success || e._oAccepted)
                 {
                     App.UserSettings.WriteProtocol("ComeBDE Completed. MessageCaption: " + e._oMessageCaption + Environment.NewLine + "Message: " + e._oMessage + ", ResultCode: " + e.ComeBDEResult + ", Accepted: " + e._oAccepted);
 
@@ -307,11 +304,11 @@ internal class BDEPageController : ConnectionController
                     // CurrentActionId is reset only in finally.
                     OfflineDataController.DeleteComeBdeWsActions(Params.CurrentActionId);
 
-                    if (e.ComeBDEResult != 0)
+                    if (e.ComeBDEResult != ActionControllerResult.Success)
                     {
                         // Code 4 means the server wants a typed confirmation. The answer is sent
                         // back through ReConfirm.
-                        if (e.ComeBDEResult == 4)
+                        if (e.ComeBDEResult == ActionControllerResult.ReNeeded)
                         {
                             ReConfirm(e._oMessage, e._oMessageCaption);
                         }
@@ -332,14 +329,14 @@ internal class BDEPageController : ConnectionController
                     Params.IsLoading = string.Empty;
 
                 }
-                else if (e.ComeBDEResult != 0)
+                else if (e.ComeBDEResult != ActionControllerResult.Success)
                 {
                     App.UserSettings.WriteProtocol("BDE: ComeBDE failed. MessageCaption: " + e._oMessageCaption + Environment.NewLine + "Message: " + e._oMessage + ", ResultCode: " + e.ComeBDEResult);
-                    if (e.ComeBDEResult == 4)
+                    if (e.ComeBDEResult == ActionControllerResult.ReNeeded)
                     {
                         ReConfirm(e._oMessage, e._oMessageCaption);
                     }
-                    else if (e.ComeBDEResult == 22)
+                    else if (e.ComeBDEResult == ActionControllerResult.SessionExpired)
                     {
                         Params.LoggedIn = false;
                         Params.NeedReLogin = true;
@@ -470,12 +467,10 @@ internal class BDEPageController : ConnectionController
                 Params.IsWSSending = true;
                 await WcfCallHelper.SafeCallWcfService(MethodInfo.GetCurrentMethod()?.Name, async () =>
                     {
-                        ServiceReference1.GoBDEResponse response = await GetServiceClient(30).GoBDEAsync(new(Session.WSLogin,
+                        StopActivityBdeCompleted(await GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).GoBDEAsync(new(Session.WSLogin,
                         act,
                         eventInfoRemark,
-                        App.UserSettings.GetVersion()));
-
-                        StopActivityBdeCompleted(response);
+                        App.UserSettings.GetVersion())));
                     },
                     exception =>
                     {
@@ -492,8 +487,7 @@ internal class BDEPageController : ConnectionController
             else
             {
                 //Aktionstabelle
-                var dbPath = App.DeviceSystem.GetDBPath();
-                using var db = new SQLiteConnection(dbPath, true);
+                using var db = new SQLiteConnection(App.DeviceSystem.GetDBPath(), true);
                 //create new row in aktionen table 
                 db.Insert(new WSAction() { ActionDateTime = DateTime.Now, isGoBDE = true });
                 //get id from aktionen table
@@ -562,15 +556,15 @@ internal class BDEPageController : ConnectionController
 
                 // An accepted response with a nonzero code still clears the mission and pending
                 // files after its message is shown.
-                if (e.GoBDEResult == 0 || e._oAccepted)
+                if (e.GoBDEResult == ActionControllerResult.Success || e._oAccepted)
                 {
                     App.UserSettings.WriteProtocol("GoBDE Completed. MessageCaption: " + e._oMessageCaption + Environment.NewLine + "Message: " + e._oMessage + ", ResultCode: " + e.GoBDEResult + ", Accepted: " + e._oAccepted);
 
                     OfflineDataController.DeleteGoBdeWsActions(Params.CurrentActionId);
 
-                    if (e.GoBDEResult != 0)
+                    if (e.GoBDEResult != ActionControllerResult.Success)
                     {
-                        if (e.GoBDEResult == 4)
+                        if (e.GoBDEResult == ActionControllerResult.ReNeeded)
                         {
                             ReConfirm(e._oMessage, e._oMessageCaption);
                         }
@@ -588,14 +582,14 @@ internal class BDEPageController : ConnectionController
                     Params.BDEActive = Parameters.ActiveState.Start;
 
                 }
-                else if (e.GoBDEResult != 0)
+                else if (e.GoBDEResult != ActionControllerResult.Success)
                 {
                     App.UserSettings.WriteProtocol("BDE: GoBDE failed. MessageCaption: " + e._oMessageCaption + Environment.NewLine + "Message: " + e._oMessage + ", ResultCode: " + e.GoBDEResult);
-                    if (e.GoBDEResult == 4)
+                    if (e.GoBDEResult == ActionControllerResult.ReNeeded)
                     {
                         ReConfirm(e._oMessage, e._oMessageCaption);
                     }
-                    else if (e.GoBDEResult == 22)
+                    else if (e.GoBDEResult == ActionControllerResult.SessionExpired)
                     {
                         Params.LoggedIn = false;
                         Params.NeedReLogin = true;
@@ -707,8 +701,7 @@ internal class BDEPageController : ConnectionController
         Params.IsLoading = AppResource.Text_ConnectingToServer;
         await WcfCallHelper.SafeCallWcfService(MethodInfo.GetCurrentMethod()?.Name, async () =>
             {
-                ServiceReference1.ReconfimationResponse response = await GetServiceClient(30).ReconfimationAsync(new(Session.WSLogin, ReMessage, App.UserSettings.GetVersion()));
-                Client_ReconfimationCompleted(response);
+                Client_ReconfimationCompleted(await GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).ReconfimationAsync(new(Session.WSLogin, ReMessage, App.UserSettings.GetVersion())));
             },
             exception =>
             {
@@ -733,10 +726,10 @@ internal class BDEPageController : ConnectionController
                     Params.IsLoading = string.Empty;
                 }
 
-                if (e.ReconfimationResult != 0)
+                if (e.ReconfimationResult != ActionControllerResult.Success)
                 {
                     App.UserSettings.WriteProtocol("BDE: Reconfirmation failed. MessageCaption: " + e._oMessageCaption + Environment.NewLine + "Message: " + e._oMessage + ", ResultCode: " + e.ReconfimationResult);
-                    if (e.ReconfimationResult == 4)
+                    if (e.ReconfimationResult == ActionControllerResult.ReNeeded)
                     {
                         // Another code 4 prompts again, so the confirmation round trip repeats
                         // until the server stops returning 4.
@@ -788,7 +781,7 @@ internal class BDEPageController : ConnectionController
             while (!ComeBDEResponded)
             {
                 TimeoutCounter++;
-                await Task.Delay(100);
+                await Task.Delay(Constants.WEBSERVICE_SYNC_DELAY_MS);
                 if (TimeoutCounter > 900)
                 {
                     break;
@@ -813,7 +806,7 @@ internal class BDEPageController : ConnectionController
             while (!GoBDEResponded)
             {
                 TimeoutCounter++;
-                await Task.Delay(100);
+                await Task.Delay(Constants.WEBSERVICE_SYNC_DELAY_MS);
                 if (TimeoutCounter > 900)
                 {
                     break;

@@ -12,9 +12,6 @@ using CommunityToolkit.Maui.Core;
 using BraleTec.Services;
 using BraleTec.View;
 using BraleTec;
-using BraleTec.Control;
-using BraleTec.Helpers;
-using BraleTec.Services;
 using BraleTec.ViewModels;
 using GartaRio;
 using static BraleTec.MissionController;
@@ -654,7 +651,6 @@ namespace BraleTec
             // address shows only when logged in, active, online and non-empty.
             lblTop.IsVisible = value && Params.Active && !string.IsNullOrEmpty(Mission.GenAdress) && Params.InternetWorking;
             lblUnder.IsVisible = value;
-            lblUnder.IsVisible = value;
         }
 
         private void Params_OnActiveChanged(bool value)
@@ -664,7 +660,7 @@ namespace BraleTec
                 if (value)
                 {
                     //Active
-                    btnActivity.Source = ImageSource.FromFile(GetActivityButtonString(1));
+                    btnActivity.Source = ImageSource.FromFile(GetActivityButtonString((int)Parameters.ActiveState.Ende));
                     SetMissionSelectionVisibility();
 
                     lblUnder.FontSize = DefaultView.HeaderSize;
@@ -680,7 +676,7 @@ namespace BraleTec
                 }
                 else
                 {
-                    btnActivity.Source = ImageSource.FromFile(GetActivityButtonString(0));
+                    btnActivity.Source = ImageSource.FromFile(GetActivityButtonString((int)Parameters.ActiveState.Start));
                     Params.GPSDebug = "*** Params.IsTracking = " + (Params.IsTracking ? "true" : "false");
                     lblTop.IsVisible = false;
                     lblUnder.FontSize = DefaultView.TextSize;
@@ -891,26 +887,26 @@ namespace BraleTec
         {
             Title = BraleTec.Resources.AppResource.AppName;
 
-            // Modes 1 and 3 both show the test-mode text, each with a different suffix. Mode 0 and
-            // any unknown mode hide the label.
+            // Modes Test and Test1 both show the test-mode text, each with a different suffix.
+            // Default and any unknown mode hide the label.
             switch (value)
             {
-                case 0:
+                case (int)CallingMode.Default:
                     lblMode.Text = "";
                     lblMode.IsVisible = false;
                     break;
 
-                case 1:
+                case (int)CallingMode.Test:
                     lblMode.Text = BraleTec.Resources.AppResource.Text_TestMode + " NEU (ohne Kentico)";
                     lblMode.IsVisible = true;
                     break;
 
-                case 2:
+                case (int)CallingMode.Develop:
                     lblMode.Text = BraleTec.Resources.AppResource.Text_DevelopmentMode;
                     lblMode.IsVisible = true;
                     break;
 
-                case 3:
+                case (int)CallingMode.Test1:
                     lblMode.Text = BraleTec.Resources.AppResource.Text_TestMode + " ALT (mit Kentico)";
                     lblMode.IsVisible = true;
                     break;
@@ -1024,8 +1020,7 @@ namespace BraleTec
             // handler is not marshalled otherwise.
             MainThread.BeginInvokeOnMainThread(() =>
             {
-                var htmlSource = new HtmlWebViewSource { Html = value };
-                WVNextMission.Source = htmlSource;
+                WVNextMission.Source = new HtmlWebViewSource { Html = value };
             });
         }
 
@@ -1457,12 +1452,12 @@ namespace BraleTec
                     {
                         case GPSResult.ResultCode.LocationDisabled:
 
-                            App.Notifier.Notify(BraleTec.Resources.AppResource.Field_Warning, BraleTec.Resources.AppResource.Error_EnableLocationServices, 3);
+                            App.Notifier.Notify(BraleTec.Resources.AppResource.Field_Warning, BraleTec.Resources.AppResource.Error_EnableLocationServices, NotificationType.Information);
                             break;
 
                         case GPSResult.ResultCode.LocationWhenInUseNotGranted:
 
-                            App.Notifier.Notify(BraleTec.Resources.AppResource.Field_Warning, BraleTec.Resources.AppResource.Error_LocationPermissions, 3);
+                            App.Notifier.Notify(BraleTec.Resources.AppResource.Field_Warning, BraleTec.Resources.AppResource.Error_LocationPermissions, NotificationType.Information);
                             break;
 
                         case GPSResult.ResultCode.Unknown:
@@ -1470,7 +1465,7 @@ namespace BraleTec
                         case GPSResult.ResultCode.PositionNotReceived:
                         case GPSResult.ResultCode.Error:
 
-                            App.Notifier.Notify(BraleTec.Resources.AppResource.Field_Warning, BraleTec.Resources.AppResource.Error_GPSService, 3);
+                            App.Notifier.Notify(BraleTec.Resources.AppResource.Field_Warning, BraleTec.Resources.AppResource.Error_GPSService, NotificationType.Information);
                             break;
                     }
                 }
@@ -1483,7 +1478,7 @@ namespace BraleTec
 
         private void InternetWarning()
         {
-            App.Notifier.Notify(BraleTec.Resources.AppResource.Field_Warning, BraleTec.Resources.AppResource.Error_Internet, 3);
+            App.Notifier.Notify(BraleTec.Resources.AppResource.Field_Warning, BraleTec.Resources.AppResource.Error_Internet, NotificationType.Information);
         }
     }
 }

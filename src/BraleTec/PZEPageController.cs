@@ -11,7 +11,6 @@ using BraleTec.Services;
 using ServiceReference1;
 using BraleTec;
 using BraleTec.Helpers;
-using BraleTec.Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -110,11 +109,10 @@ namespace BraleTec
                 {
                     Params.IsLoading = AppResource.Text_ConnectingToServer;
                 }
-                CheckVersionResponse CheckVersionResult = await GetServiceClient().CheckVersionAsync(new CheckVersionRequest(
+                Client_CheckVersionCompleted(await GetServiceClient().CheckVersionAsync(new CheckVersionRequest(
                     Session.WSLogin,
                     App.UserSettings.GetVersion()
-                ));
-                Client_CheckVersionCompleted(CheckVersionResult);
+                )));
             }
             catch (Exception ex)
             {
@@ -208,12 +206,11 @@ namespace BraleTec
               System.Reflection.MethodBase.GetCurrentMethod()?.Name,
               async () =>
               {
-                  var ReconfirmationResult = await GetServiceClient().ReconfimationAsync(new ReconfimationRequest(
+                  Client_ReconfimationCompleted(await GetServiceClient().ReconfimationAsync(new ReconfimationRequest(
                       Session.WSLogin,
                       ReMessage,
                       App.UserSettings.GetVersion()
-                  ));
-                  Client_ReconfimationCompleted(ReconfirmationResult);
+                  )));
               },
               // The error is reported and not thrown again: nothing awaits this method.
               ErrorHandler.SendError
@@ -290,12 +287,12 @@ namespace BraleTec
                     {
 
                         List<string> savedPictures = new();
-                        var xy = Control.OfflineDataController.QuerySendEventInfoPictureOfflineData(Params.OfflineRemarkID);
+                        var offlinePictures = Control.OfflineDataController.QuerySendEventInfoPictureOfflineData(Params.OfflineRemarkID);
                         // Picture names are read under OfflineRemarkID, but the queued remark is
                         // deleted under CurrentActionId.
                         Control.OfflineDataController.DeleteRemarkWsActions(Params.CurrentActionId);
 
-                        foreach (var offlinePicture in xy)
+                        foreach (var offlinePicture in offlinePictures)
                         {
                             savedPictures.Add(offlinePicture._eventInfoPicture);
                         }
@@ -395,7 +392,7 @@ namespace BraleTec
                         App.UserSettings.WriteProtocol("Tracking Timer: Distance too large, attempt to stop");
                         Params.GPSDebug = $"EvaluateTracking Tracking Timer: Distance too large ({DistLast}), attempt to stop (Auto Ende)";
 
-                        MainThread.BeginInvokeOnMainThread(new Action(async () =>
+                        MainThread.BeginInvokeOnMainThread(async () =>
                         {
                             // Makes ScanQrCodeAndStop reuse the start code as the end code, so an
                             // automatic end needs no QR scan from the worker.
@@ -405,7 +402,7 @@ namespace BraleTec
                             // other roles here; a later stop then scans again.
                             Params.UseStartCodeForEndCode = false;
                             await PageDialogService.ShowMessage(AppResource.Error_Tracking);
-                        }));
+                        });
                     }
                 }
                 else
@@ -643,13 +640,12 @@ namespace BraleTec
                                         await OfflineService.UploadAllActionsAsync(this);
                                     }
 
-                                    ComeResponse comeResult = await GetServiceClient().ComeAsync(new ComeRequest(
+                                    StartCompleted(await GetServiceClient().ComeAsync(new ComeRequest(
                                                Session.WSLogin,
                                                activity,
                                                Params.CurrentRoleId,
                                                App.UserSettings.GetVersion()
-                                          ));
-                                    StartCompleted(comeResult);
+                                          )));
                                     // For planned BDE with GPS, the site tolerance for the scanned
                                     // code is fetched and awaited. The auto-end check in TrackUser
                                     // then uses the server value.
@@ -765,8 +761,7 @@ namespace BraleTec
                             var missionInfo = await MissionsService.GetCurrentMission(GetServiceClient());
                             MissionController.Instance.SetCurrentMission(missionInfo);
 
-                            var html = await MissionsService.GetCurrentMissionHtml(GetServiceClient(), missionInfo.ID);
-                            Mission.NextMission = html;
+                            Mission.NextMission = await MissionsService.GetCurrentMissionHtml(GetServiceClient(), missionInfo.ID);
                         }
                     }
                     else if (e.ComeResult != ActionControllerResult.Success)
@@ -1047,15 +1042,13 @@ namespace BraleTec
                                     await OfflineService.UploadAllActionsAsync(this);
                                 }
 
-                                GoResponse goResult = await GetServiceClient().GoAsync(new GoRequest(
+                                StopCompleted(await GetServiceClient().GoAsync(new GoRequest(
                                         Session.WSLogin,
                                         act,
                                         Params.IsTracking,
                                         eventInfoRemark,
                                         App.UserSettings.GetVersion()
-                                    ));
-
-                                StopCompleted(goResult);
+                                    )));
                             },
 
                             _ =>
@@ -1223,12 +1216,11 @@ namespace BraleTec
               System.Reflection.MethodBase.GetCurrentMethod()?.Name,
               async () =>
               {
-                  var getAdressGPSPositionTolerancecResult = await GetServiceClient().getAdressGPSPositionToleranceAsync(new getAdressGPSPositionToleranceRequest(
+                  Client_getAdressGPSPositionToleranceCompleted(await GetServiceClient().getAdressGPSPositionToleranceAsync(new getAdressGPSPositionToleranceRequest(
                       _login,
                       _ClientNumber,
                       App.UserSettings.GetVersion()
-                  ));
-                  Client_getAdressGPSPositionToleranceCompleted(getAdressGPSPositionTolerancecResult);
+                  )));
               },
               e =>
               {
@@ -1245,7 +1237,7 @@ namespace BraleTec
             while (!this.GPSPositionToleranceResponded)
             {
                 TimeoutCounter++;
-                await Task.Delay(100);
+                await Task.Delay(Constants.WEBSERVICE_SYNC_DELAY_MS);
                 if (TimeoutCounter > 900)
                 {
                     break;
@@ -1483,8 +1475,7 @@ namespace BraleTec
             Params.IsLoading = AppResource.Field_Loading;
             try
             {
-                var nmid = MissionController.Instance.NextMissionId;
-                var html = await MissionsService.GetNextMissionHtml(GetServiceClient(), nmid);
+                var html = await MissionsService.GetNextMissionHtml(GetServiceClient(), MissionController.Instance.NextMissionId);
                 // The HTML is applied on the main thread because the page binds to
                 // Mission.NextMission.
                 MainThread.BeginInvokeOnMainThread(() =>
