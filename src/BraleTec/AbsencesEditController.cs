@@ -33,7 +33,7 @@ namespace BraleTec
                 {
                     // The third argument false asks the service to save the absence; DeleteAbsence
                     // sends true.
-                    var setAbsenceResponse = await GetServiceClient(30).setAbsenceAsync(new ServiceReference1.setAbsenceRequest(
+                    var setAbsenceResponse = await GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).setAbsenceAsync(new ServiceReference1.setAbsenceRequest(
                         Session.WSLogin,
                         absence,
                         false,
@@ -63,7 +63,7 @@ namespace BraleTec
                 System.Reflection.MethodBase.GetCurrentMethod()?.Name,
                 async () =>
                 {
-                    var setAbsenceResponse = await GetServiceClient(30).setAbsenceAsync(new ServiceReference1.setAbsenceRequest(
+                    var setAbsenceResponse = await GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).setAbsenceAsync(new ServiceReference1.setAbsenceRequest(
                         Session.WSLogin,
                         absence,
                         true,

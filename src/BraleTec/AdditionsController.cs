@@ -373,7 +373,7 @@ namespace BraleTec
 						await WcfCallHelper.SafeCallWcfService(MethodBase.GetCurrentMethod()?.Name,
 							async () =>
 							{
-								ServiceReference1.RemarkResponse e = await GetServiceClient(30).RemarkAsync(new ServiceReference1.RemarkRequest(Session.WSLogin, PZEID, 0, EventInfoRemark, App.UserSettings.GetVersion()));
+								ServiceReference1.RemarkResponse e = await GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).RemarkAsync(new ServiceReference1.RemarkRequest(Session.WSLogin, PZEID, 0, EventInfoRemark, App.UserSettings.GetVersion()));
 								Client_RemarkCompleted(e, ActionID, false);
 							},
 							(exception) =>
@@ -448,7 +448,7 @@ namespace BraleTec
 						await WcfCallHelper.SafeCallWcfService(MethodBase.GetCurrentMethod()?.Name,
 							async () =>
 							{
-								ServiceReference1.RemarkResponse e = await GetServiceClient(30).RemarkAsync(new ServiceReference1.RemarkRequest(Session.WSLogin, 0, BDEID, EventInfoRemark, App.UserSettings.GetVersion()));
+								ServiceReference1.RemarkResponse e = await GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).RemarkAsync(new ServiceReference1.RemarkRequest(Session.WSLogin, 0, BDEID, EventInfoRemark, App.UserSettings.GetVersion()));
 								Client_RemarkCompleted(e, ActionID, true);
 							},
 							EventHandledController.ErrorHandler.SendError);

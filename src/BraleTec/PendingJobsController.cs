@@ -142,7 +142,7 @@ namespace BraleTec
 
                 // Pictures use a 300-second timeout instead of the default 30 because uploads can
                 // be large.
-                var client = GetServiceClient(300);
+                var client = GetServiceClient(Constants.WEBSERVICE_SENDPICTURES_TIMEOUT_SECONDS);
                 var argu = new ServiceReference1.SendEventInfoPictureRequest(_login, _EventInfoID, _eventInfoPicture, _version);
                 Client_SendEventInfoPictureCompleted(await client.SendEventInfoPictureAsync(argu));
                 // The callback runs on the main thread; like ComeBDESync, this waits up to about

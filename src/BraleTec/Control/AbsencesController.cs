@@ -21,7 +21,7 @@ namespace BraleTec.Control
             var absences = new List<Absence>();
             await WcfCallHelper.SafeCallWcfService(nameof(GetAbsences), async () =>
             {
-                var e = await GetServiceClient(30).getAbsencesAsync(new getAbsencesRequest(login, dateFrom, dateTo, App.UserSettings.GetVersion()));
+                var e = await GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).getAbsencesAsync(new getAbsencesRequest(login, dateFrom, dateTo, App.UserSettings.GetVersion()));
                 if (e.getAbsencesResult != 0)
                     ErrorCodeError(e.getAbsencesResult, e._oMessagetype, e._oMessageCaption, e._oMessage);
                 else if (e._oAbsences != null)
