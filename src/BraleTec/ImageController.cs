@@ -35,7 +35,7 @@ namespace BraleTec
         {
             // The original dimensions are scaled so the longer edge is at most 1280 pixels before
             // the image is resized.
-            var dimensions = Dimensions.Resize(App.ImageResizer.GetImageDimensions(mFile), 1280);
+            var dimensions = Dimensions.Resize(App.ImageResizer.GetImageDimensions(mFile), Constants.SEND_PICTURE_RESOLUTION);
             // If the resizer returns a null stream, the method returns null instead of image
             // bytes.
             using var stream = App.ImageResizer.ReadStreamFromFile(mFile);
@@ -52,7 +52,7 @@ namespace BraleTec
         /// <param name="sizey">Maximum height of resized image</param>
         /// <returns>Resized image as MAUI ImageSource</returns>
         /// 
-        public ImageSource LoadResizedImageSourceFromFile(string mediaFile, int sizex = 1280, int sizey = 1280)
+        public ImageSource LoadResizedImageSourceFromFile(string mediaFile, int sizex = Constants.SEND_PICTURE_RESOLUTION_X, int sizey = Constants.SEND_PICTURE_RESOLUTION_Y)
         {
             // Unlike the byte version, the target is the given box, 1280 by 1280 by default, and
             // not computed from the image's own dimensions.
