@@ -374,7 +374,7 @@ public class AbsencesEditPage : DefaultView
         // at 0.
         double currentTimestamp = Environment.TickCount64;
         //Prevent clicking in a short time frame
-        if ((currentTimestamp - mLastClickTime) < 2000)
+        if ((currentTimestamp - mLastClickTime) < Constants.DOUBLE_CLICK_TIME_MS)
             return;
 
         mLastClickTime = currentTimestamp;
