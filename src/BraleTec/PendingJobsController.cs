@@ -147,7 +147,7 @@ namespace BraleTec
                 Client_SendEventInfoPictureCompleted(await client.SendEventInfoPictureAsync(argu));
                 // The callback runs on the main thread; like ComeBDESync, this waits up to about
                 // 90 seconds for it, so the result is set when this returns.
-                for (int wait = 0; !SendEventInfoPictureResponded && wait <= 900; wait++) await Task.Delay(100);
+                for (int wait = 0; !SendEventInfoPictureResponded && wait <= 900; wait++) await Task.Delay(Constants.WEBSERVICE_SYNC_DELAY_MS);
 
                 return true;
             }
