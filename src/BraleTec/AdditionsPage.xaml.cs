@@ -129,7 +129,7 @@ namespace BraleTec
                 
                 // Each keystroke writes the comment to the controller at once, so it is current
                 // when SendRemark or IsChanged reads it.
-                txtComment.TextChanged += txtComment_Completed;
+                txtComment.TextChanged += txtComment_TextChanged;
 
                 InitContentList();
 
@@ -309,7 +309,7 @@ namespace BraleTec
             }
         }
 
-        private void txtComment_Completed(object sender, EventArgs e)
+        private void txtComment_TextChanged(object sender, EventArgs e)
         {
             AddController.SetComment(txtComment.Text);
 
