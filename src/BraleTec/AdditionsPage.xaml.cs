@@ -296,9 +296,9 @@ namespace BraleTec
 
             if (resultStr == BraleTec.Resources.AppResource.Field_Delete)
             { 
-                bool reaAbortQuestion = await DisplayAlert(BraleTec.Resources.AppResource.Field_Warning, BraleTec.Resources.AppResource.Text_QuestionDeletePicture, BraleTec.Resources.AppResource.Field_Yes, BraleTec.Resources.AppResource.Field_No);
+                bool deleteConfirmed = await DisplayAlert(BraleTec.Resources.AppResource.Field_Warning, BraleTec.Resources.AppResource.Text_QuestionDeletePicture, BraleTec.Resources.AppResource.Field_Yes, BraleTec.Resources.AppResource.Field_No);
 
-                if (reaAbortQuestion)
+                if (deleteConfirmed)
                 {
                     AddController.RemovePictureList(ItemNumber);
                     // Clearing the source frees the image before the page is rebuilt with the
