@@ -7,7 +7,7 @@ namespace BraleTec
 
     public class PendingJobsPage : DefaultView
     {
-        private PendingJobsController PendJobs;
+        private PendingJobsController PendingController;
         private ImageController ImgController;
         private PendingJobs Pending;
         private Parameters Params;
@@ -24,14 +24,14 @@ namespace BraleTec
             Params = Parameters.Instance;
             ImgController = new ImageController(ErrorHandler, MessageHandler);
             this.Title = AppResource.Field_PendingJobs;
-            PendJobs = new PendingJobsController();
+            PendingController = new PendingJobsController();
 
             ItemRefresh = new ToolbarItem { Text = AppResource.Field_Refresh, Command = new Command(async () => { await Refresh(); }) };
             ToolbarItems.Add(ItemRefresh);
 
             // Successful jobs are dropped and the rest persisted before the first render, so the
             // list opens with only jobs still outstanding.
-            PendJobs.ClearSuccesfullPendingJobs();
+            PendingController.ClearSuccesfullPendingJobs();
             Pending.SavePendingJobsToDevice();
             ShowPendingJobs();
         }
@@ -43,14 +43,14 @@ namespace BraleTec
                 Params.IsLoading = AppResource.Field_Loading;
 
                 // Finished jobs are cleared before resending so they are not sent again.
-                PendJobs.ClearSuccesfullPendingJobs();
+                PendingController.ClearSuccesfullPendingJobs();
 
-                await PendJobs.ResendManuallyPendingJobs();
+                await PendingController.ResendManuallyPendingJobs();
 
                 // The list is rendered before the second clear, so jobs that just went through
                 // show once with a check icon; they are gone on the next render.
                 ShowPendingJobs();
-                PendJobs.ClearSuccesfullPendingJobs();
+                PendingController.ClearSuccesfullPendingJobs();
             }
             finally
             {
