@@ -78,9 +78,9 @@ public class AbsencesEditPage : DefaultView
             lblAbsenceReason = new Label { Text = AppResource.Field_AbsenceReason, TextColor = Colors.White };
 
             fldAbsenceReason = new Picker { Title = AppResource.Field_AbsenceReason, IsVisible = true, IsEnabled = true, HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.Start };
-            foreach (var reaon in Params.AbsenceReasons)
+            foreach (var reason in Params.AbsenceReasons)
             {
-                fldAbsenceReason.Items.Add(reaon.Text);
+                fldAbsenceReason.Items.Add(reason.Text);
             }
 
             lblComment = new Label { Text = AppResource.Field_Comment, TextColor = Colors.White };
