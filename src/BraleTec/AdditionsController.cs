@@ -221,24 +221,24 @@ namespace BraleTec
 
 		public int GetPicturesCount()
 		{
-			int temp = 0;
+			int count = 0;
 
 			if (BDE)
 			{
 				if (Mission.BDEPictureList != null)
 				{
-					temp = Mission.BDEPictureList.Count;
+					count = Mission.BDEPictureList.Count;
 				}
 			}
 			else
 			{
 				if (Mission.PZEPictureList != null)
 				{
-					temp = Mission.PZEPictureList.Count;
+					count = Mission.PZEPictureList.Count;
 				}
 			}
 
-			return temp;
+			return count;
 		}
 
 		public bool IsChanged(string _originalComment, List<string> _originalPictureList)
