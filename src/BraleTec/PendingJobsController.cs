@@ -143,8 +143,7 @@ namespace BraleTec
                 // Pictures use a 300-second timeout instead of the default 30 because uploads can
                 // be large.
                 var client = GetServiceClient(Constants.WEBSERVICE_SENDPICTURES_TIMEOUT_SECONDS);
-                var argu = new ServiceReference1.SendEventInfoPictureRequest(_login, _EventInfoID, _eventInfoPicture, _version);
-                Client_SendEventInfoPictureCompleted(await client.SendEventInfoPictureAsync(argu));
+                Client_SendEventInfoPictureCompleted(await client.SendEventInfoPictureAsync(new ServiceReference1.SendEventInfoPictureRequest(_login, _EventInfoID, _eventInfoPicture, _version)));
                 // The callback runs on the main thread; like ComeBDESync, this waits up to about
                 // 90 seconds for it, so the result is set when this returns.
                 for (int wait = 0; !SendEventInfoPictureResponded && wait <= 900; wait++) await Task.Delay(Constants.WEBSERVICE_SYNC_DELAY_MS);
@@ -194,12 +193,10 @@ namespace BraleTec
         /// Sends the EventInfoPictures asynchronously
         /// </summary>
         /// <param name="eventInfoID"></param>
-        public async Task SendAdditionalPictures(int eventInfoID, List<string> _PictureList, PendingJob.RoleState Role)
+        public async Task SendAdditionalPictures(int eventInfoID, List<string> PictureList, PendingJob.RoleState Role)
         {
             // Marked as responded before any send starts.
             SendEventInfoPictureResponded = true;
-
-            List<string> PictureList = _PictureList;
 
             if (PictureList != null && eventInfoID > 0)
             {
@@ -236,13 +233,11 @@ namespace BraleTec
         {
             await Task.Delay(100);
 
-            TimeSpan timerSpanTime;
-            timerSpanTime = TimeSpan.FromSeconds(15);
             if (!Params.CheckPendingJobsRunning)
             {
                 // Without a current page and dispatcher no timer starts, and the method still
                 // returns true.
-                Microsoft.Maui.Controls.Application.Current?.MainPage?.Dispatcher.StartTimer(timerSpanTime, () =>
+                Microsoft.Maui.Controls.Application.Current?.MainPage?.Dispatcher.StartTimer(TimeSpan.FromSeconds(15), () =>
                 {
                     // The timer callback returns true, so it runs again every 15 seconds for as
                     // long as the app keeps it alive.
