@@ -302,8 +302,7 @@ namespace BraleTec
 		/// </summary>
 		public async Task SendRemark(string Remark, int PZEID, int BDEID, bool offline)
 		{
-			string DBPath = App.DeviceSystem.GetDBPath();
-			using (var db = new SQLiteConnection(DBPath, true))
+			using (var db = new SQLiteConnection(App.DeviceSystem.GetDBPath(), true))
 			{
 				if (PZEID > 0)
 				{
