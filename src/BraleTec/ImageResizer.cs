@@ -72,9 +72,7 @@ namespace BraleTec
                 using (var stream = File.OpenRead(imagePath))
                 using (var bitmap = SKBitmap.Decode(stream))
                 {
-                    int width = bitmap.Width;
-                    int height = bitmap.Height;
-                    return new Dimensions() { Width = width, Height = height };
+                    return new Dimensions() { Width = bitmap.Width, Height = bitmap.Height };
                 }
             }
             else
