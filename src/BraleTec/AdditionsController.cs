@@ -221,24 +221,24 @@ namespace BraleTec
 
 		public int GetPicturesCount()
 		{
-			int temp = 0;
+			int count = 0;
 
 			if (BDE)
 			{
 				if (Mission.BDEPictureList != null)
 				{
-					temp = Mission.BDEPictureList.Count;
+					count = Mission.BDEPictureList.Count;
 				}
 			}
 			else
 			{
 				if (Mission.PZEPictureList != null)
 				{
-					temp = Mission.PZEPictureList.Count;
+					count = Mission.PZEPictureList.Count;
 				}
 			}
 
-			return temp;
+			return count;
 		}
 
 		public bool IsChanged(string _originalComment, List<string> _originalPictureList)
@@ -302,8 +302,7 @@ namespace BraleTec
 		/// </summary>
 		public async Task SendRemark(string Remark, int PZEID, int BDEID, bool offline)
 		{
-			string DBPath = App.DeviceSystem.GetDBPath();
-			using (var db = new SQLiteConnection(DBPath, true))
+			using (var db = new SQLiteConnection(App.DeviceSystem.GetDBPath(), true))
 			{
 				if (PZEID > 0)
 				{
@@ -373,7 +372,7 @@ namespace BraleTec
 						await WcfCallHelper.SafeCallWcfService(MethodBase.GetCurrentMethod()?.Name,
 							async () =>
 							{
-								ServiceReference1.RemarkResponse e = await GetServiceClient(30).RemarkAsync(new ServiceReference1.RemarkRequest(Session.WSLogin, PZEID, 0, EventInfoRemark, App.UserSettings.GetVersion()));
+								ServiceReference1.RemarkResponse e = await GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).RemarkAsync(new ServiceReference1.RemarkRequest(Session.WSLogin, PZEID, 0, EventInfoRemark, App.UserSettings.GetVersion()));
 								Client_RemarkCompleted(e, ActionID, false);
 							},
 							(exception) =>
@@ -448,7 +447,7 @@ namespace BraleTec
 						await WcfCallHelper.SafeCallWcfService(MethodBase.GetCurrentMethod()?.Name,
 							async () =>
 							{
-								ServiceReference1.RemarkResponse e = await GetServiceClient(30).RemarkAsync(new ServiceReference1.RemarkRequest(Session.WSLogin, 0, BDEID, EventInfoRemark, App.UserSettings.GetVersion()));
+								ServiceReference1.RemarkResponse e = await GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).RemarkAsync(new ServiceReference1.RemarkRequest(Session.WSLogin, 0, BDEID, EventInfoRemark, App.UserSettings.GetVersion()));
 								Client_RemarkCompleted(e, ActionID, true);
 							},
 							EventHandledController.ErrorHandler.SendError);

@@ -129,7 +129,7 @@ namespace BraleTec
                 
                 // Each keystroke writes the comment to the controller at once, so it is current
                 // when SendRemark or IsChanged reads it.
-                txtComment.TextChanged += txtComment_Completed;
+                txtComment.TextChanged += txtComment_TextChanged;
 
                 InitContentList();
 
@@ -296,9 +296,9 @@ namespace BraleTec
 
             if (resultStr == BraleTec.Resources.AppResource.Field_Delete)
             { 
-                bool reaAbortQuestion = await DisplayAlert(BraleTec.Resources.AppResource.Field_Warning, BraleTec.Resources.AppResource.Text_QuestionDeletePicture, BraleTec.Resources.AppResource.Field_Yes, BraleTec.Resources.AppResource.Field_No);
+                bool deleteConfirmed = await DisplayAlert(BraleTec.Resources.AppResource.Field_Warning, BraleTec.Resources.AppResource.Text_QuestionDeletePicture, BraleTec.Resources.AppResource.Field_Yes, BraleTec.Resources.AppResource.Field_No);
 
-                if (reaAbortQuestion)
+                if (deleteConfirmed)
                 {
                     AddController.RemovePictureList(ItemNumber);
                     // Clearing the source frees the image before the page is rebuilt with the
@@ -309,7 +309,7 @@ namespace BraleTec
             }
         }
 
-        private void txtComment_Completed(object sender, EventArgs e)
+        private void txtComment_TextChanged(object sender, EventArgs e)
         {
             AddController.SetComment(txtComment.Text);
 
