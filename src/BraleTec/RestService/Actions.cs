@@ -51,8 +51,7 @@ namespace BraleTec.RestService
                 OfflineDataController.SaveCompanyInfo(info);
                 return info;
             }
-            var loadedInfo = OfflineDataController.GetCompanyInfo();
-            return loadedInfo ?? new CompanyInfo {Name = "OFFLINE"};
+            return OfflineDataController.GetCompanyInfo() ?? new CompanyInfo {Name = "OFFLINE"};
         }
 
         public static async Task<ExpensesHelperLists> GetExpensesHelperLists(
@@ -63,15 +62,14 @@ namespace BraleTec.RestService
                 if (OfflineDataController.HasOfflineExpenseRequests()) await UploadOfflineRecords();
                 var results = await RestServiceHelper.PostAsync<ExpensesHelperLists>("GetExpensesHelperLists", JsonConvert.SerializeObject(request));
 
-                // The result is copied to a local before the lists are saved on a worker thread,
-                // which keeps the database writes off the calling thread.
-                var res = results;
+                // The lists are saved on a worker thread, which keeps the database writes off the
+                // calling thread.
                 await Task.Run(() =>
                 {
-                    OfflineDataController.SaveList(res.Clients);
-                    OfflineDataController.SaveList(res.Commissions);
-                    OfflineDataController.SaveList(res.Currencies);
-                    OfflineDataController.SaveList(res.Cars);
+                    OfflineDataController.SaveList(results.Clients);
+                    OfflineDataController.SaveList(results.Commissions);
+                    OfflineDataController.SaveList(results.Currencies);
+                    OfflineDataController.SaveList(results.Cars);
                 });
                 return results;
             }
@@ -103,10 +101,9 @@ namespace BraleTec.RestService
                 return exp;
             }
 
-            var loadedExp = OfflineDataController.GetUserExpenses();
             // An empty EmployeeInfo is returned when nothing was saved, so callers never receive
             // null while offline.
-            return loadedExp ?? new EmployeeInfo();
+            return OfflineDataController.GetUserExpenses() ?? new EmployeeInfo();
         }
 
         public static async Task<List<Receipt>> GetExpenseReceipts(GetExpenseReceiptsRequest request)
@@ -201,8 +198,7 @@ namespace BraleTec.RestService
         /// <returns>ExpenseOfflineRequest found in database or null.</returns>
         public static ExpensesOfflineRequest GetExpenseRequestSavedOffline(string identifier)
         {
-            var expenses = OfflineDataController.GetExpenseRequests();
-            return expenses.FirstOrDefault(r => r.Identifier == identifier);
+            return OfflineDataController.GetExpenseRequests().FirstOrDefault(r => r.Identifier == identifier);
         }
 
         /// <summary>

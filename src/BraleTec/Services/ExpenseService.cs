@@ -77,9 +77,7 @@ namespace BraleTec.Services
             if (limit < int.MaxValue)
                 query = query.Take(limit);
 
-            var expensesPaginated = query.ToList();
-
-            return new ObservableRangeCollection<ExpenseMinimal>(expensesPaginated);
+            return new ObservableRangeCollection<ExpenseMinimal>(query.ToList());
         }
 
     }
