@@ -28,8 +28,7 @@ public partial class ExpenseDetailPage : ContentPageExtended
             // saving unsaved changes, otherwise pop.
             CustomBackButtonAction = async () =>
             {
-                var context = BindingContext;
-                var vm = context as ExpenseDetailViewModel;
+                var vm = BindingContext as ExpenseDetailViewModel;
 
                 if (vm != null)
                 {
@@ -62,8 +61,7 @@ public partial class ExpenseDetailPage : ContentPageExtended
             null,
             operationType.ToArray());
 
-        var context = BindingContext;
-        var vm = context as ExpenseDetailViewModel;
+        var vm = BindingContext as ExpenseDetailViewModel;
 
         if (vm != null)
         {
@@ -82,8 +80,7 @@ public partial class ExpenseDetailPage : ContentPageExtended
     {
         NavigationService.GoingBack = true;
 
-        var context = BindingContext;
-        var vm = context as ExpenseDetailViewModel;
+        var vm = BindingContext as ExpenseDetailViewModel;
         if (vm != null)
         {
             // Only unsaved changes on an editable expense trigger the prompt. Otherwise returning

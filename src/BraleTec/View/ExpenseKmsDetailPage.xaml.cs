@@ -90,8 +90,7 @@ public partial class ExpenseKmsDetailPage : ContentPageExtended
     {
         NavigationService.GoingBack = true;
             
-        var b = BindingContext;
-        if (b is ExpenseKmsDetailViewModel vm)
+        if (BindingContext is ExpenseKmsDetailViewModel vm)
         {
             // if the save button is enabled and the data has changed then ask for saving data 
             if (vm.CanSave && vm.DataChanged())
