@@ -27,9 +27,7 @@ namespace BraleTec.Services
             var wsLogin = SessionObject.Instance.WSLogin;
             var parameters = Parameters.Instance;
 
-            var dbPath = App.DeviceSystem.GetDBPath();
-
-            using var connection = new SQLiteConnection(dbPath);
+            using var connection = new SQLiteConnection(App.DeviceSystem.GetDBPath());
 
             // The row is stamped with DateTime.Now, and the upload later sends this stamp as the
             // activity time instead of act.ActivityDateTime.
@@ -77,9 +75,7 @@ namespace BraleTec.Services
             var wsLogin = SessionObject.Instance.WSLogin;
             var parameters = Parameters.Instance;
 
-            var dbPath = App.DeviceSystem.GetDBPath();
-
-            using var connection = new SQLiteConnection(dbPath);
+            using var connection = new SQLiteConnection(App.DeviceSystem.GetDBPath());
 
             var wsAction = new WSAction { ActionDateTime = DateTime.Now, isGo = true };
             connection.Insert(wsAction);
@@ -117,18 +113,14 @@ namespace BraleTec.Services
         /// </summary>
         public static bool HasOfflineActions()
         {
-            var dbPath = App.DeviceSystem?.GetDBPath();
-
-            using var connection = new SQLiteConnection(dbPath);
+            using var connection = new SQLiteConnection(App.DeviceSystem?.GetDBPath());
 
             return OfflineDataController.QueryWsActions(connection).Any();
         }
 
         public static List<BraleTec.Model.WSAction> GetOfflineActions()
         {
-            var dbPath = App.DeviceSystem?.GetDBPath();
-
-            using var connection = new SQLiteConnection(dbPath);
+            using var connection = new SQLiteConnection(App.DeviceSystem?.GetDBPath());
 
             return OfflineDataController.QueryWsActions(connection).ToList();
         }
@@ -160,9 +152,7 @@ namespace BraleTec.Services
             Action<ComeBDEResponse> clientComeBdeCompleted,
             Action<GoBDEResponse> clientGoBdeCompleted)
         {
-            var dbPath = App.DeviceSystem?.GetDBPath();
-
-            using var db = new SQLiteConnection(dbPath);
+            using var db = new SQLiteConnection(App.DeviceSystem?.GetDBPath());
 
             try
             {
