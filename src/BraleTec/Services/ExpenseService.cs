@@ -2,7 +2,6 @@ using AutoMapper;
 using BraleTec.Interface;
 using GartaRio.Helpers;
 using GartaRio.Model;
-using ExpenseMinimal = GartaRio.Model.Expense;
 
 namespace BraleTec.Services
 {
@@ -22,7 +21,7 @@ namespace BraleTec.Services
         /// <summary>
         /// Returns the Id of the expense the core service created, not the one passed in.
         /// </summary>
-        public async Task<int> CreateExpenseAsync(ExpenseMinimal expense, string login, string token, CancellationToken cancellationToken)
+        public async Task<int> CreateExpenseAsync(Expense expense, string login, string token, CancellationToken cancellationToken)
         {
             var result = await GartaRio.Services.ExpenseService.CreateExpenseAsync(
                 expense, login, token, cancellationToken
@@ -35,7 +34,7 @@ namespace BraleTec.Services
             return result.Value.Id;
         }
 
-        public async Task<ExpenseMinimal> GetExpenseAsync(int id, string login, string token, CancellationToken cancellationToken)
+        public async Task<Expense> GetExpenseAsync(int id, string login, string token, CancellationToken cancellationToken)
         {
             // The core service takes the id as a string.
             var result = await GartaRio.Services.ExpenseService.GetExpenseAsync(
@@ -48,7 +47,7 @@ namespace BraleTec.Services
 
         }
 
-        public async Task<ObservableRangeCollection<ExpenseMinimal>> GetExpensesAsync(
+        public async Task<ObservableRangeCollection<Expense>> GetExpensesAsync(
             string? login,
             string token,
             CancellationToken cancellationToken,
@@ -65,7 +64,7 @@ namespace BraleTec.Services
 
             // The full list is sorted before Skip/Take, so pages follow one order: ascending by
             // date, ties broken by description descending.
-            IQueryable<ExpenseMinimal> query = result.Value.AsQueryable().OrderBy(e => e.Date).ThenByDescending(e => e.Description);
+            IQueryable<Expense> query = result.Value.AsQueryable().OrderBy(e => e.Date).ThenByDescending(e => e.Description);
 
             // A zero or negative offset skips nothing. For example, offset 20 with limit 10 yields
             // items 21 to 30 of the sorted list.
@@ -77,7 +76,7 @@ namespace BraleTec.Services
             if (limit < int.MaxValue)
                 query = query.Take(limit);
 
-            return new ObservableRangeCollection<ExpenseMinimal>(query.ToList());
+            return new ObservableRangeCollection<Expense>(query.ToList());
         }
 
     }
