@@ -177,11 +177,11 @@ public partial class ExpensesListPage : ContentPage
         Image image = (Image)sender;
 
         // Use .Parent.Parent here to get back to the grid column, then use the BindingContext.
-        ExpenseViewModel e2 = (ExpenseViewModel)image.Parent.Parent.BindingContext;
+        ExpenseViewModel expense = (ExpenseViewModel)image.Parent.Parent.BindingContext;
 
         if (this.BindingContext is ExpensesListViewModel vm)
         {
-            await vm.DeleteExpense(e2);
+            await vm.DeleteExpense(expense);
         }
     }
 }
