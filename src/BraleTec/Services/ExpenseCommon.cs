@@ -17,7 +17,7 @@ namespace BraleTec.Services
                 page.ToolbarItems.Add(new ToolbarItem
                 {
                     IconImageSource = "warning_internet",
-                    Command = new Command(() => App.Notifier.Notify(AppResource.Field_Warning, AppResource.Message_ExpensesOffline, 3, true))
+                    Command = new Command(() => App.Notifier.Notify(AppResource.Field_Warning, AppResource.Message_ExpensesOffline, NotificationType.Information, true))
                 });
             }
             page.ToolbarItems.Add(new ToolbarItem { IconImageSource = "menu.png", Command = new Command(showMenu) });

@@ -81,7 +81,7 @@ public partial class ExpensesListPage : ContentPage
 
     private void NoInternet()
     {
-        App.Notifier.Notify(AppResource.Field_Warning, AppResource.Message_ExpensesOffline, 3, true);
+        App.Notifier.Notify(AppResource.Field_Warning, AppResource.Message_ExpensesOffline, NotificationType.Information, true);
     }
 
     protected override async void OnAppearing()
