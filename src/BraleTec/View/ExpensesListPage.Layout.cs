@@ -4,6 +4,7 @@ using Microsoft.Maui.Graphics;
 using BraleTec.Resources;
 using BraleTec.Converters;
 using BraleTec.Custom;
+using BraleTec.ViewModels;
 using BraleTec.ViewModels.Templates;
 
 namespace BraleTec.View;
@@ -268,7 +269,7 @@ public partial class ExpensesListPage : ContentPage
         Grid.SetRow(newExpenseKmsButton, 0);
         Grid.SetColumn(newExpenseKmsButton, 1);
         newExpenseKmsButton.SetBinding(Button.CommandProperty, "NewExpenseCommand");
-        newExpenseKmsButton.CommandParameter = "Auto";
+        newExpenseKmsButton.CommandParameter = ExpenseTypes.ExpenseKm;
         newExpenseKmsButton.FontFamily = "FontAwesomeSolid";
         newExpenseKmsButton.HorizontalOptions = LayoutOptions.End;
         newExpenseKmsButton.Style = (Style)Application.Current.Resources["RoundButton"];
@@ -280,7 +281,7 @@ public partial class ExpensesListPage : ContentPage
         Grid.SetRow(newExpenseButton, 0);
         Grid.SetColumn(newExpenseButton, 1);
         newExpenseButton.SetBinding(Button.CommandProperty, "NewExpenseCommand");
-        newExpenseButton.CommandParameter = "Spesen";
+        newExpenseButton.CommandParameter = ExpenseTypes.Expense;
         newExpenseButton.FontFamily = "FontAwesomeSolid";
         newExpenseButton.HorizontalOptions = LayoutOptions.End;
         newExpenseButton.Style = (Style)Application.Current.Resources["RoundButton"];
