@@ -127,12 +127,12 @@ namespace BraleTec.Services
 
         /// <summary>
         /// Uploads the queue using the page controller's own completion handlers and a client built
-        /// with GetServiceClient(30).
+        /// with GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS).
         /// </summary>
         public static async Task UploadAllActionsAsync(PZEPageController startController)
         {
             await UploadAllActionsAsync(startController,
-                startController.GetServiceClient(30),
+                startController.GetServiceClient(Constants.WEBSERVICE_TIMEOUT_SECONDS),
                 startController.StartCompleted,
                 startController.StopCompleted,
                 startController.Client_RemarkCompleted,

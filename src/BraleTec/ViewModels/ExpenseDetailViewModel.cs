@@ -222,7 +222,7 @@ namespace BraleTec.ViewModels
                 var file = await getPicture();
                 if (file == null) return;
 
-                var dimensions = Dimensions.Resize(App.ImageResizer.GetImageDimensions(file.FullPath), 1280);
+                var dimensions = Dimensions.Resize(App.ImageResizer.GetImageDimensions(file.FullPath), Constants.SEND_PICTURE_RESOLUTION);
                 using var stream = await file.OpenReadAsync();
                 using var memory = new MemoryStream();
                 await stream.CopyToAsync(memory);
